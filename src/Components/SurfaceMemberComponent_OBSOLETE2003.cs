@@ -1,0 +1,287 @@
+using BIMExport.LPIGeometry;
+using BIMExport.LPIModelObjects;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
+using pelrora.Common;
+using pelrora.Converter;
+using pelrora.DataModels;
+using pelrora.Goos;
+using pelrora.Parameters;
+using Rhino.Geometry;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+
+namespace pelrora.Components
+{
+    public class SurfaceMemberComponent_OBSOLETE2003 : GH_Component
+    {
+        public static readonly string COMPONENT_LONG_NAME = "Surface member";
+
+        public SurfaceMemberComponent_OBSOLETE2003()
+        : base(COMPONENT_LONG_NAME,
+              "SurfMember",
+              "Create a LORVILOR surface member with all of its attributes.",
+              "LORVILOR",
+              "1.Members")
+        {
+        }
+
+        public override GH_Exposure Exposure => GH_Exposure.hidden;
+
+        protected override Bitmap Icon => Properties.Resources.surface_member;
+
+        public override Guid ComponentGuid => new Guid("43a2c62b-0102-4eb9-b618-466899b911e6");
+
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddBrepParameter("Brep", "Brp", "Brep object for the surface geometry.",
+                GH_ParamAccess.list);
+
+            var matDesc = ComponentTooltips.buildInputParameterTooltipDescription(
+                "Member material, which can be assigned multiple times for separate analyses.",
+                readOnly: false,
+                components: new string[]
+                {
+                    IsotropicMaterialComponent.COMPONENT_LONG_NAME,
+                    LibraryMaterialComponent.COMPONENT_LONG_NAME,
+                    AssignMaterialComponent.COMPONENT_LONG_NAME
+                }
+            );
+            pManager.AddParameter(new MaterialParameter(), "Material", "Mat", matDesc, GH_ParamAccess.list);
+
+            var secDesc = ComponentTooltips.buildInputParameterTooltipDescription(
+                "Member section, which can be assigned multiple times for separate analyses.",
+                readOnly: false,
+                components: new string[]
+                {
+                    SurfaceSectionComponent.COMPONENT_LONG_NAME
+                }
+            );
+            pManager.AddParameter(new SurfaceSectionParameter(), "Section", "Sec", secDesc, GH_ParamAccess.list);
+
+            var meshDesc = ComponentTooltips.buildInputParameterTooltipDescription(
+                "Surface mesh for the member.",
+                readOnly: false,
+                components: new string[]
+                {
+                    SurfaceMeshComponent.COMPONENT_LONG_NAME
+                }
+            );
+            pManager.AddParameter(new SurfaceMeshParameter(), "Mesh", "Msh", meshDesc, GH_ParamAccess.item);
+
+            var attrDesc = ComponentTooltips.buildInputParameterTooltipDescription(
+                "Custom attributes assigned to the member.",
+                readOnly: false,
+                components: new string[]
+                {
+                    ReferAttributeComponent.COMPONENT_LONG_NAME,
+                    CustomAttributeComponent.COMPONENT_LONG_NAME
+                }
+            );
+            pManager.AddParameter(new OtherAttributeParameter(), "Custom attributes", "Attrs", attrDesc, GH_ParamAccess.list);
+            pManager.AddTextParameter("Groups", "Grps", "Define group names to add this member to.", GH_ParamAccess.list);
+            pManager[1].Optional = true;
+            pManager[2].Optional = true;
+            pManager[4].Optional = true;
+            pManager[3].Optional = true;
+            pManager[5].Optional = true;
+        }
+
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+        {
+            pManager.AddParameter(new SurfaceMemberParameter(), "Surface member", "Mem", "Surface member for a LORVILOR model.",
+                GH_ParamAccess.list);
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            List<Brep> breps = new List<Brep>();
+            List<MaterialGoo> materials = new List<MaterialGoo>();
+            List<SurfaceSectionGoo> sections = new List<SurfaceSectionGoo>();
+            LPISurfaceMesh surfaceMesh = null;
+            List<IGH_Goo> otherAttributes = new List<IGH_Goo>();
+            List<string> groups = new List<string>();
+
+            bool invalid = false;
+            if (!DA.GetDataList(0, breps))
+            {
+                return;
+            }
+            // Optional input.
+            if (DA.GetDataList(1, materials) && materials.Count == 0)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid material specified.");
+                invalid = true;
+            }
+            // Optional input.
+            if (DA.GetDataList(2, sections) && sections.Count == 0)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid section specified.");
+                invalid = true;
+            }
+            // Optional input.
+            if (DA.GetData(3, ref surfaceMesh) && surfaceMesh == null)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid surface mesh specified.");
+                invalid = true;
+            }
+            // Optional input.
+            DA.GetDataList(4, otherAttributes);
+
+            // Optional input.
+            DA.GetDataList(5, groups);
+
+            if (breps.Count == 0)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error,
+                    "At least one brep or surface must be specified.");
+                invalid = true;
+            }
+            if (materials.Any(m => m == null))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error,
+                    "At least one of the materials specified are invalid.");
+                invalid = true;
+            }
+            if (sections.Any(s => s == null))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error,
+                    "At least one of the sections specified are invalid.");
+                invalid = true;
+            }
+            if (groups.Any(s => string.IsNullOrEmpty(s)))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Group names cannot be empty.");
+                invalid = true;
+            }
+
+            breps = breps.Where(b => b != null && b.isValid(out _)).ToList();
+
+            if (invalid)
+                return;
+
+            // Materials and sections must be in different analyses.
+            var matAnalysisCount = materials.Select(m => m.analysis).ToHashSet().Count;
+            var secAnalysisCount = sections.Select(s => s.analysis).ToHashSet().Count;
+            if (matAnalysisCount != materials.Count)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error,"Different materials must be assigned to different analyses.");
+                invalid = true;
+            }
+            if (secAnalysisCount != sections.Count)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error,"Different sections must be assigned to different analyses.");
+                invalid = true;
+            }
+
+            if (invalid)
+                return;
+
+            HashSet<string> filteredGroups = groups.ToHashSet();
+
+            // Determine if the inputs to this component have changed.
+            if (m_lastBrepCRCs.Count != breps.Count)
+                m_lastModified = DateTime.Now.Ticks;
+            else if (!filteredGroups.SetEquals(m_lastGroups))
+                m_lastModified = DateTime.Now.Ticks;
+            else if (m_lastMaterials.Count != materials.Count)
+                m_lastModified = DateTime.Now.Ticks;
+            else
+            {
+                foreach (var m in m_lastMaterials)
+                {
+                    // Assume "Contains" works because of some implicit object comparison, which means MaterialGoo must implement this.
+                    if (!materials.Contains(m))
+                    {
+                        m_lastModified = DateTime.Now.Ticks;
+                        break;
+                    }
+                }
+            }
+            if (m_lastSections.Count != sections.Count)
+                m_lastModified = DateTime.Now.Ticks;
+            else
+            {
+                foreach (var s in m_lastSections)
+                {
+                    // Assume "Contains" works because of some implicit object comparison, which means SurfaceSectionGoo must implement this.
+                    if (!sections.Contains(s))
+                    {
+                        m_lastModified = DateTime.Now.Ticks;
+                        break;
+                    }
+                }
+            }
+            if (!EqualityComparer<LPISurfaceMesh>.Default.Equals(m_lastMesh, surfaceMesh))
+                m_lastModified = DateTime.Now.Ticks;
+            else if (m_lastotherAttributes.Count != otherAttributes.Count)
+                m_lastModified = DateTime.Now.Ticks;
+            else
+            {
+                foreach (var a in m_lastotherAttributes)
+                {
+                    // Assume "Contains" works because of some implicit object comparison, which means the attribute goos must implement this.
+                    if (!otherAttributes.Contains(a))
+                    {
+                        m_lastModified = DateTime.Now.Ticks;
+                        break;
+                    }
+                }
+            }
+            if (!Utils.getGeometryCRCs(breps).SetEquals(m_lastBrepCRCs))
+                m_lastModified = DateTime.Now.Ticks;
+
+            // Transform into LPI member objects.
+            List<SurfaceMemberGoo> surfs = new List<SurfaceMemberGoo>();
+            bool hasErrors = false;
+            foreach (var b in breps.Where(b => b != null && b.isValid(out _)))
+            {
+                var lpiSurfaces = GeometryConversions.rhinoBrepToLPISurfaces(b, out var errors);
+                if (errors != null)
+                {
+                    errors.ForEach(m => AddRuntimeMessage(m.Item1, m.Item2));
+                    if (errors.Any(m => m.Item1 == GH_RuntimeMessageLevel.Warning || m.Item1 == GH_RuntimeMessageLevel.Error))
+                        hasErrors = true;
+                }
+
+                foreach (var lpiSurface in lpiSurfaces)
+                {
+                    surfs.Add(new SurfaceMemberGoo(
+                        new GHSurfaceMember(
+                            lpiSurface.Item1, 
+                            materials,
+                            sections, 
+                            surfaceMesh, 
+                            otherAttributes, 
+                            filteredGroups
+                            ), 
+                        lpiSurface.Item2, 
+                        InstanceGuid,
+                        m_lastModified));
+                }
+            }
+
+            if (hasErrors)
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Try to subdivide the surfaces to fix the conversion issues.");
+            DA.SetDataList(0, surfs);
+
+            m_lastBrepCRCs = Utils.getGeometryCRCs(breps);
+            m_lastMaterials = materials;
+            m_lastSections = sections;
+            m_lastMesh = surfaceMesh;
+            m_lastotherAttributes = otherAttributes;
+            m_lastGroups = filteredGroups;
+        }
+
+        // State-related members.
+        private BIMExport.LPIModelObjects.LPISurfaceMesh m_lastMesh;
+        private HashSet<uint> m_lastBrepCRCs = new HashSet<uint>();
+        private List<MaterialGoo> m_lastMaterials = new List<MaterialGoo>();
+        private List<SurfaceSectionGoo> m_lastSections = new List<SurfaceSectionGoo>();
+        private List<IGH_Goo> m_lastotherAttributes = new List<IGH_Goo>();
+        private HashSet<string> m_lastGroups = new HashSet<string>();
+        private long m_lastModified = -1;
+    }
+}

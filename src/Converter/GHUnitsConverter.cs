@@ -1,0 +1,24 @@
+using BIMExport.Common.PluginBase;
+using BIMExport.LPIModelObjects;
+using System;
+
+namespace pelrora.Converter
+{
+    class GHUnitsConverter : UnitsConverter
+    {
+        public static double convertLengthToM(double lengthInRhinoModelUnits)
+        {
+            return Rhino.RhinoMath.UnitScale(Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem, Rhino.UnitSystem.Meters) * lengthInRhinoModelUnits;
+        }
+
+        public static double convertLengthMToModelUnits(double lengthM)
+        {
+            Rhino.UnitSystem ms = Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem;
+            return Rhino.RhinoMath.UnitScale(Rhino.UnitSystem.Meters, ms) * lengthM;
+        }
+
+        public GHUnitsConverter(LPIUnitSet unitSet) : base(unitSet, 1, 1, 1, (180 / Math.PI))
+        {  
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace pelrora.CustomControls
+{
+    enum TableLayoutJustify
+    {
+        Left,
+        Center,
+        Right
+    }
+}

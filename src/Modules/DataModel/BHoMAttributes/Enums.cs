@@ -1,0 +1,10 @@
+namespace pelrora.DataModels
+
+{
+    public enum SupportAssignmentTarget
+    {
+        None,
+        Analysis,
+        Loadcase
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
+using Rhino.Geometry;
+using pelrora.Parameters;
+using pelrora.Goos;
+using pelrora.Properties;
+using pelrora.DataModels;
+
+namespace pelrora.Components
+{
+    public class AssignSupportLineComponent : LorvilorComponent
+    {
+        private SupportGoo m_lastSupport = null;
+        private SupportAssignmentTarget m_lastAssignmentTarget;
+        private string m_lastAssignmentTargetName;
+        private HashSet<uint> m_lastGeometryCRCs = new HashSet<uint>();
+        private long m_lastModified = -1;
+
+        public static readonly string COMPONENT_LONG_NAME = "Assign line support";
+
+        // Messages displayed in the Grasshopper UI ribbon
+        public AssignSupportLineComponent() : base(COMPONENT_LONG_NAME, "AssignLnSupp", "Assign a line support to a line member or surface member edge.", "LORVILOR", "3.Assignments") { }
+
+        public override GH_Exposure Exposure => GH_Exposure.secondary;
+        protected override Bitmap Icon => Resources.assign_line_support;
+
+        public override Guid ComponentGuid => new Guid("b9fa533c-dde9-49e0-8eda-7a3c5d1b1b15");
+
+        public override string pdfDestinationName => "nd_assign_support";
+
+        // Input parameters
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddCurveParameter("Curve", "Crv", "Curves to assign the load to.", GH_ParamAccess.list);
+
+            string supportParameterDescription = ComponentTooltips.buildInputParameterTooltipDescription("Support to assign.", false, SupportComponent.COMPONENT_LONG_NAME);
+            pManager.AddParameter(new SupportParameter(), "Support", "Sup", supportParameterDescription, GH_ParamAccess.item);
+
+            string analysisDescription = ComponentTooltips.buildInputParameterTooltipDescription("Optional analysis for the assignment. If left empty, the base analysis will be assumed. If a loadcase is specified, this parameter will be ignored.", false, "Plain text (e.g. Panel)", AnalysisComponent.COMPONENT_LONG_NAME);
+            pManager.AddTextParameter("Analysis", "An", analysisDescription, GH_ParamAccess.item);
+
+            string loadcaseParameterDescription = ComponentTooltips.buildInputParameterTooltipDescription("Optional loadcase for the assignment. If left empty, the analysis parameter will take precedence.", false, "Plain text (e.g. Panel)", LoadcaseComponent.COMPONENT_LONG_NAME);
+            pManager.AddParameter(new LoadcaseInputParameter(), "Loadcase", "Lc", loadcaseParameterDescription, GH_ParamAccess.item);
+
+            // analysis and loadcase are optional
+            pManager[2].Optional = true;
+            pManager[3].Optional = true;
+        }
+
+
+        // Output parameters
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+        {
+            pManager.AddParameter(new AssignSupportLineParameter());
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            List<Curve> geometry = new List<Curve>();
+            SupportGoo support = null;
+            string analysisInput = null;
+            IGH_Goo loadcaseInput = null;
+            if (!DA.GetDataList(0, geometry)) return;
+            if (!DA.GetData(1, ref support)) return;
+            bool analysisNameSpecified = DA.GetData(2, ref analysisInput);
+            bool loadCaseSpecified = DA.GetData(3, ref loadcaseInput);
+
+            Utils.parseSupportAssignmentTarget(this, loadCaseSpecified, analysisNameSpecified, loadcaseInput, analysisInput, out var assignmentTarget, out var assignmentTargetName);
+
+            if (Utils.assignmentInputsWereModified(m_lastGeometryCRCs, geometry, m_lastSupport, support, m_lastAssignmentTargetName, assignmentTargetName, m_lastAssignmentTarget, assignmentTarget))
+            {
+                m_lastModified = DateTime.Now.Ticks;
+            }
+
+            AssignSupportLineGoo assignSupportLine = new AssignSupportLineGoo(geometry, support.Value, assignmentTarget, assignmentTargetName, InstanceGuid, m_lastModified);
+            DA.SetData(0, assignSupportLine);
+
+            m_lastGeometryCRCs = Utils.getGeometryCRCs(geometry);
+            m_lastSupport = support;
+            m_lastAssignmentTarget = assignmentTarget;
+            m_lastAssignmentTargetName = assignmentTargetName;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace pelrora.Goos
+{
+    public interface IModificationAwareGoo
+    {
+        Guid componentId { get; }
+        long lastModified { get; }
+    }
+}

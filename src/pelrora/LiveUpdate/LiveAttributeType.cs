@@ -1,0 +1,17 @@
+namespace pelrora.LiveUpdate
+{
+    enum LiveAttributeType
+    {
+        Undefined,
+        SupportNoSprings,
+        SupportWithSpringsPoint,
+        SupportWithSpringsLine,
+        SupportWithSpringsArea,
+        SectionArbitrary,
+        SectionParametric,
+        LoadingConcentratedPoint,
+        LoadingDistributedLine,
+        LoadingDistributedArea,
+        LoadingDistributedNotSupported
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Grasshopper.Kernel;
+
+using BIMExport.BasicModelObjects;
+using BIMExport.LPIModelObjects;
+
+using Rhino.Geometry;
+
+using pelrora.Goos;
+using pelrora.Parameters;
+using pelrora.Properties;
+
+
+namespace pelrora.Components
+{
+    public class AssignLoadAreaComponent_OBSOLETE2220 : GH_Component
+    {
+        public static readonly string COMPONENT_LONG_NAME = "Assign area load";
+
+        private LoadGoo m_lastLoad;
+        private string m_lastLoadcase;
+        private HashSet<uint> m_lastGeometryCRCs = new HashSet<uint>();
+        private long m_lastModified = -1;
+
+        public AssignLoadAreaComponent_OBSOLETE2220()
+            : base(
+                  COMPONENT_LONG_NAME, "AssignAreaLoad",
+                  "Assign an area load to a surface member.",
+                  "LORVILOR", "3.Assignments"
+            )
+        {
+        }
+
+        public override GH_Exposure Exposure { get { return GH_Exposure.hidden; } }
+        protected override System.Drawing.Bitmap Icon
+        {
+            get { return Resources.assign_area_load; }
+        }
+        public override Guid ComponentGuid { get { return new Guid("6d3ba541-b34f-44cd-9626-5989f15cfab3"); } }
+
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddBrepParameter("Brep", "B", "Brep to assign the area load to.", GH_ParamAccess.list);  // 0
+
+            var loadTooltip = ComponentTooltips.buildInputParameterTooltipDescription(
+                "Area load to assign (any specified moments will be ignored).", false,
+                new string[] { LoadComponent.COMPONENT_LONG_NAME });
+            pManager.AddParameter(
+                new LoadParameter(), "Load", "L", loadTooltip, GH_ParamAccess.item
+            );
+
+            var loadcasesTooltip = ComponentTooltips.buildInputParameterTooltipDescription(
+                "Loadcase for the assignment.", false,
+                new string[] { "Plain text (e.g. Panel)", LoadcaseComponent.COMPONENT_LONG_NAME });
+            pManager.AddTextParameter("Loadcase", "LC", loadcasesTooltip, GH_ParamAccess.item);
+        }
+
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+        {
+            pManager.AddParameter(new AssignLoadAreaParameter());  // 0
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            List<Brep> brepList = new List<Brep>();
+            LoadGoo load = null;
+            string loadcaseName = "";
+
+            if (!DA.GetDataList(0, brepList)) return;
+            if (!DA.GetData(1, ref load)) return;
+            if (!DA.GetData(2, ref loadcaseName)) return;
+
+            if (string.IsNullOrWhiteSpace(loadcaseName) || char.IsDigit(loadcaseName.First()))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loadcase name cannot be an empty string or start with a number.");
+                return;
+            }
+
+            if (loadcaseName.Contains(Environment.NewLine))
+                loadcaseName = loadcaseName.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None)[0];
+
+            var assignmentScope = new LPILoadcaseAssignmentScopeSpecific(loadcaseName);
+            
+            if (Utils.assignmentInputsWereModified(m_lastGeometryCRCs, brepList, m_lastLoad, load, m_lastLoadcase, loadcaseName))
+            {
+                m_lastModified = DateTime.Now.Ticks;
+            }
+
+            DA.SetData(0, new AssignLoadAreaGoo(brepList, load.Value, assignmentScope, InstanceGuid, m_lastModified));
+
+            m_lastGeometryCRCs = Utils.getGeometryCRCs(brepList);
+            m_lastLoad = load;
+            m_lastLoadcase = loadcaseName;
+        }       
+    }
+}

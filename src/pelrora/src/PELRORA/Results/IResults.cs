@@ -1,0 +1,8 @@
+namespace pelrora.Results
+{
+    public interface IResults
+    {
+        string loadcase { get; }
+        long elementId { get; }
+    }
+}

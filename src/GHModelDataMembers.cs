@@ -5,8 +5,7 @@ using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel.Types;
 using pelrora.Goos;
 using Rhino.Geometry;
-using pelrora.Results.Common;
-using pelrora.Meshing;
+using static pelrora.Results.Common;
 
 namespace pelrora.DataModels {
     public class GHLineMember {
@@ -230,7 +229,7 @@ namespace pelrora.DataModels {
         public bool isParametric() {
             switch (this.target) {
                 case GeometryType.Line:
-                    return m_distanceTypeLines == InspectionDistanceTypeLines.AbsolutePercentage || m_distanceTypeLines == InspectionDistanceTypeLines.Parametric;
+                    return m_distanceTypeLines == InspectionDistanceTypeLines.ParametricStart || m_distanceTypeLines == InspectionDistanceTypeLines.ParametricEnd;
                 default:
                     return m_distanceTypeSurfaceVolumes == InspectionDistanceTypeSurfaceVolumes.Parametric;
             }

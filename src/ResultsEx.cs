@@ -157,7 +157,7 @@ namespace pelrora.Results
             // If the user input and full name doesn't match, then ask the user for the full loadcase name
             if (!string.Equals(trimmedLoadcaseName, m_loadcase.Trim(), StringComparison.InvariantCultureIgnoreCase))
             {
-                var type = (LPILoadsetType)lc.getTypeCode();
+                var type = (Common.LPILoadsetType)lc.getTypeCode();
                 addMessage(MessageSeverity.error, "Ambiguous name " + m_loadcase + " given for " + GlobalHelpers.getDescription(type).ToLower() + ". Please use the full loadcase name as seen in LORVILOR e.g. Envelope 1 (Max).");
                 return false;
             }

@@ -172,7 +172,7 @@ namespace pelrora.Components
                 {
                     // Split per newline
                     string[] separatedLoadcases = ghStr.Value.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-                    loadcaseGooItems.AddRange(separatedLoadcases.Select(l => new LoadcaseGoo(new LPILoadcase(l))));
+                    loadcaseGooItems.AddRange(separatedLoadcases.Select(l => new LoadcaseGoo(new LPILoadcase(l), LoadcaseType.Linear, null, null)));
                 }
             }
             // Cull the loadcases that have a name that's just an empty space
@@ -210,7 +210,7 @@ namespace pelrora.Components
             GHAnalysis analysis = new GHAnalysis(name, m_chkBaseAnalysis.value, m_chkGravity.value);
 
             // Add the loadcases
-            List<LoadcaseGoo> orderedLoadcases = m_lastLoadcaseOrdering.getOrderedLoadcases();
+            List<LoadcaseGoo> orderedLoadcases = m_lastLoadcaseOrdering.getOrderedLoadcases().ToList();
             foreach (LoadcaseGoo lcg in orderedLoadcases)
             {
                 analysis.addLoadcase(lcg);
@@ -344,7 +344,7 @@ namespace pelrora.Components
                     // Rebuild the ordering if required
                     if (m_customOrderEnabled)
                     {
-                        m_lastLoadcaseOrdering = new LoadcaseOrdering(loadcaseOrdering.Select(name => new LoadcaseGoo(new LPILoadcase(name))).ToList());
+                        m_lastLoadcaseOrdering = new LoadcaseOrdering(loadcaseOrdering.Select(name => new LoadcaseGoo(new LPILoadcase(name), LoadcaseType.Linear, null, null)).ToList());
                     }
                 }
             }

@@ -26,9 +26,9 @@ namespace pelrora.Components
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             pManager.AddPointParameter("Point", "Pt", "Points to assign the load to. Only actual member nodes are allowed, eg line member endpoints.", GH_ParamAccess.list);
-            string loadTooltip = ComponentTooltips.buildInputParameterTooltipDescription("Load to assign.", false, Loads.LoadComponent.COMPONENT_LONG_NAME);
+            string loadTooltip = ComponentTooltips.buildInputParameterTooltipDescription("Load to assign.", false, LoadComponent.COMPONENT_LONG_NAME);
             pManager.AddParameter(new LoadParameter(), "Load", "L", loadTooltip, GH_ParamAccess.item);
-            string loadCaseTooltip = ComponentTooltips.buildInputParameterTooltipDescription("Loadcase for the assignment.", false, "Plain text (e.g. Panel)", Loadcases.LoadcaseComponent.COMPONENT_LONG_NAME);
+            string loadCaseTooltip = ComponentTooltips.buildInputParameterTooltipDescription("Loadcase for the assignment.", false, "Plain text (e.g. Panel)", LoadcaseComponent.COMPONENT_LONG_NAME);
             pManager.AddTextParameter("Loadcase", "LC", loadCaseTooltip, GH_ParamAccess.item);
         }
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -59,7 +59,7 @@ namespace pelrora.Components
             }
             LPILoadcaseAssignmentScope loadcaseAssignmentScope = new LPILoadcaseAssignmentScopeSpecific(loadcaseInput);
 
-            var plist = pointList.Select(p => new Point(p)).ToList();
+            var plist = pointList.Select(p => new Rhino.Geometry.Point(p)).ToList();
 
             if (Utils.assignmentInputsWereModified(m_lastGeometryCRCs, plist, m_lastLoad, loadInput, m_lastLoadcase, loadcaseInput)) {
                 m_lastModified = DateTime.Now.Ticks;

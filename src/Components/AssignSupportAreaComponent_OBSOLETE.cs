@@ -28,7 +28,7 @@ namespace pelrora.Components
         {
             pManager.AddBrepParameter("Brep", "B", "Brep to assign the load to. ", GH_ParamAccess.list);
 
-            string supportTooltip = ComponentTooltips.buildInputParameterTooltipDescription("Support to assign.", false, Supports.SupportComponent.COMPONENT_LONG_NAME);
+            string supportTooltip = ComponentTooltips.buildInputParameterTooltipDescription("Support to assign.", false, SupportComponent.COMPONENT_LONG_NAME);
             pManager.AddParameter(new SupportParameter(), "Support", "Sup", supportTooltip, GH_ParamAccess.item);
 
             pManager.AddTextParameter("Analysis", "An", "Optional analysis for the assignment. If left empty, the base analysis will be assumed.", GH_ParamAccess.item);

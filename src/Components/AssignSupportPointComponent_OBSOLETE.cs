@@ -27,7 +27,7 @@ namespace pelrora.Components
         {
             pManager.AddPointParameter("Point", "Pt", "Points to assign the support to.  Only actual member nodes are allowed, eg line member endpoints.", GH_ParamAccess.list);
 
-            string supportTooltip = ComponentTooltips.buildInputParameterTooltipDescription("Support to assign.", false, Supports.SupportComponent.COMPONENT_LONG_NAME);
+            string supportTooltip = ComponentTooltips.buildInputParameterTooltipDescription("Support to assign.", false, SupportComponent.COMPONENT_LONG_NAME);
             pManager.AddParameter(new SupportParameter(), "Support", "Sup", supportTooltip, GH_ParamAccess.item);
 
             pManager.AddTextParameter("Analysis", "An", "Optional analysis for the assignment. If left empty, the base analysis will be assumed.", GH_ParamAccess.item);
@@ -62,7 +62,7 @@ namespace pelrora.Components
                 }
             }
 
-            var plist = pointList.Select(p => new Point(p)).ToList();
+            var plist = pointList.Select(p => new Rhino.Geometry.Point(p)).ToList();
             if (Utils.assignmentInputsWereModified(m_lastGeometryCRCs, plist, m_lastSupport, support_goo, m_lastAnalysis, analysis_in)) {
                 m_lastModified = DateTime.Now.Ticks;
             }

@@ -15,11 +15,11 @@ using BIMExport.LPIWrite;
 using System.Windows.Forms;
 using BIMExport.UI;
 
-using static pelrora.Common.ComponentTooltips;
+using static pelrora.Components.ComponentTooltips;
 using static pelrora.Common.Extensions;
 using pelrora.Common;
 using pelrora.CustomControls;
-using pelrora.Common.Exceptions;
+using static pelrora.Common.Exceptions;
 using pelrora.LiveUpdate;
 using System.Windows.Threading;
 using pelrora.Parameters;
@@ -359,7 +359,7 @@ namespace pelrora.Components
                     prepend,
                     append,
                     m_updateWholeModel.value,
-                    toFlattenedString(InstanceGuid));
+                    InstanceGuid.toFlattenedString());
 
                 foreach (var tuple in updater.updateMessages)
                 {
@@ -499,7 +499,7 @@ namespace pelrora.Components
                 return false;
             }
 
-            var referredAttributesNotInLiveModel = verifier.getReferredAttributesNotInLiveModel(instance.modeller);
+            var referredAttributesNotInLiveModel = verifier.getReferredAttributesNotInLiveModel((object)instance.modeller);
 
             if (referredAttributesNotInLiveModel.Any())
             {
@@ -512,7 +512,7 @@ namespace pelrora.Components
                 return false;
             }
 
-            var attributesWithConflictingTypesInLiveModel = verifier.findConflictingAttributesWithLiveModel(instance.modeller);
+            var attributesWithConflictingTypesInLiveModel = verifier.findConflictingAttributesWithLiveModel((object)instance.modeller);
 
             if (attributesWithConflictingTypesInLiveModel.Any())
             {
@@ -539,7 +539,7 @@ namespace pelrora.Components
 
         private bool startFreshLorvilorAndCreateEmptyModel(string filename, LPIModelDataEx model)
         {
-            var relativePathWithoutExtension = toFlattenedString(InstanceGuid) + "_init";
+            var relativePathWithoutExtension = InstanceGuid.toFlattenedString() + "_init";
             var tempPath = TempFileManager.getTempFilename(relativePathWithoutExtension, "elvb");
 
             var initialModel = new LPIModelData(model.lpiModelData.unitSet, model.lpiModelData.analysisCategory);
@@ -616,7 +616,7 @@ namespace pelrora.Components
         {
             if (e.value)
             {
-                forceSolution(this);
+                this.forceSolution();
             }
         }
 

@@ -9,7 +9,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using pelrora.CustomControls;
-using pelrora.CustomControls.Events;
 using pelrora.CustomControls.UndoRedo;
 using pelrora.Goos;
 using pelrora.Parameters;
@@ -27,7 +26,7 @@ using BIMExport.ModellerLink;
 using pelrora.Common;
 using GH_IO.Serialization;
 using Microsoft.CSharp.RuntimeBinder;
-using pelrora.Results.Common;
+using static pelrora.Results.Common;
 
 namespace pelrora.Components
 {
@@ -378,8 +377,8 @@ namespace pelrora.Components
                             entity,
                             components.ToArray(),
                             InternalResultsType.Internal,
-                            primaryComponent,
-                            primaryEntity
+                            primaryEntity,
+                            primaryComponent
                             );
                         m_runningExtractor = internalResultsExtractor;
                         m_runningExtractor.CurrentOperationChanged += OperationProgressWindow.setMessage;
@@ -404,8 +403,8 @@ namespace pelrora.Components
                             entity,
                             components.ToArray(),
                             InternalResultsType.Gauss,
-                            primaryComponent,
-                            primaryEntity
+                            primaryEntity,
+                            primaryComponent
                             );
                         m_runningExtractor = gaussResultsExtractor;
                         m_runningExtractor.CurrentOperationChanged += OperationProgressWindow.setMessage;
@@ -433,7 +432,7 @@ namespace pelrora.Components
                 {
                     foreach (var message in m_runningExtractor.getMessages())
                     {
-                        AddRuntimeMessage(message.Item1.messageSeverityToGHMessageLevel(), message.Item2);
+                        AddRuntimeMessage(Helpers.messageSeverityToGHMessageLevel(message.Item1), message.Item2);
                     }
                 }
 
@@ -472,12 +471,12 @@ namespace pelrora.Components
         public override void CreateAttributes()
         {
             m_attributes = new CustomControlsAttributes(this);
-            attributes.layoutControl.addRow();
+            attributes.layoutControl.addRow(1);
             var titleLabelLocation = CustomLabelControl.getStandardTitleLabel("lblLocation", "Results location");
             titleLabelLocation.tooltip = new CustomControlToolip("Location menu", "Settings for the results location.");
             attributes.layoutControl.addControl(0, 0, titleLabelLocation, TableLayoutJustify.Center);
 
-            attributes.layoutControl.addRow();
+            attributes.layoutControl.addRow(1);
             m_locationList = new CustomDropdownListControl("cboLocation")
             {
                 fillParent = true
@@ -495,7 +494,7 @@ namespace pelrora.Components
 
 
 
-            attributes.layoutControl.addRow();
+            attributes.layoutControl.addRow(1);
             //HELPER
             var helperButton = new CustomButtonControl("btnHelper", 80, 22);
             helperButton.text = HELPER_BUTTON_TITLE;

@@ -42,8 +42,8 @@ namespace pelrora.Components
 
             var matDesc = ComponentTooltips.buildInputParameterTooltipDescription(
                 "Member material, which can be assigned multiple times for separate analyses.",
-                readOnly: false,
-                components: new string[]
+                isNumeric: false,
+                acceptsInputFromComponentNames: new string[]
                 {
                     IsotropicMaterialComponent.COMPONENT_LONG_NAME,
                     LibraryMaterialComponent.COMPONENT_LONG_NAME,
@@ -54,8 +54,8 @@ namespace pelrora.Components
 
             var secDesc = ComponentTooltips.buildInputParameterTooltipDescription(
                 "Member section, which can be assigned multiple times for separate analyses.",
-                readOnly: false,
-                components: new string[]
+                isNumeric: false,
+                acceptsInputFromComponentNames: new string[]
                 {
                     SurfaceSectionComponent.COMPONENT_LONG_NAME
                 }
@@ -64,8 +64,8 @@ namespace pelrora.Components
 
             var meshDesc = ComponentTooltips.buildInputParameterTooltipDescription(
                 "Surface mesh for the member.",
-                readOnly: false,
-                components: new string[]
+                isNumeric: false,
+                acceptsInputFromComponentNames: new string[]
                 {
                     SurfaceMeshComponent.COMPONENT_LONG_NAME
                 }

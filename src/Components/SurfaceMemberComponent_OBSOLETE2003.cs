@@ -41,8 +41,8 @@ namespace pelrora.Components
 
             var matDesc = ComponentTooltips.buildInputParameterTooltipDescription(
                 "Member material, which can be assigned multiple times for separate analyses.",
-                readOnly: false,
-                components: new string[]
+                isNumeric: false,
+                acceptsInputFromComponentNames: new string[]
                 {
                     IsotropicMaterialComponent.COMPONENT_LONG_NAME,
                     LibraryMaterialComponent.COMPONENT_LONG_NAME,
@@ -53,8 +53,8 @@ namespace pelrora.Components
 
             var secDesc = ComponentTooltips.buildInputParameterTooltipDescription(
                 "Member section, which can be assigned multiple times for separate analyses.",
-                readOnly: false,
-                components: new string[]
+                isNumeric: false,
+                acceptsInputFromComponentNames: new string[]
                 {
                     SurfaceSectionComponent.COMPONENT_LONG_NAME
                 }
@@ -63,8 +63,8 @@ namespace pelrora.Components
 
             var meshDesc = ComponentTooltips.buildInputParameterTooltipDescription(
                 "Surface mesh for the member.",
-                readOnly: false,
-                components: new string[]
+                isNumeric: false,
+                acceptsInputFromComponentNames: new string[]
                 {
                     SurfaceMeshComponent.COMPONENT_LONG_NAME
                 }
@@ -73,8 +73,8 @@ namespace pelrora.Components
 
             var attrDesc = ComponentTooltips.buildInputParameterTooltipDescription(
                 "Custom attributes assigned to the member.",
-                readOnly: false,
-                components: new string[]
+                isNumeric: false,
+                acceptsInputFromComponentNames: new string[]
                 {
                     ReferAttributeComponent.COMPONENT_LONG_NAME,
                     CustomAttributeComponent.COMPONENT_LONG_NAME

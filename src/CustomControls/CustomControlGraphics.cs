@@ -40,7 +40,7 @@ namespace pelrora.CustomControls {
 		#endregion
 
 		private static float getScaleDeviceDpi(Control baseControl) {
-			return baseControl.DeviceDpi / 96.0f;
+			using (Graphics graphics = baseControl.CreateGraphics()) return graphics.DpiX / 96.0f; // Mono's WinForms has no Control.DeviceDpi
 		}
 
 		public static void draw3DLine(this Graphics graphics, float width, PointF pt1, PointF pt2) {

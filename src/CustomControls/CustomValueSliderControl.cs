@@ -1,4 +1,5 @@
 using BIMExport;
+using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using System;

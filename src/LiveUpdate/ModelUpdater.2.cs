@@ -2,7 +2,6 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
-using pelrora.Classes.Utilities;
 using pelrora.Common;
 using Rhino;
 using Rhino.Geometry;

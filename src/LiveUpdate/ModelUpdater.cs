@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO.Compression;
-using pelrora.Utility;
 using BIMExport.LPIModelObjects;
-using BIMExport.LPIModelUpdater;
 using pelrora.Converter;
-using pelrora.Auto;
 using System.Windows;
 
 namespace pelrora.LiveUpdate {

@@ -127,7 +127,7 @@ namespace pelrora.Results
             m_comObject = comObject;
         }
 
-        public object comObject
+        public dynamic comObject
         {
             get { return m_comObject; }
         }
@@ -136,7 +136,7 @@ namespace pelrora.Results
         {
             if (!m_disposed)
             {
-                Marshal.FinalReleaseComObject(m_comObject);
+                if (Marshal.IsComObject(m_comObject)) Marshal.FinalReleaseComObject(m_comObject); // the in-process Modeller stand-in is no COM object
                 m_comObject = null;
                 m_disposed = true;
             }

@@ -6,7 +6,7 @@ namespace pelrora.Results
 {
     class EigenvalueResultsExtractor : ResultsExtractor<EigenvalueResults>
     {
-        public EigenvalueResultsExtractor(dynamic modeller, string loadcase) : base(modeller, loadcase) { }
+        public EigenvalueResultsExtractor(dynamic modeller, string loadcase) : base((object)modeller, loadcase) { }
 
         protected override EigenvalueResults getResultsInternal()
         {

@@ -121,7 +121,7 @@ namespace pelrora.Results {
                             addMessage(MessageSeverity.Warning, "No valid elements/nodes to get results for.");
                             return null;
                         }
-                        string extractType = m_resultsType == NodalResultsType.NodalAveraged ? "nodal" : "elementNodal";
+                        string extractType = m_resultsType == NodalResultsType.Averaged ? "nodal" : "elementNodal";
                         Dictionary<string, DisposableCom> ResultSets;
                         try {
                             ResultSets = Common.getResultsComponentSets(db, m_entity, m_components, extractType, resultsContextObj);
@@ -143,7 +143,7 @@ namespace pelrora.Results {
                                 if (m_resultsType == NodalResultsType.Continuous) {
                                     res = ResultSet.getContinuousResults(componentNumber, nodes[j], new DispatchWrapper(null), new DispatchWrapper(null));
                                 }
-                                else if (m_resultsType == NodalResultsType.NodalAveraged) {
+                                else if (m_resultsType == NodalResultsType.Averaged) {
                                     res = ResultSet.getAveragedResults(componentNumber, models[j], continuousComponentIndices[j], new DispatchWrapper(null), new DispatchWrapper(null));
                                 }
                                 else {

@@ -4,8 +4,6 @@ using System.Linq;
 
 using BIMExport;
 using BIMExport.ModellerLink;
-using BIMExport.ModellerLink.GroupAssignment;
-using pelrora.Core;
 
 using Rhino.Geometry;
 

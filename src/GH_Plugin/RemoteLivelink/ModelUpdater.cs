@@ -8,7 +8,6 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using pelrora.Converter;
 using pelrora.DataModels;
-using pelrora.ExcelGhWrapper.Native.Grasshopper;
 using BIMExport.Common;
 using BIMExport.LPIWrite;
 
@@ -53,11 +52,11 @@ namespace pelrora.LiveUpdate
                 m_modeller.beginCommandBatch(m_db, "GH model update", "undoable");
 
                 m_modeller.textWin.writeLine("Updating analyses and their loadcases...", "information");
+                setOperation("Updating analyses and loadcases");
                 updateAnalysesLoadcasesInLiveModel();
 
                 if (hasErrors)
                 {
-                    resetParameters(prevSuppressionState, prevMeshLockState);
                     return false;
                 }
 
@@ -88,9 +87,10 @@ namespace pelrora.LiveUpdate
                         entityCollection.deassignFrom("Group", liveModelGroupCollection, m_modeller.assignment);
                     }
                 }
-                Marshal.FinalReleaseComObject(liveModelGroupCollection);
+                if (Marshal.IsComObject(liveModelGroupCollection)) Marshal.FinalReleaseComObject(liveModelGroupCollection); // the in-process Modeller stand-in is no COM object
 
                 m_modeller.textWin.writeLine("Cleaning up old features...", "information");
+                setOperation("Cleaning up old features");
                 if (unassignGroups.Any())
                 {
                     object[] liveModelGroupsToRemove = liveModelGroups.Where(g => ((dynamic)g).existsValue(GROUP_INTERNAL_ID)).ToArray();
@@ -119,7 +119,7 @@ namespace pelrora.LiveUpdate
                     }
                     finally
                     {
-                        Marshal.FinalReleaseComObject(liveModelGroupCollection2);
+                        if (Marshal.IsComObject(liveModelGroupCollection2)) Marshal.FinalReleaseComObject(liveModelGroupCollection2); // the in-process Modeller stand-in is no COM object
                     }
                 }
 
@@ -128,11 +128,11 @@ namespace pelrora.LiveUpdate
                 LPIModelDataEx lpiModelDataEx = ghToLpiConverter.convertLPIModelData(m_rawModelData, liveGroups);
                 if (ghToLpiConverter.hasErrors)
                 {
-                    resetParameters(prevSuppressionState, prevMeshLockState);
                     return false;
                 }
 
                 m_modeller.textWin.writeLine("Creating features and attributes...", "information");
+                setOperation("Creating features and attributes");
                 string path = BIMExport.Common.TempFileManager.getTempFilename(sessionId, "lvb");
                 LPIWriter writer = new LPIWriter(m_writerSettings);
                 if (writer.writeLPIToFile(writer.getLPIForModel(lpiModelDataEx.lpiModelData, prependedScript, appendedScript), path))

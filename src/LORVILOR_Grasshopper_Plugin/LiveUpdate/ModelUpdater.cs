@@ -14,7 +14,7 @@ namespace pelrora.LiveUpdate
 {
     public partial class ModelUpdater
     {
-        bool UpdateModel(ref int suppressionState, ref bool meshLockState)
+        bool setParameters(ref int suppressionState, ref bool meshLockState)
         {
             // during lorvilor installation quickaccess runs before lorvilor is done with installations
             // and BIMExport crashes during construction

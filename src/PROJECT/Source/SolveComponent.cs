@@ -2,14 +2,12 @@ using BIMExport.ModellerLink;
 using BIMExport.UI;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
-using pelrora.Controller;
 using pelrora.CustomControls;
 using pelrora.CustomControls.UndoRedo;
 using pelrora.Parameters;
 using pelrora.Properties;
 using pelrora.Common;
 using pelrora.Goos;
-using pelrora.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -295,7 +293,7 @@ namespace pelrora.Components
         {
             m_attributes = new CustomControlsAttributes(this);
 
-            attributes.layoutControl.addRow(TableLayoutRowType.absolute, new double[] { 4, 1 });
+            attributes.layoutControl.addRow(2, new double[] { 4, 1 });
 
             CustomLabelControl lblSolveAll = new CustomLabelControl("lblSolveAll", 70, 20, "Solve all");
 

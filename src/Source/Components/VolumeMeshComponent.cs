@@ -255,7 +255,7 @@ namespace pelrora.Components
             m_attributes = new CustomControlsAttributes(this);
 
             // VOLUME MESH TYPE
-            attributes.layoutControl.addRow();
+            attributes.layoutControl.addRow(1);
 
             CustomLabelControl lblType = new CustomLabelControl("lblMeshType", 20, 20, "Mesh type")
             {
@@ -266,7 +266,7 @@ namespace pelrora.Components
             lblType.tooltip = new CustomControlToolip("Type menu", "Settings for the volume mesh type.");
             attributes.layoutControl.addControl(0, 0, lblType, TableLayoutJustify.Center);
 
-            attributes.layoutControl.addRow();
+            attributes.layoutControl.addRow(1);
             m_typeList = new CustomDropdownListControl("cboType")
             {
                 fillParent = true
@@ -284,7 +284,7 @@ namespace pelrora.Components
             attributes.layoutControl.addControl(1, 0, m_typeList, TableLayoutJustify.Center);
 
             // VOLUME MESH SHAPE
-            attributes.layoutControl.addRow();
+            attributes.layoutControl.addRow(1);
             m_shapeList = new CustomDropdownListControl("cboShape")
             {
                 fillParent = true
@@ -294,7 +294,7 @@ namespace pelrora.Components
             attributes.layoutControl.addControl(2, 0, m_shapeList, TableLayoutJustify.Center);
 
             // VOLUME MESH ORDER
-            attributes.layoutControl.addRow();
+            attributes.layoutControl.addRow(1);
             m_orderList = new CustomDropdownListControl("cboOrder")
             {
                 fillParent = true
@@ -304,7 +304,7 @@ namespace pelrora.Components
             attributes.layoutControl.addControl(3, 0, m_orderList, TableLayoutJustify.Center);
 
             // VOLUME MESH REGULARITY
-            attributes.layoutControl.addRow();
+            attributes.layoutControl.addRow(1);
             m_regularityList = new CustomDropdownListControl("cboRegularity")
             {
                 fillParent = true

@@ -7,7 +7,6 @@ using Grasshopper.Kernel.Types;
 using pelrora.Converter;
 using pelrora.DataModels;
 using pelrora.Goos;
-using pelrora.Utility.LORVILORModeller;
 using System;
 using System.Collections.Generic;
 using System.Linq;

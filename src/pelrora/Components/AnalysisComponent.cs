@@ -14,7 +14,6 @@ using pelrora.Goos;
 using Rhino;
 using pelrora.CustomControls;
 using static pelrora.Common.Extensions;
-using static pelrora.StringConstants;
 
 namespace pelrora.Components
 {

@@ -217,7 +217,7 @@ namespace pelrora.Components
 
         public override bool Read(GH_IReader reader)
         {
-            attributes.layoutControl.stopRecordingUndoActions();
+            CustomControlUndo.stopRecordingUndoActions(attributes.layoutControl);
 
             try
             {
@@ -279,7 +279,7 @@ namespace pelrora.Components
                 m_optNeutralAxis.value = true;
             }
 
-            attributes.layoutControl.startRecordingUndoActions();
+            CustomControlUndo.startRecordingUndoActions(attributes.layoutControl);
 
             return base.Read(reader);
         }
@@ -379,7 +379,7 @@ namespace pelrora.Components
 
             m_optNeutralAxis.ValueChanged += settingsChanged;
 
-            attributes.layoutControl.startRecordingUndoActions();
+            CustomControlUndo.startRecordingUndoActions(attributes.layoutControl);
         }
 
         private void settingsChanged(object sender, EventArgs e)

@@ -173,6 +173,7 @@ namespace pelrora.Components
                 }
             }
 
+            if (!extractor.succeeded) return;
             //Exactly one location result is expected here
             BeamShellSliceResults locationResults = allLocationResults.getAllResults().First();
 

@@ -7,8 +7,6 @@ using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
 using pelrora.CustomControls;
-using pelrora.CustomControls.DocumentEvents;
-using pelrora.Execution;
 using pelrora.Goos;
 using pelrora.Parameters;
 using Microsoft.CSharp.RuntimeBinder;
@@ -50,10 +48,10 @@ namespace pelrora.Components
 
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
-            var descEnforcingBounds = ComponentTooltips.buildInputParameterTooltipDescription("LORVILOR model connected with a live link to this script.", isOptional: false, componentLinks: new string[] { LinkComponent.COMPONENT_LONG_NAME, SolveComponent.COMPONENT_LONG_NAME });
+            var descEnforcingBounds = ComponentTooltips.buildInputParameterTooltipDescription("LORVILOR model connected with a live link to this script.", isNumeric: false, acceptsInputFromComponentNames: new string[] { LinkComponent.COMPONENT_LONG_NAME, SolveComponent.COMPONENT_LONG_NAME });
             pManager.AddParameter(new LinkedLorvilorInstanceParameter(), "Linked model", "LnkMdl", descEnforcingBounds, GH_ParamAccess.item);
 
-            var descNodeSpecification = ComponentTooltips.buildInputParameterTooltipDescription("Loadcase to get results for.", isOptional: false, componentLinks: new string[] { "Plain text (e.g. Panel)", LoadcaseComponent.COMPONENT_LONG_NAME });
+            var descNodeSpecification = ComponentTooltips.buildInputParameterTooltipDescription("Loadcase to get results for.", isNumeric: false, acceptsInputFromComponentNames: new string[] { "Plain text (e.g. Panel)", LoadcaseComponent.COMPONENT_LONG_NAME });
             pManager.AddParameter(new LoadcaseInputParameter(), "Loadcase", "LC", descNodeSpecification, GH_ParamAccess.item);
         }
 

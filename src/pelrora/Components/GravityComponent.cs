@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using System.Drawing.Text;
 using pelrora.CustomControls;
 using static pelrora.Common.Extensions;
-using static pelrora.StringConstants;
 
 namespace pelrora.Components
 {

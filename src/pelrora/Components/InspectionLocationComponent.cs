@@ -10,7 +10,6 @@ using pelrora.Common;
 using pelrora.CustomControls;
 using pelrora.CustomControls.UndoRedo;
 using pelrora.DataModels;
-using pelrora.Execution;
 using pelrora.Goos;
 using pelrora.Parameters;
 using Microsoft.CSharp.RuntimeBinder;

@@ -174,7 +174,7 @@ namespace pelrora.Components
 			DA.SetDataList(0, lineMembers);
 
 			// Store current run data
-			m_lastCurveCRCs = curves.getGeometryCRCs();
+			m_lastCurveCRCs = Utils.getGeometryCRCs(curves);
 			m_lastMaterials = materials;
 			m_lastSections = sections;
 			m_lastLineMesh = lineMesh;
@@ -210,7 +210,7 @@ namespace pelrora.Components
 					if (!otherAttributes.Contains(g))
 						return true;
 
-				if (!curves.getGeometryCRCs().SetEquals(m_lastCurveCRCs))
+				if (!Utils.getGeometryCRCs(curves).SetEquals(m_lastCurveCRCs))
 					return true;
 
 				return false;

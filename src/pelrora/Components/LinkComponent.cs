@@ -12,13 +12,11 @@ using BIMExport.ModellerLink;
 using BIMExport.LPIWrite;
 using static pelrora.CustomControls.CustomControlGraphics;
 using static pelrora.Common.Extensions;
-using static pelrora.StringConstants;
 using Grasshopper.GUI;
 using BIMExport.LPIModelObjects;
 using pelrora.CustomControls;
 using pelrora.Goos;
 using pelrora.Parameters;
-using pelrora.Model;
 
 namespace pelrora.Components
 {

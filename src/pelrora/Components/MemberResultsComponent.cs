@@ -11,7 +11,6 @@ using pelrora.Converter;
 using System.Drawing;
 using pelrora.Properties;
 using pelrora.CustomControls.UndoRedo;
-using pelrora.Stats;
 using pelrora.Parameters;
 using BIMExport.UI;
 using pelrora.Common;
@@ -23,11 +22,10 @@ using Grasshopper.Kernel.Parameters;
 using pelrora.Results;
 using pelrora.DataModels;
 using BIMExport.Common;
-using pelrora.Results.Common;
+using static pelrora.Results.Common;
 using Grasshopper.Kernel.Data;
 using pelrora.Goos;
 using pelrora.CustomControls;
-using pelrora.Converter.LPI;
 using pelrora.UI;
 
 namespace pelrora.Components

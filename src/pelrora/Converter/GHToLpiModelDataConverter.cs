@@ -200,7 +200,7 @@ namespace pelrora.Converter
                                                                                              .Cast<ConvertedSupportAssignmentSurface>()
                                                                                              .ToList();
             foreach (ValueTuple<ConvertedSupportAssignment, Guid> tup in suppAssignments) {
-                if (tup.Item1.assignmentTarget == SupportAssignmentTarget.Empty) {
+                if (tup.Item1.assignmentTarget == SupportAssignmentTarget.None) {
                     continue;
                 }
 
@@ -562,7 +562,7 @@ namespace pelrora.Converter
         }
 
         private string getLoadanalysisName(LPIModelData lpiModelData, SupportAssignmentTarget assignmentTarget, string targetName) {
-            if (assignmentTarget == SupportAssignmentTarget.Empty) {
+            if (assignmentTarget == SupportAssignmentTarget.None) {
                 return null;
             }
             if (assignmentTarget == SupportAssignmentTarget.Loadcase) {

@@ -220,7 +220,7 @@ namespace pelrora.LiveUpdate
                         dynamic predecessorLoadcase = m_db.getLoadset(previousAnalysisName);
                         dynamic loadcase = m_db.getLoadset(analysisName);
                         loadcase.moveAfter(predecessorLoadcase, false);
-                        iOffset++;
+                        iOffset = i;
                     }
                 }
             }

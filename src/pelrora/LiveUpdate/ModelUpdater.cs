@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LPIWriter;
 using GH = Grasshopper.Kernel;
 using rh = Rhino.Geometry;
 using ld = pelrora.DataModels;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using BIMExport.BIMModelGeneration;
 using BIMExport.LPIModelObjects;
-using BIMExport.LPIModelObjects.Results;
 
 namespace pelrora.LiveUpdate
 {
@@ -32,8 +29,8 @@ namespace pelrora.LiveUpdate
         const string ASSIGNMENT_MEMBER_GROUP_PREFIX = "GH_AssignmentMemberGroupMappings";
 
         // Variables
-        object m_modeller;
-        object m_db;
+        dynamic m_modeller;
+        dynamic m_db;
         BIMExport.ModellerLink.ModellerInstance m_modellerInstance;
         pelrora.DataModels.GHModelData m_rawModelData;
         BIMExport.LPIModelObjects.LPIModelData m_lpiModelData;

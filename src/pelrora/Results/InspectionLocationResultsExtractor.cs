@@ -1,7 +1,6 @@
 using BIMExport;
 using BIMExport.Logging;
 using pelrora.Logging;
-using pelrora.Validation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,7 +28,7 @@ namespace pelrora.Results
         #endregion
         #region Constructors
 
-        public InspectionLocationResultsExtractor( dynamic modeller, object[] features, string loadcase, string entity, string[] components, DataModels.GHInspectionLocation inspectionLocation, string primaryEntity = null, string primaryComponent = null ) : base( modeller, loadcase )
+        public InspectionLocationResultsExtractor( dynamic modeller, object[] features, string loadcase, string entity, string[] components, DataModels.GHInspectionLocation inspectionLocation, string primaryEntity = null, string primaryComponent = null ) : base( (object)modeller, loadcase )
         {
             m_features = features;
             m_entity = entity;
@@ -216,7 +215,7 @@ namespace pelrora.Results
                     }
                     else if( inspLocn.target == Common.GeometryType.Volume )
                     {
-                        inspectionLocationAttribute.addLocation(inspLocn.distancesU[i],inspLocn.distancesW[i]);
+                        inspectionLocationAttribute.addLocation(inspLocn.distancesU[i],inspLocn.distancesV[i],inspLocn.distancesW[i]);
                     }
                     else
                     {

@@ -10,6 +10,12 @@ namespace pelrora.LiveUpdate
     /// </summary>
     public partial class ModelUpdater
     {
+        private bool resetParameters(int suppressionState, bool meshLockState)
+        {
+            suppressionObject a = new suppressionObject { suppressionState = suppressionState, meshLockState = meshLockState };
+            return updateModellerAPI(ref a);
+        }
+
         private bool updateModellerAPI(ref suppressionObject a)
         {
             if (GlobalHelpers.isQArun())

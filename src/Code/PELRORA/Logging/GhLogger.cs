@@ -15,9 +15,9 @@ namespace pelrora.Logging
         private const string  LOGGING_MAIN_FOLDER = "LORVILOR";
         private const string LOGGING_SECONDARY_FOLDER = "GrasshopperPlugin";
 
-        static Logger m_logger = new Logger(getLogDirectory(), getLogFilename, 10485760L);
+        static BIMExport.Logging.Logger m_logger = new BIMExport.Logging.Logger(getLogDirectory(), getLogFilename, 10485760L);
 
-        public static Logger logger
+        public static BIMExport.Logging.Logger logger
         {
             get
             {

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System;
 using Grasshopper.Kernel;
-using pelrora.GUIs;
 using Grasshopper.GUI;
 using pelrora.Goos;
 using pelrora.UI;

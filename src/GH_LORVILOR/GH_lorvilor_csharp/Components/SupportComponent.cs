@@ -2,7 +2,6 @@ using System.Drawing;
 using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel;
-using pelrora.GUIs;
 using Grasshopper.GUI;
 using pelrora.Goos;
 using GH_IO.Serialization;

@@ -3,7 +3,6 @@ using System.Threading;
 
 using pelrora.DataModels;
 using pelrora.Common;
-using pelrora.Enums;
 using pelrora.Goos;
 
 using BIMExport;

@@ -50,15 +50,15 @@ namespace pelrora.Components
         {
             pManager.AddBrepParameter("Brep", "Brp", "Brep object for the volume geometry. Each brep must be closed as a solid to be valid.", GH_ParamAccess.list);
             var matTooltip = ComponentTooltips.buildInputParameterTooltipDescription(
-                "Member material, which can be assigned multiple times for separate analyses.", isList: false,
+                "Member material, which can be assigned multiple times for separate analyses.", isNumeric: false,
                 new string[] { IsotropicMaterialComponent.COMPONENT_LONG_NAME, LibraryMaterialComponent.COMPONENT_LONG_NAME, AssignMaterialComponent.COMPONENT_LONG_NAME });
             pManager.AddParameter(new MaterialParameter(), "Material", "Mat", matTooltip, GH_ParamAccess.list);
             var volumeMeshTooltip = ComponentTooltips.buildInputParameterTooltipDescription(
-                "Volume mesh for the member.", isList: false,
+                "Volume mesh for the member.", isNumeric: false,
                 new string[] { VolumeMeshComponent.COMPONENT_LONG_NAME });
             pManager.AddParameter(new VolumeMeshParameter(), "Mesh", "Msh", volumeMeshTooltip, GH_ParamAccess.item);
             var otherAttributesTooltip = ComponentTooltips.buildInputParameterTooltipDescription(
-                "Other attributes assigned to the member.", isList: false,
+                "Other attributes assigned to the member.", isNumeric: false,
                 new string[] { ReferAttributeComponent.COMPONENT_LONG_NAME, CustomAttributeComponent.COMPONENT_LONG_NAME, ActivateDeactivateComponent.COMPONENT_LONG_NAME });
             pManager.AddParameter(new OtherAttributeParameter(), "Other attributes", "Attrs", otherAttributesTooltip, GH_ParamAccess.list);
             pManager.AddTextParameter("Groups", "Grps", "Define group names to add this member to.", GH_ParamAccess.list);

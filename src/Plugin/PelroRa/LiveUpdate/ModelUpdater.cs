@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ModelAPI;
-using BIMExportInterface;
-using BIMExportInterface.GeomRequests;
 
 namespace pelrora.LiveUpdate
 {
@@ -12,7 +9,7 @@ namespace pelrora.LiveUpdate
 		private void updateStoredAssignmentInfo(Dictionary<Guid, HashSet<Guid>> assignmentToMemberGroupDependencyGraph)
 		{
 		    List<AssignmentLinkInfo> liveStoredAssignmentInfo = getLiveStoredAssignmentInfo();
-		    Guid[] deletedAssignmentIds = getDeletedAssignmentIds(liveStoredAssignmentInfo);
+		    Guid[] deletedAssignmentIds = getDeletedAssignmentIds(liveStoredAssignmentInfo).ToArray();
 		    foreach (Guid deletedAssignmentId in deletedAssignmentIds)
 		    {
 		        string strMappingArrayName = getStoredAssignmentMemberGroupMappingsArrayName(deletedAssignmentId);

@@ -124,15 +124,15 @@ namespace pelrora.Results
         {
             string featureShortName(FeatureKey feature)
             {
-                if (feature.featureTypeCode == (int)Common.GeometryLPITypeCode.LPIType_Line)
+                if (feature.featureTypeCode == (int)Common.GeometryLPITypeCode.Line)
                 {
                     return String.Format("L{0}", feature.featureId);
                 }
-                else if (feature.featureTypeCode == (int)Common.GeometryLPITypeCode.LPIType_Surface)
+                else if (feature.featureTypeCode == (int)Common.GeometryLPITypeCode.Surface)
                 {
                     return String.Format("S{0}", feature.featureId);
                 }
-                else if (feature.featureTypeCode == (int)Common.GeometryLPITypeCode.LPIType_Volume)
+                else if (feature.featureTypeCode == (int)Common.GeometryLPITypeCode.Volume)
                 {
                     return String.Format("V{0}", feature.featureId);
                 }
@@ -154,7 +154,7 @@ namespace pelrora.Results
             {
                 stringBuilder.Append(String.Format(" {0,-6}", "x"));
             }
-            if (m_inspectionLocation.target >= GeometryInspectionLocationTarget.GIT_V_DISTANCE)
+            if (m_inspectionLocation.target >= Common.GeometryType.Surface)
             {
                 if (m_inspectionLocation.isParametric())
                 {
@@ -165,7 +165,7 @@ namespace pelrora.Results
                     stringBuilder.Append(String.Format(" {0,-6}", "y"));
                 }
             }
-            if (m_inspectionLocation.target >= GeometryInspectionLocationTarget.GIT_W_DISTANCE)
+            if (m_inspectionLocation.target >= Common.GeometryType.Volume)
             {
                 if (m_inspectionLocation.isParametric())
                 {
@@ -191,15 +191,15 @@ namespace pelrora.Results
                     for (int j = 0; j < m_inspectionLocation.locationCount; j++)
                     {
                         stringBuilder.Append(String.Format("{0,-7}", featureShortName(m_features[i])));
-                        if (m_inspectionLocation.target >= GeometryInspectionLocationTarget.GIT_U_COORDINATE)
+                        if (m_inspectionLocation.target >= Common.GeometryType.Line)
                         {
                             stringBuilder.Append(String.Format(" {0,-6}", Common.formatDoubleShort(m_inspectionLocation.distancesU[j])));
                         }
-                        if (m_inspectionLocation.target >= GeometryInspectionLocationTarget.GIT_V_DISTANCE)
+                        if (m_inspectionLocation.target >= Common.GeometryType.Surface)
                         {
                             stringBuilder.Append(String.Format(" {0,-6}", Common.formatDoubleShort(m_inspectionLocation.distancesV[j])));
                         }
-                        if (m_inspectionLocation.target >= GeometryInspectionLocationTarget.GIT_W_DISTANCE)
+                        if (m_inspectionLocation.target >= Common.GeometryType.Volume)
                         {
                             stringBuilder.Append(String.Format(" {0,-6}", Common.formatDoubleShort(m_inspectionLocation.distancesW[j])));
                         }

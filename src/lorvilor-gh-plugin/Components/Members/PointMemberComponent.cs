@@ -3,7 +3,6 @@ using Grasshopper.Kernel.Types;
 using pelrora.Converter;
 using pelrora.DataModels;
 using pelrora.Goos;
-using pelrora.Handlers;
 using pelrora.Parameters;
 using pelrora.Properties;
 using Rhino.Geometry;
@@ -154,7 +153,7 @@ public class PointMemberComponent : LorvilorComponent
         foreach (var point in points)
         {
             PointMemberGoo pointMemberGoo = new(
-                new GHPointMember(point.rhinoPointToLPIPoint(true),
+                new GHPointMember(GeometryConversions.rhinoPointToLPIPoint(point, true),
                               otherAttributes,
                               filteredGroups),
                 point,

@@ -1,7 +1,6 @@
 using Grasshopper.Kernel;
 using pelrora.DataModels;
 using pelrora.Goos;
-using pelrora.Handlers;
 using pelrora.Parameters;
 using pelrora.Properties;
 using Rhino.Geometry;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Lpi = BIMExport.LPIModelObjects;
+using BIMExport.LPIModelObjects;
 using BIMExport;
 using BIMExport.LPIData;
 using System.Diagnostics.Contracts;

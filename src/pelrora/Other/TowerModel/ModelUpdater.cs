@@ -10,12 +10,10 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using GH_IO.Serialization;
 
-using LORVILOR.AI;
 
 using pelrora.Common;
 using pelrora.Properties;
 using pelrora.DataModels;
-using pelrora.MVPActions;
 
 
 namespace pelrora.LiveUpdate

@@ -12,7 +12,7 @@ namespace pelrora.Results
         string m_primaryComponent;
 
         public BeamShellSliceResultsExtractor(dynamic modeller, string sliceUtilityName, string loadcase, string[] components, string primaryComponent = null)
-            : base(modeller, loadcase)
+            : base((object)modeller, loadcase)
         {
             m_sliceUtilityName = sliceUtilityName;
             m_components = components;

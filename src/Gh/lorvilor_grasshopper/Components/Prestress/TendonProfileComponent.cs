@@ -54,8 +54,8 @@ namespace pelrora.Components
 
             LPICurve profile = GeometryConversions.rhinoCurveToLPICurve(
                 curve, 
-                scaleToLorvilorModelUnits: true,
-                checkLines: false);
+                convertUnits: true,
+                forceSpline: true);
 
             var tendonProfile = new LPITendonProfile(name, profile);
             DA.SetData(0, new TendonProfileGoo(tendonProfile));

@@ -7,7 +7,6 @@ using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel;
 using pelrora.Common;
 using pelrora.CustomControls;
-using pelrora.CustomControls.BuilderItems;
 using pelrora.CustomControls.UndoRedo;
 using pelrora.Goos;
 using pelrora.Parameters;
@@ -324,7 +323,7 @@ namespace pelrora.Components
                 { fillParent = true, title = true };
             lblMeshType.font = GH_FontServer.StandardBold;
             lblMeshType.tooltip = new CustomControlToolip("Type menu", "Settings for the surface mesh type.");
-            attributes.layoutControl.addControl(rowIndex: 0, columnIndex: 0, lblMeshType, TableLayoutJustify.Center);
+            attributes.layoutControl.addControl(row: 0, column: 0, lblMeshType, TableLayoutJustify.Center);
 
             // CATEGORY
             attributes.layoutControl.addRow(1);
@@ -343,28 +342,28 @@ namespace pelrora.Components
 
             m_categoryList.tooltip = new CustomControlToolip("Analysis category droplist", "Select an analysis category. Must match with the category on the LORVILOR model component.");
             m_categoryList.SelectedIndexChanged += categorySelectionChanged;
-            attributes.layoutControl.addControl(rowIndex: 1, columnIndex: 0, m_categoryList, TableLayoutJustify.Center);
+            attributes.layoutControl.addControl(row: 1, column: 0, m_categoryList, TableLayoutJustify.Center);
 
             // MESH TYPE
             attributes.layoutControl.addRow(1);
             m_typeList = new CustomDropdownListControl("cboType") { fillParent = true };
             m_typeList.tooltip = new CustomControlToolip("Type droplist", "Select a surface mesh type.");
             m_typeList.SelectedIndexChanged += typeSelectionChanged;
-            attributes.layoutControl.addControl(rowIndex: 2, columnIndex: 0, m_typeList, TableLayoutJustify.Center);
+            attributes.layoutControl.addControl(row: 2, column: 0, m_typeList, TableLayoutJustify.Center);
 
             // MESH SHAPE
             attributes.layoutControl.addRow(1);
             m_shapeList = new CustomDropdownListControl("cboShape") { fillParent = true };
             m_shapeList.tooltip = new CustomControlToolip("Shape droplist", "Select a surface mesh shape.");
             m_shapeList.SelectedIndexChanged += shapeSelectionChanged;
-            attributes.layoutControl.addControl(rowIndex: 3, columnIndex: 0, m_shapeList, TableLayoutJustify.Center);
+            attributes.layoutControl.addControl(row: 3, column: 0, m_shapeList, TableLayoutJustify.Center);
 
             // ELEMENT ORDER
             attributes.layoutControl.addRow(1);
             m_orderList = new CustomDropdownListControl("cboOrder") { fillParent = true };
             m_orderList.tooltip = new CustomControlToolip("Order droplist", "Select the surface mesh element order.");
             m_orderList.SelectedIndexChanged += orderSelectionChanged;
-            attributes.layoutControl.addControl(rowIndex: 4, columnIndex: 0, m_orderList, TableLayoutJustify.Center);
+            attributes.layoutControl.addControl(row: 4, column: 0, m_orderList, TableLayoutJustify.Center);
 
             // REGULARITY
             attributes.layoutControl.addRow(1);
@@ -379,7 +378,7 @@ namespace pelrora.Components
             m_regularityList.selectedIndex = 0;
 
             m_regularityList.SelectedIndexChanged += regularitySelectionChanged;
-            attributes.layoutControl.addControl(rowIndex: 5, columnIndex: 0, m_regularityList, TableLayoutJustify.Center);
+            attributes.layoutControl.addControl(row: 5, column: 0, m_regularityList, TableLayoutJustify.Center);
 
             m_categoryList.selectItem(LPIAnalysisCategory.BENDING.getDescription());
 

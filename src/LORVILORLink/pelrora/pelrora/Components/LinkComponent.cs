@@ -7,7 +7,7 @@ using BIMExport.UI;
 using Grasshopper;
 using Grasshopper.Kernel;
 using pelrora.Common;
-using pelrora.Common.Exceptions;
+using static pelrora.Common.Exceptions;
 using pelrora.CustomControls;
 using pelrora.CustomControls.UndoRedo;
 using pelrora.DataModels;
@@ -480,7 +480,7 @@ namespace pelrora.Components
                 return false;
             }
 
-            var referredAttributes = attributeVerifier.getReferredAttributesNotInLiveModel(instance.modeller);
+            var referredAttributes = attributeVerifier.getReferredAttributesNotInLiveModel((object)instance.modeller);
             if (referredAttributes.Any())
             {
                 foreach (var att in referredAttributes)
@@ -490,7 +490,7 @@ namespace pelrora.Components
                 return false;
             }
 
-            var conflictingAttributes = attributeVerifier.findConflictingAttributesWithLiveModel(instance.modeller);
+            var conflictingAttributes = attributeVerifier.findConflictingAttributesWithLiveModel((object)instance.modeller);
             if (conflictingAttributes.Any())
             {
                 foreach (var att in conflictingAttributes)

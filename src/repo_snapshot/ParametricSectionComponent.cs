@@ -381,8 +381,8 @@ namespace pelrora.Components
 			attributes.layoutControl.addControl(2, 0, m_subtypeList, TableLayoutJustify.Center);
 
 			//Set defaults
-			m_typeList.selectedIndex = 0;
 			m_subtypeList.SelectedIndexChanged += subTypeSelectionChanged;
+			m_typeList.selectedIndex = 0;
 			CustomControlUndo.startRecordingUndoActions(attributes.layoutControl);
 		}
 
@@ -521,6 +521,10 @@ namespace pelrora.Components
 					if (m_expectedParameterTypes[i] == expectedParameterTypes[i])
 					{
 						consistentCount++;
+					}
+					else
+					{
+						break;
 					}
 				}
 

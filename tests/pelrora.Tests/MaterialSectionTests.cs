@@ -62,6 +62,11 @@ namespace pelrora.Tests
             Assert.Equal(("Deck concrete", "Europe", "EN 1992-1-1", "C25/30", 31e9), (material.name, material.region, material.standard, material.grade, material.associatedMaterial.youngsModulus));
             Assert.Equal(2500.0, Host.values<double>(component, 1).Single());
 
+            dropdown(component, "cboMaterialType").selectedItem = "Timber";
+            dropdown(component, "cboStandard").selectedItem = "EN 14080";
+            material = (LPILibraryMaterial)Host.values<LPIMaterial>(component, 0).Single();
+            Assert.Equal(("EN 14080", "GL24h", 11.5e9), (material.standard, material.grade, material.associatedMaterial.youngsModulus));
+
             set(name, " ");
             Assert.Equal(new[] { "Name cannot be empty." }, Host.messages(component));
             Assert.Empty(Host.output(component, 0));
@@ -148,6 +153,54 @@ namespace pelrora.Tests
             copy.Read(chunk);
             Assert.Equal(("C", "Lipped"), (dropdown(copy, "cboType").selectedItem, dropdown(copy, "cboSubtype").selectedItem));
             Assert.Equal(inputNames(component), inputNames(copy));
+        }
+
+        [Fact]
+        public void librarySelectionsComeBackOnRead()
+        {
+            var doc = Host.newDocument();
+            var material = Host.place<LibraryMaterialComponent>(doc);
+            var section = Host.place<LibrarySectionComponent>(doc);
+            dropdown(material, "cboMaterialType").selectedItem = "Concrete";
+            dropdown(material, "cboGrade").selectedItem = "C40/50";
+            dropdown(section, "cboCountry").selectedItem = "UK";
+            dropdown(section, "cboCategory").selectedItem = "Square Hollow";
+            var materialChunk = new GH_IO.Serialization.GH_Chunk("material");
+            var sectionChunk = new GH_IO.Serialization.GH_Chunk("section");
+            material.Write(materialChunk);
+            section.Write(sectionChunk);
+
+            var materialCopy = Host.place<LibraryMaterialComponent>(doc);
+            var sectionCopy = Host.place<LibrarySectionComponent>(doc);
+            materialCopy.Read(materialChunk);
+            sectionCopy.Read(sectionChunk);
+            doc.NewSolution(false);
+            var readMaterial = (LPILibraryMaterial)Host.values<LPIMaterial>(materialCopy, 0).Single();
+            Assert.Equal(("Concrete", "Europe", "EN 1992-1-1", "C40/50"), (readMaterial.type, readMaterial.region, readMaterial.standard, readMaterial.grade));
+            var readSection = (LPILibrarySection)Host.values<LPISection>(sectionCopy, 0).Single();
+            Assert.Equal(("UK", "Square Hollow", "SHS 100x100x5"), (readSection.country, readSection.category, readSection.type));
+        }
+
+        [Fact]
+        public void libraryDensityAndAreaAreGivenInModelUnits()
+        {
+            var doc = Host.newDocument();
+            var material = Host.place<LibraryMaterialComponent>(doc);
+            var section = Host.place<LibrarySectionComponent>(doc);
+            doc.NewSolution(false);
+            double area = Host.values<double>(section, 1).Single();
+            try
+            {
+                // the units change expires both components
+                Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem = Rhino.UnitSystem.Millimeters;
+                doc.NewSolution(false);
+                Assert.Equal(7850e-9, Host.values<double>(material, 1).Single(), 15);
+                Assert.Equal(area * 1e6, Host.values<double>(section, 1).Single(), 6);
+            }
+            finally
+            {
+                Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem = Rhino.UnitSystem.Meters;
+            }
         }
 
         [Fact]

@@ -170,11 +170,12 @@ namespace pelrora.Tests
             Assert.Equal("LORVILOR Grasshopper manual", warning);
         }
 
+        // GhWindowMenu builds its menu from a timer thread and tags it last.
         static ToolStripMenuItem lorvilorMenu()
         {
             var start = DateTime.Now;
             ToolStripMenuItem menu;
-            while ((menu = Host.editor.MainMenu.Items.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == "LORVILOR")) == null && DateTime.Now - start < TimeSpan.FromSeconds(10))
+            while ((menu = Host.editor.MainMenu.Items.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == "LORVILOR" && i.Tag != null)) == null && DateTime.Now - start < TimeSpan.FromSeconds(10))
             {
                 System.Threading.Thread.Sleep(50);
             }

@@ -32,6 +32,7 @@ namespace pelrora.Tests
             }
             var material = Instances.ComponentServer.EmitObjectProxy(new Guid("473e3c9d-c5b9-43d8-b4fa-a7637dc1f2da"));
             Assert.Equal(("Isotropic material", "IsoMat", "LORVILOR", "2.Attributes", GH_Exposure.tertiary), (material.Name, material.NickName, material.Category, material.SubCategory, material.Exposure));
+            Assert.Equal(new Size(24, 24), material.Icon.Size);
             Assert.Empty(Instances.ComponentServer.LoadingErrors);
         }
 

@@ -35,6 +35,7 @@ namespace Grasshopper.Kernel
             Category = sample.Category;
             SubCategory = sample.SubCategory;
             Exposure = sample.Exposure;
+            Icon = sample.Icon_24x24;
             Type = type;
             Location = location;
         }
@@ -46,6 +47,7 @@ namespace Grasshopper.Kernel
         public string Category { get; }
         public string SubCategory { get; }
         public GH_Exposure Exposure { get; }
+        public Bitmap Icon { get; }
         public string Location { get; }
         public Type Type { get; }
 

@@ -221,27 +221,29 @@ namespace BIMExport.LPIModelObjects
         }
     }
 
-    // Irregular or regular; regular meshes take an element size or a number of divisions.
+    // Regular (optionally allowing irregular elements where needed) with an element size or a number of divisions;
+    // irregular meshes (LPISurfaceMesh's element-size constructor) take an element size only.
     public class LPISurfaceMeshSpacing : LPIValueObject
     {
-        public LPISurfaceMeshSpacing(bool regular)
+        public LPISurfaceMeshSpacing(bool allowIrregular)
         {
-            this.regular = regular;
+            this.allowIrregular = allowIrregular;
         }
 
-        public LPISurfaceMeshSpacing(bool regular, double elementSize)
+        public LPISurfaceMeshSpacing(bool allowIrregular, double elementSize)
         {
-            this.regular = regular;
+            this.allowIrregular = allowIrregular;
             this.elementSize = elementSize;
         }
 
-        public LPISurfaceMeshSpacing(bool regular, int divisions)
+        public LPISurfaceMeshSpacing(bool allowIrregular, int divisions)
         {
-            this.regular = regular;
+            this.allowIrregular = allowIrregular;
             this.divisions = divisions;
         }
 
-        public bool regular { get; }
+        public bool regular { get; internal set; } = true;
+        public bool allowIrregular { get; }
         public double elementSize { get; }
         public int divisions { get; }
     }
@@ -259,7 +261,7 @@ namespace BIMExport.LPIModelObjects
 
         // Irregular mesh with the given element size.
         public LPISurfaceMesh(string name, SurfaceMeshType type, SurfaceMeshShape shape, SurfaceMeshElementOrder elementOrder, double elementSize)
-            : this(name, type, shape, elementOrder, new LPISurfaceMeshSpacing(false, elementSize))
+            : this(name, type, shape, elementOrder, new LPISurfaceMeshSpacing(true, elementSize) { regular = false })
         {
         }
 

@@ -400,7 +400,7 @@ namespace BIMExport.LPIWrite
                     break;
                 case LPISurfaceMesh s:
                     attribute("Surface mesh", s.name, s.type.getData().LongName,
-                        "shape", GlobalHelpers.getDescription(s.shape), "order", GlobalHelpers.getDescription(s.elementOrder), "regular", s.spacing.regular,
+                        "shape", GlobalHelpers.getDescription(s.shape), "order", GlobalHelpers.getDescription(s.elementOrder), "regular", s.spacing.regular, "allowIrregular", s.spacing.allowIrregular,
                         s.spacing.divisions > 0 ? "divisions" : "elementSize", s.spacing.divisions > 0 ? s.spacing.divisions : s.spacing.elementSize);
                     break;
                 case LPIVolumeMesh v:

@@ -167,7 +167,7 @@ public class PointMemberComponent : LorvilorComponent
         DA.SetDataList(1, points);
 
         var imPoints = points.Select(p => new Point(p));
-        m_lastPointHashes = [.. imPoints.Select(p => p.GetHashCode())];
+        m_lastPointHashes = [.. imPoints.Select(p => (int)p.DataCRC(0))];
 
         bool inputsWereModified()
         {
@@ -180,7 +180,7 @@ public class PointMemberComponent : LorvilorComponent
                 if (!otherAttributes.Contains(otherAttribute)) return true;
             }
 
-            if (!points.Select(p => new Point(p)).Select(p => p.GetHashCode()).ToHashSet().SetEquals(m_lastPointHashes)) return true;
+            if (!points.Select(p => new Point(p)).Select(p => (int)p.DataCRC(0)).ToHashSet().SetEquals(m_lastPointHashes)) return true;
 
             return false;
         }

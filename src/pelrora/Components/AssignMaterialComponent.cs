@@ -28,6 +28,7 @@ namespace pelrora.Components
 
             string analysisDescription = ComponentTooltips.buildInputParameterTooltipDescription("Analysis to assign the material to. If left empty, the material will be assigned to the base analysis in the model.", false, "Plain text (e.g. Panel)", AnalysisComponent.COMPONENT_LONG_NAME);
             pManager.AddTextParameter("Analysis", "An", analysisDescription, GH_ParamAccess.item);
+            pManager[1].Optional = true;
 
         }
 

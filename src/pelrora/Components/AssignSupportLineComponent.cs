@@ -68,7 +68,7 @@ namespace pelrora.Components
             bool analysisNameSpecified = DA.GetData(2, ref analysisInput);
             bool loadCaseSpecified = DA.GetData(3, ref loadcaseInput);
 
-            Utils.parseSupportAssignmentTarget(this, loadCaseSpecified, analysisNameSpecified, loadcaseInput, analysisInput, out var assignmentTarget, out var assignmentTargetName);
+            if (!Utils.parseSupportAssignmentTarget(this, loadCaseSpecified, analysisNameSpecified, loadcaseInput, analysisInput, out var assignmentTarget, out var assignmentTargetName)) return;
 
             if (Utils.assignmentInputsWereModified(m_lastGeometryCRCs, geometry, m_lastSupport, support, m_lastAssignmentTargetName, assignmentTargetName, m_lastAssignmentTarget, assignmentTarget))
             {

@@ -97,8 +97,8 @@ namespace pelrora.Components
             SupportAssignmentTarget assignmentTarget;
             string assignmentTargetName;
 
-            Utils.parseSupportAssignmentTarget(this, isLoadcase, isAnalysis, lcArg, analysis,
-                out assignmentTarget, out assignmentTargetName);
+            if (!Utils.parseSupportAssignmentTarget(this, isLoadcase, isAnalysis, lcArg, analysis,
+                out assignmentTarget, out assignmentTargetName)) return;
 
             var pointsWrapped = pts.Select(p => new Point(p)).ToList();
 

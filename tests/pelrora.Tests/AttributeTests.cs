@@ -188,6 +188,7 @@ namespace pelrora.Tests
 
             set(springs, new Vector3d(-1, 0, 0));
             Assert.Equal("Negative spring values are not allowed.", error(support));
+            Assert.Empty(Host.output(support, 0));
         }
 
         [Fact]

@@ -90,6 +90,7 @@ namespace pelrora.Components
             if (springValues.Any(v => v < 0))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Negative spring values are not allowed.");
+                return;
             }
 
             SupportState[] states = new SupportState[6];

@@ -211,9 +211,19 @@ namespace BIMExport.LPIModelObjects
             return member;
         }
 
+        // The point member at point; one is created when point is a node of the model (an end point of a member's
+        // curve), as point loads and supports go to line member end points.
         public LPIPointMember getPointMemberAt(LPIPoint point)
         {
-            return pointMembers.FirstOrDefault(m => m.point.coincidesWith(point));
+            LPIPointMember member = pointMembers.FirstOrDefault(m => m.point.coincidesWith(point));
+            IEnumerable<LPICurve> curves = lineMembers.Select(m => m.curve)
+                .Concat(surfaceMembers.SelectMany(m => m.surface.allCurves()))
+                .Concat(volumeMembers.SelectMany(m => m.volume.surfaces.SelectMany(s => s.allCurves())));
+            if (member == null && curves.Any(c => c.startPoint.coincidesWith(point) || c.endPoint.coincidesWith(point)))
+            {
+                member = createPointMember(point);
+            }
+            return member;
         }
 
         public LPILineMember getLineMemberAt(LPICurve curve)

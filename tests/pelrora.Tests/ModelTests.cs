@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -150,19 +153,219 @@ namespace pelrora.Tests
             }
         }
 
+        static void mouse(Control control, string handler, Rectangle item, int dy)
+        {
+            var args = new MouseEventArgs(MouseButtons.Left, 1, item.X + 5, item.Y + dy, 0);
+            control.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { args });
+        }
+
         [Fact]
-        public void probe()
+        public void reorderDialogChangesAndKeepsTheAnalysisLoadcaseOrder()
+        {
+            var doc = Host.newDocument();
+            var analysis = Host.place<AnalysisComponent>(doc);
+            Host.input<Param_String>(doc, analysis, 0, "Staged");
+            var loadcases = Host.input<Param_String>(doc, analysis, 1, "Dead", "Live", "Wind");
+            doc.NewSolution(false);
+            analysis.Attributes.ExpireLayout();
+            analysis.Attributes.PerformLayout();
+            var button = control<CustomControls.CustomButtonControl>(analysis, "btnReorder");
+            Assert.True(button.enabled);
+            string shot = "/tmp/reorder_loadcases.png";
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                var form = Application.OpenForms.OfType<UI.ReorderLoadcases>().FirstOrDefault(f => f.Visible);
+                if (form == null)
+                {
+                    return;
+                }
+                timer.Stop();
+                ((CheckBox)form.Controls.Find("chkCustomOrder", true).Single()).Checked = true;
+                var list = (UI.ListViewEx)form.Controls.Find("lstLoadcases", true).Single();
+                // Drag "Wind" onto the upper half of "Live".
+                mouse(list, "OnMouseDown", list.Items[2].Bounds, list.Items[2].Bounds.Height / 2);
+                mouse(list, "OnMouseMove", list.Items[1].Bounds, 2);
+                mouse(list, "OnMouseUp", list.Items[1].Bounds, 2);
+                form.Refresh();
+                Application.DoEvents();
+                using (var bitmap = new Bitmap(form.Width, form.Height))
+                using (var g = Graphics.FromImage(bitmap))
+                {
+                    g.CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size);
+                    bitmap.Save(shot);
+                }
+                ((Button)form.Controls.Find("btnOK", true).Single()).PerformClick();
+            };
+            timer.Start();
+            var at = new PointF(button.actualBounds.X + button.actualBounds.Width / 2, button.actualBounds.Y + button.actualBounds.Height / 2);
+            Host.editor.Canvas.SimulateMouseDown(at, MouseButtons.Left);
+            Host.editor.Canvas.SimulateMouseUp(at, MouseButtons.Left);
+            timer.Dispose();
+            Assert.Equal(new[] { "Dead", "Wind", "Live" }, Host.values<GHAnalysis>(analysis, 0).Single().loadcases.Select(l => l.Value.name));
+
+            // The custom order is kept when loadcases are added, and in the saved file.
+            ((Param_String)loadcases).SetPersistentData("Snow", "Live", "Wind", "Dead");
+            loadcases.ExpireSolution(true);
+            Assert.Equal(new[] { "Dead", "Wind", "Live", "Snow" }, Host.values<GHAnalysis>(analysis, 0).Single().loadcases.Select(l => l.Value.name));
+            var chunk = new GH_IO.Serialization.GH_Chunk("analysis");
+            analysis.Write(chunk);
+            var copy = Host.place<AnalysisComponent>(doc);
+            copy.Read(chunk);
+            Host.input<Param_String>(doc, copy, 0, "Copy");
+            Host.input<Param_String>(doc, copy, 1, "Snow", "Dead", "Wind", "Live");
+            copy.ExpireSolution(true);
+            Assert.Equal(new[] { "Dead", "Wind", "Live", "Snow" }, Host.values<GHAnalysis>(copy, 0).Single().loadcases.Select(l => l.Value.name));
+        }
+
+        [Fact]
+        public void analysisTakesItsCheckboxesAndRejectsRepeatedLoadcases()
+        {
+            var doc = Host.newDocument();
+            var analysis = Host.place<AnalysisComponent>(doc);
+            Host.input<Param_String>(doc, analysis, 0, "Static");
+            var loadcases = Host.input<Param_String>(doc, analysis, 1, "Dead" + Environment.NewLine + "Live");
+            doc.NewSolution(false);
+            control<CustomControls.CustomCheckboxControl>(analysis, "chkBaseAnalysis").value = true;
+            control<CustomControls.CustomCheckboxControl>(analysis, "chkGravity").value = true;
+            GHAnalysis result = Host.values<GHAnalysis>(analysis, 0).Single();
+            Assert.Equal((true, true), (result.isBase, result.hasGravity));
+            Assert.Equal(new[] { "Dead", "Live" }, result.loadcases.Select(l => l.Value.name));
+
+            ((Param_String)loadcases).SetPersistentData("Dead", "Dead");
+            loadcases.ExpireSolution(true);
+            Assert.Equal(new[] { "Loadcase names must be unique within an analysis." }, Host.messages(analysis));
+            Assert.Empty(Host.output(analysis, 0));
+        }
+
+        [Fact]
+        public void previewDrawsSectionsLoadsAndSupportsOfTheActiveLoadcase()
         {
             var (doc, c) = definition();
-            doc.NewSolution(false);
-            foreach (var component in doc.Objects.OfType<IGH_Component>())
+            foreach (var fix in ((LorvilorComponent)c["SupportComponent"]).attributes.layoutControl.allControls().OfType<CustomControls.CustomCheckboxControl>())
             {
-                m_out.WriteLine(component.Name + ": " + string.Join("; ", component.RuntimeMessages(GH_RuntimeMessageLevel.Error).Concat(component.RuntimeMessages(GH_RuntimeMessageLevel.Warning))));
-                foreach (var o in component.Params.Output)
-                {
-                    m_out.WriteLine("  " + o.NickName + " = " + string.Join(" | ", o.VolatileData.AllData(false).Select(x => x?.ToString() ?? "null")));
-                }
+                fix.value = true;
             }
+            var preview = Host.place<ModelPreviewComponent>(doc);
+            Host.wire(c["ModelComponent"], 0, preview, 0);
+            doc.NewSolution(false);
+            List<Rhino.Display.DrawRecord> draw()
+            {
+                var pipeline = new Rhino.Display.DisplayPipeline();
+                doc.DrawViewportWires(new GH_PreviewArgs(doc, pipeline, new Rhino.Display.RhinoViewport()));
+                doc.DrawViewportMeshes(new GH_PreviewArgs(doc, pipeline, new Rhino.Display.RhinoViewport()));
+                return pipeline.Records;
+            }
+            List<Point3d> loadTips(List<Rhino.Display.DrawRecord> records)
+            {
+                return records.Where(r => r.Kind == "ArrowHead" && r.Color.ToArgb() == Color.Cyan.ToArgb()).Select(r => ((Line)r.Geometry).To).ToList();
+            }
+
+            // Dead (first loadcase): the sections of the three members, the point load at the beam's tip and the support at the foot.
+            var records = draw();
+            Assert.Equal(3, records.Count(r => r.Kind == "BrepShaded"));
+            Assert.Equal(3, records.Count(r => r.Kind == "BrepWires" && r.Geometry is Brep));
+            Assert.Equal(new[] { new Point3d(5, 0, 3) }, loadTips(records));
+            var support = records.Where(r => r.Color.ToArgb() == Color.DarkGreen.ToArgb()).ToList();
+            Assert.Equal(6, support.Count(r => r.Kind == "ArrowHead"));
+            Assert.Equal(12, support.Count);
+            Assert.Equal(3, support.Count(r => r.Kind == "ArrowHead" && ((Line)r.Geometry).To == Point3d.Origin));
+            Assert.Equal(3, support.Count(r => r.Kind == "Arc"));
+
+            // Live: the line load along the beam and the area load on the slab.
+            control<CustomControls.CustomDropdownListControl>(preview, "cboLoadcase").selectItem("Live");
+            var tips = loadTips(draw());
+            Assert.Contains(tips, p => p.Y == 0 && p.X > 0 && p.X < 5);
+            Assert.Contains(tips, p => p.Y > 0 && p.Y < 4);
+
+            control<CustomControls.CustomCheckboxControl>(preview, "chkPreviewLoads").value = false;
+            control<CustomControls.CustomCheckboxControl>(preview, "chkPreviewSections").value = false;
+            records = draw();
+            Assert.Empty(loadTips(records));
+            Assert.DoesNotContain(records, r => r.Kind.StartsWith("Brep"));
+            Assert.Equal(12, records.Count(r => r.Color.ToArgb() == Color.DarkGreen.ToArgb()));
         }
+
+        [Fact]
+        public void modelGivesTheConverterAndComponentMessagesForBadInput()
+        {
+            var (doc, c) = definition();
+            var modelComponent = c["ModelComponent"];
+            // A second base analysis, and a point load where no member is.
+            var other = Host.place<AnalysisComponent>(doc);
+            Host.input<Param_String>(doc, other, 0, "Other");
+            Host.input<Param_String>(doc, other, 1, "Extra");
+            Host.wire(other, 0, modelComponent, 1);
+            var stray = Host.place<AssignLoadPointComponent>(doc);
+            Host.input<Param_Point>(doc, stray, 0, new Point3d(9, 9, 9));
+            Host.wire(c["LoadComponent"], 0, stray, 1);
+            var scope = Host.input<Param_String>(doc, stray, 2, "Dead");
+            Host.wire(stray, 0, modelComponent, 2);
+            doc.NewSolution(false);
+            control<CustomControls.CustomCheckboxControl>(c["AnalysisComponent"], "chkBaseAnalysis").value = true;
+            control<CustomControls.CustomCheckboxControl>(other, "chkBaseAnalysis").value = true;
+            Assert.Equal(new[] { "Multiple analyses marked as base. Static will be treated as the base analysis.", "1 load assignment(s) could not be matched to a member and were ignored." },
+                         modelComponent.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            LPIModelData m = model(modelComponent);
+            Assert.Equal(("Static", 2, 2), (m.baseAnalysis, m.analyses.Count, m.pointMembers.Count));
+
+            // A load in a loadcase that no analysis has: an error and no model.
+            ((Param_String)scope).SetPersistentData("Snow");
+            scope.ExpireSolution(true);
+            Assert.Equal(new[] { "Loadcase Snow referenced in a load assignment does not exist in the model." }, Host.messages(modelComponent));
+            Assert.Empty(Host.output(modelComponent, 0));
+
+            // A null member.
+            var empty = new Param_GenericObject();
+            empty.SetPersistentData(new object[] { null });
+            doc.AddObject(empty, false);
+            modelComponent.Params.Input[0].AddSource(empty);
+            modelComponent.ExpireSolution(true);
+            Assert.Contains("At least 1 invalid member has been specified.", Host.messages(modelComponent));
+        }
+
+        [Fact]
+        public void sliceUtilityJoinsTheModelAndChecksItsLocations()
+        {
+            var (doc, c) = definition();
+            var slice = Host.place<BeamShellSliceResultantsComponent>(doc);
+            Host.input<Param_String>(doc, slice, 0, "Beam slices");
+            Host.input<Param_Curve>(doc, slice, 1, new LineCurve(new Point3d(0, 0, 3), new Point3d(5, 0, 3)));
+            var locations = Host.input<Param_String>(doc, slice, 2, "0.25");
+            Host.wire(slice, 0, c["ModelComponent"], 3);
+            doc.NewSolution(false);
+            LPIModelData m = model(c["ModelComponent"]);
+            LPIBeamShellSliceResultants utility = m.utilities.Single();
+            Assert.Equal(("Beam slices", LPIBeamShellSliceSpacing.Specific, "0.25"), (utility.name, utility.spacing, utility.sliceLocations));
+            Assert.Same(m.lineMembers[1], utility.lines.Single());
+            Assert.Equal(2, m.lineMembers.Count);
+
+            ((Param_String)locations).SetPersistentData("0.25", "0.5");
+            locations.ExpireSolution(true);
+            Assert.Equal(new[] { "Multiple slice locations can only be defined for Parametric or Constant spacing types." }, Host.messages(slice));
+            control<CustomControls.CustomDropdownListControl>(slice, "cboSliceSpacing").selectedIndex = 1;
+            Assert.Equal("0.25;0.5", model(c["ModelComponent"]).utilities.Single().sliceLocations);
+        }
+
+        [Fact]
+        public void inspectionLocationAddsAndRemovesItsInputsWithTheTarget()
+        {
+            var doc = Host.newDocument();
+            var location = Host.place<InspectionLocationComponent>(doc);
+            Host.input<Param_Number>(doc, location, 0, 0.0, 0.5);
+            doc.NewSolution(false);
+            Assert.Equal(new[] { "U" }, location.Params.Input.Select(p => p.NickName));
+            Assert.Equal(new[] { 0.0, 0.5 }, Host.values<GHInspectionLocation>(location, 0).Single().distancesU);
+            var target = control<CustomControls.CustomDropdownListControl>(location, "cboType");
+            target.selectedIndex = 2;
+            Assert.Equal(new[] { "U", "V", "W" }, location.Params.Input.Select(p => p.NickName));
+            Host.input<Param_Number>(doc, location, 1, 0.5, 1.5);
+            Host.input<Param_Number>(doc, location, 2, 1.0);
+            location.ExpireSolution(true);
+            Assert.Equal(new[] { "Parametric distances must be in the range [0,1]." }, Host.messages(location));
+            target.selectedIndex = 1;
+            Assert.Equal(new[] { "U", "V" }, location.Params.Input.Select(p => p.NickName));
+        }
+
     }
 }

@@ -322,6 +322,12 @@ namespace Grasshopper.Kernel
             }
             foreach (object item in m_branches[index])
             {
+                // Grasshopper keeps null items of a list input as nulls.
+                if (item == null)
+                {
+                    list.Add(default(T));
+                    continue;
+                }
                 if (!(item is IGH_Goo goo))
                 {
                     continue;

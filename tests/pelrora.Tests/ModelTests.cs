@@ -12,19 +12,11 @@ using pelrora.DataModels;
 using pelrora.Goos;
 using Rhino.Geometry;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace pelrora.Tests
 {
     public class ModelTests
     {
-        readonly ITestOutputHelper m_out;
-
-        public ModelTests(ITestOutputHelper output)
-        {
-            m_out = output;
-        }
-
         // Two line members (column, beam) and a slab on top, with material, sections, supports, loads in two loadcases
         // and one analysis, wired into the Model component.
         static (GH_Document doc, Dictionary<string, IGH_Component> c) definition()
@@ -33,8 +25,7 @@ namespace pelrora.Tests
             var c = new Dictionary<string, IGH_Component>();
             IGH_Component place(string name)
             {
-                var proxy = Grasshopper.Instances.ComponentServer.ObjectProxies.First(p => p.Type.Name == name);
-                var component = (IGH_Component)proxy.CreateInstance();
+                var component = (IGH_Component)Grasshopper.Instances.ComponentServer.ObjectProxies.First(p => p.Type.Name == name).CreateInstance();
                 doc.AddObject(component, false);
                 return c[name] = component;
             }
@@ -86,22 +77,15 @@ namespace pelrora.Tests
             Host.wire(lines, 0, model, 0);
             Host.wire(slab, 0, model, 0);
             Host.wire(analysis, 0, model, 1);
-            foreach (var assignment in new[] { fix, pointLoad, lineLoad, areaLoad })
-            {
-                Host.wire(assignment, 0, model, 2);
-            }
+            Array.ForEach(new[] { fix, pointLoad, lineLoad, areaLoad }, a => Host.wire(a, 0, model, 2));
             return (doc, c);
         }
 
-        static T control<T>(IGH_Component component, string name) where T : class
-        {
-            return ((LorvilorComponent)component).attributes.layoutControl.findControl(name) as T;
-        }
+        static T control<T>(IGH_Component component, string name) where T : class => ((LorvilorComponent)component).attributes.layoutControl.findControl(name) as T;
 
-        static LPIModelData model(IGH_Component modelComponent)
-        {
-            return Host.values<LPIModelDataEx>(modelComponent, 0).Single().lpiModelData;
-        }
+        static LPIModelData model(IGH_Component modelComponent) => Host.values<LPIModelDataEx>(modelComponent, 0).Single().lpiModelData;
+
+        static IEnumerable<string> loadcases(IGH_Component analysis) => Host.values<GHAnalysis>(analysis, 0).Single().loadcases.Select(l => l.Value.name);
 
         [Fact]
         public void modelHoldsMembersAttributesAssignmentsAndAnalyses()
@@ -127,6 +111,13 @@ namespace pelrora.Tests
             Assert.IsType<LPIGlobalDistributedLineLoad>(m.lineMembers[1].loadAssignments.Single().load);
             Assert.IsType<LPIGlobalDistributedAreaLoad>(m.surfaceMembers.Single().loadAssignments.Single().load);
             Assert.Empty(m.lineMembers[0].loadAssignments);
+
+            // Nonlinear loadcases: only the first of the analysis starts afresh.
+            foreach (var loadcase in doc.Objects.OfType<LoadcaseComponent>())
+            {
+                control<CustomControls.CustomDropdownListControl>(loadcase, "cboControls").selectedIndex = (int)LoadcaseType.Nonlinear;
+            }
+            Assert.Equal(new[] { "initial", "continue from previous loadcase" }, model(modelComponent).loadcases.Select(l => l.controls.Single().Split(',')[0].Split('=')[1]));
         }
 
         [Fact]
@@ -163,9 +154,16 @@ namespace pelrora.Tests
         public void reorderDialogChangesAndKeepsTheAnalysisLoadcaseOrder()
         {
             var doc = Host.newDocument();
+            // GhWindowMenu adds its menu from a timer's worker thread: let it finish before a dialog runs on the UI thread.
+            var start = DateTime.Now;
+            while (!Host.editor.MainMenu.Items.Cast<ToolStripItem>().Any(i => i.Text == "LORVILOR") && DateTime.Now - start < TimeSpan.FromSeconds(10))
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
             var analysis = Host.place<AnalysisComponent>(doc);
             Host.input<Param_String>(doc, analysis, 0, "Staged");
-            var loadcases = Host.input<Param_String>(doc, analysis, 1, "Dead", "Live", "Wind");
+            var names = Host.input<Param_String>(doc, analysis, 1, "Dead", "Live", "Wind");
             doc.NewSolution(false);
             analysis.Attributes.ExpireLayout();
             analysis.Attributes.PerformLayout();
@@ -202,12 +200,12 @@ namespace pelrora.Tests
             Host.editor.Canvas.SimulateMouseDown(at, MouseButtons.Left);
             Host.editor.Canvas.SimulateMouseUp(at, MouseButtons.Left);
             timer.Dispose();
-            Assert.Equal(new[] { "Dead", "Wind", "Live" }, Host.values<GHAnalysis>(analysis, 0).Single().loadcases.Select(l => l.Value.name));
+            Assert.Equal(new[] { "Dead", "Wind", "Live" }, loadcases(analysis));
 
             // The custom order is kept when loadcases are added, and in the saved file.
-            ((Param_String)loadcases).SetPersistentData("Snow", "Live", "Wind", "Dead");
-            loadcases.ExpireSolution(true);
-            Assert.Equal(new[] { "Dead", "Wind", "Live", "Snow" }, Host.values<GHAnalysis>(analysis, 0).Single().loadcases.Select(l => l.Value.name));
+            ((Param_String)names).SetPersistentData("Snow", "Live", "Wind", "Dead");
+            names.ExpireSolution(true);
+            Assert.Equal(new[] { "Dead", "Wind", "Live", "Snow" }, loadcases(analysis));
             var chunk = new GH_IO.Serialization.GH_Chunk("analysis");
             analysis.Write(chunk);
             var copy = Host.place<AnalysisComponent>(doc);
@@ -215,7 +213,7 @@ namespace pelrora.Tests
             Host.input<Param_String>(doc, copy, 0, "Copy");
             Host.input<Param_String>(doc, copy, 1, "Snow", "Dead", "Wind", "Live");
             copy.ExpireSolution(true);
-            Assert.Equal(new[] { "Dead", "Wind", "Live", "Snow" }, Host.values<GHAnalysis>(copy, 0).Single().loadcases.Select(l => l.Value.name));
+            Assert.Equal(new[] { "Dead", "Wind", "Live", "Snow" }, loadcases(copy));
         }
 
         [Fact]
@@ -224,7 +222,7 @@ namespace pelrora.Tests
             var doc = Host.newDocument();
             var analysis = Host.place<AnalysisComponent>(doc);
             Host.input<Param_String>(doc, analysis, 0, "Static");
-            var loadcases = Host.input<Param_String>(doc, analysis, 1, "Dead" + Environment.NewLine + "Live");
+            var lcs = Host.input<Param_String>(doc, analysis, 1, "Dead" + Environment.NewLine + "Live");
             doc.NewSolution(false);
             control<CustomControls.CustomCheckboxControl>(analysis, "chkBaseAnalysis").value = true;
             control<CustomControls.CustomCheckboxControl>(analysis, "chkGravity").value = true;
@@ -232,8 +230,8 @@ namespace pelrora.Tests
             Assert.Equal((true, true), (result.isBase, result.hasGravity));
             Assert.Equal(new[] { "Dead", "Live" }, result.loadcases.Select(l => l.Value.name));
 
-            ((Param_String)loadcases).SetPersistentData("Dead", "Dead");
-            loadcases.ExpireSolution(true);
+            ((Param_String)lcs).SetPersistentData("Dead", "Dead");
+            lcs.ExpireSolution(true);
             Assert.Equal(new[] { "Loadcase names must be unique within an analysis." }, Host.messages(analysis));
             Assert.Empty(Host.output(analysis, 0));
         }
@@ -366,6 +364,5 @@ namespace pelrora.Tests
             target.selectedIndex = 1;
             Assert.Equal(new[] { "U", "V" }, location.Params.Input.Select(p => p.NickName));
         }
-
     }
 }

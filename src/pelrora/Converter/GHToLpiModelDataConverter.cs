@@ -159,8 +159,8 @@ namespace pelrora.Converter
                         conversionMessages.Add((GH_RuntimeMessageLevel.Error, e.Message));
                         continue;
                     }
+                    first = false;
                 }
-                first = false;
             }
 
             if (baseAnalyses.Count > 0) {

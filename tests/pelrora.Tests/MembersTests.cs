@@ -106,7 +106,7 @@ namespace pelrora.Tests
                 component.Params.Input[1].RemoveAllSources();
                 Host.input<Param_String>(doc, component, 1, "steel");
                 curves.ExpireSolution(true);
-                Assert.Contains("Invalid material specified.", Host.messages(component));
+                Assert.Contains("At least one of the materials specified is invalid.", Host.messages(component));
                 Assert.Empty(Host.output(component, 0));
             });
         }

@@ -322,10 +322,13 @@ namespace Grasshopper.Kernel
             }
             foreach (object item in m_branches[index])
             {
-                // Grasshopper keeps null items of a list input as nulls.
+                // Grasshopper keeps null items of a list input as nulls (a value type has no null: the item is skipped).
                 if (item == null)
                 {
-                    list.Add(default(T));
+                    if (!typeof(T).IsValueType)
+                    {
+                        list.Add(default(T));
+                    }
                     continue;
                 }
                 if (!(item is IGH_Goo goo))

@@ -23,30 +23,12 @@ namespace BIMExport.Converter
             m_model = model;
         }
 
-        // A link between the point members at a and b, or null when a point is not a vertex of the model.
+        // A link between the point members at a and b, or null when a point is not a node of the model.
         public LPIRigidLink getConvertedRigidLink(LPIPoint a, LPIPoint b)
         {
-            LPIPointMember primary = pointMemberAt(a);
-            LPIPointMember secondary = primary == null ? null : pointMemberAt(b);
+            LPIPointMember primary = m_model.getPointMemberAt(a);
+            LPIPointMember secondary = primary == null ? null : m_model.getPointMemberAt(b);
             return secondary == null ? null : new LPIRigidLink(primary, secondary);
-        }
-
-        // The point member at p; one is created when p is an end point of a member's curve.
-        LPIPointMember pointMemberAt(LPIPoint p)
-        {
-            LPIPointMember member = m_model.getPointMemberAt(p);
-            if (member != null)
-            {
-                return member;
-            }
-            IEnumerable<LPICurve> curves = m_model.lineMembers.Select(m => m.curve)
-                .Concat(m_model.surfaceMembers.SelectMany(m => m.surface.allCurves()))
-                .Concat(m_model.volumeMembers.SelectMany(m => m.volume.surfaces.SelectMany(s => s.allCurves())));
-            if (curves.Any(c => c.startPoint.coincidesWith(p) || c.endPoint.coincidesWith(p)))
-            {
-                return m_model.createPointMember(p);
-            }
-            return null;
         }
 
         // No two links may share a primary point: a link whose primary is taken is turned round;

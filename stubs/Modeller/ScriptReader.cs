@@ -275,7 +275,10 @@ namespace Modeller
                     {
                         return statement(control); // already a control statement (names its own loadcase)
                     }
-                    l.controls.Add(control);
+                    if (!l.controls.Contains(control))
+                    {
+                        l.controls.Add(control); // setting a control again leaves one
+                    }
                     eigen(control, l);
                     break;
                 }

@@ -52,9 +52,10 @@ namespace BIMExport.LPIModelObjects
             controls.AddRange(lpi.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None).Select(l => l.Trim()).Where(l => l.Length > 0));
         }
 
+        // The controls as script statements that name this loadcase (CONTROL "loadcase" "line").
         public string getControlLPIForScript()
         {
-            return string.Join("\r\n", controls);
+            return string.Join("\r\n", controls.Select(c => c.StartsWith("CONTROL ", StringComparison.OrdinalIgnoreCase) ? c : "CONTROL \"" + name.Replace("\"", "\"\"") + "\" \"" + c.Replace("\"", "\"\"") + "\""));
         }
 
         // Control statements of our script format: "<kind> control: key=value, ..." (the number of modes last).

@@ -111,6 +111,11 @@ namespace BIMExport.LPIModelObjects
             sectionGeometry = new LPIPlanarSurface(outer, loops.Where(l => l != outer).ToList());
         }
 
+        // A section defined by its properties only (library sections).
+        protected LPIArbitrarySection(string name) : base(name)
+        {
+        }
+
         public List<LPICurve> curves { get; }
         public override LPIPlanarSurface sectionGeometry { get; }
 
@@ -121,7 +126,8 @@ namespace BIMExport.LPIModelObjects
         }
     }
 
-    public class LPILibrarySection : LPISection
+    // Held in the Modeller like an arbitrary section (Type 0: a section given by its properties).
+    public class LPILibrarySection : LPIArbitrarySection
     {
         public LPILibrarySection(string name, string country, string category, string type, LPISection associatedSection) : base(name)
         {

@@ -20,7 +20,7 @@
 //   SLICING "name" c [ t1 t2 ... ]            Beam/Shell slicing utility, slices at curve parameters t
 //   VALUE "name" value    GROUPVALUE "group" "name" value    ANALYSISVALUE "analysis" "name" value
 // Attribute types and keys written: Material (Isotropic: E nu rho alpha; Library: type region standard grade),
-// Section (Type 0 arbitrary / 1 parametric / 2 library, with the dimensions), Geometric (section ey ez),
+// Section (Type 0 arbitrary or library / 1 parametric, with the dimensions), Geometric (section ey ez),
 // Surface geometric (thickness eccentricity), Line/Surface/Volume mesh (divisions or elementLength/elementSize),
 // Loading ("Concentrated Load" FX FY FZ MX MY MZ; "Global Distributed Load" type Length|Area WX WY WZ TX TY TZ),
 // Structural support (U V W THX THY THZ = R|F|S|C, springType Total|Length|Area, KU..KTHZ), Activate,
@@ -379,7 +379,7 @@ namespace BIMExport.LPIWrite
                         new object[] { "Type", 1 }.Concat(p.parameterTypes.Zip(p.parameters, (t, v) => new object[] { t.ToString(), v }).SelectMany(x => x)).ToArray());
                     break;
                 case LPILibrarySection l:
-                    attribute("Section", l.name, "Library", "Type", 2, "country", l.country, "category", l.category, "type", l.type);
+                    attribute("Section", l.name, "Library", "Type", 0, "country", l.country, "category", l.category, "section", l.type); // not "type": value names are case-insensitive like "Type"
                     break;
                 case LPIArbitrarySection a:
                     attribute("Section", a.name, "Arbitrary", "Type", 0,

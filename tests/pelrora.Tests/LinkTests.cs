@@ -238,5 +238,18 @@ namespace pelrora.Tests
             Assert.Equal(3, opened.allGroups.Count);
             Assert.Equal(4, opened.allFeatures.Count(f => f.kind == "Point"));
         }
+
+        [Fact]
+        public void linkRefusesAnAttributeWhoseNameTheLiveModelHoldsWithAnotherType()
+        {
+            var d = build();
+            var component = Host.place<LinkComponent>(d.doc);
+            string script = Path.Combine(m_dir, "live.lvb");
+            File.WriteAllLines(script, new[] { "NEWDB \"" + Path.Combine(m_dir, "live.mdl") + "\"", "ATTRIBUTE \"Loading\" \"Push\" \"Global Distributed Load\" type \"Length\" WZ -1" });
+            Modeller.Instances.start(script);
+            var instance = ModellerInstanceManager.getAllRunningModellerInstances(GhLogger.logger).Single();
+            Assert.False((bool)call(component, "verifyAttributes", d.goo.Value.lpiModelData, instance));
+            Assert.Equal(new[] { "A load attribute named Push already exists in the model with a different type." }, Host.messages(component));
+        }
     }
 }

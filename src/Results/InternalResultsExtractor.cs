@@ -156,7 +156,7 @@ namespace pelrora.Results
                                 // Check there are any results
                                 if (resultObjects.Any())
                                 {
-                                    elementIdsWithResults.Add(missingElements[i]);
+                                    if (!elementIdsWithResults.Contains(missingElements[i])) elementIdsWithResults.Add(missingElements[i]); // once per element, not per component
 
                                     // Add results to the results
                                     InternalResultsKey key = new InternalResultsKey(missingElements[i], result);
@@ -165,7 +165,7 @@ namespace pelrora.Results
                                 }
                                 else
                                 {
-                                    elementIdsWithoutResults.Add(missingElements[i]);
+                                    if (!elementIdsWithoutResults.Contains(missingElements[i])) elementIdsWithoutResults.Add(missingElements[i]);
                                 }
 
                                 if (cancelOperations)

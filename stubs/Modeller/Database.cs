@@ -150,7 +150,8 @@ namespace Modeller
             string s = Convert.ToString(nameOrId, CultureInfo.InvariantCulture).Trim();
             return loadsets.FirstOrDefault(l => string.Equals(l.name, s, StringComparison.OrdinalIgnoreCase))
                 ?? loadsets.SelectMany(l => l.resultsLoadcases).FirstOrDefault(l => string.Equals(l.name, s, StringComparison.OrdinalIgnoreCase))
-                ?? (int.TryParse(s, out int id) ? loadsets.FirstOrDefault(l => l.id == id) : null);
+                ?? (int.TryParse(s, out int id) ? loadsets.FirstOrDefault(l => l.id == id) : null)
+                ?? loadsets.Concat(loadsets.SelectMany(l => l.resultsLoadcases)).FirstOrDefault(l => string.Equals(l.id + ":" + l.name, s, StringComparison.OrdinalIgnoreCase)); // as getIDAndNameAndDescription gives it
         }
 
         internal Analysis createAnalysis(string name)

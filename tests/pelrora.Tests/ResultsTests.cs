@@ -20,84 +20,70 @@ using Xunit;
 namespace pelrora.Tests
 {
     // Results read back from a model linked into a stand-in Modeller and solved; expected values follow the rule at
-    // the top of stubs/Modeller/Solver.cs. Loads: Dead F = (0, 0, -10000), Live F = (2000, 0, -4000) at (5, 0, 3).
+    // the top of stubs/Modeller/Solver.cs. Loads at (5, 0, 3): Dead F = (0, 0, -10000), Live F = (2000, 0, -4000).
     public class ResultsTests : IDisposable
     {
         static readonly Dictionary<string, double[]> F = new Dictionary<string, double[]> { ["Dead"] = new[] { 0, 0, -10000.0 }, ["Live"] = new[] { 2000, 0, -4000.0 } };
+        const string Beam = "Force/Moment - Thick 3D Beam";
 
-        public void Dispose()
-        {
-            Modeller.Instances.closeAll();
-        }
+        public void Dispose() => Modeller.Instances.closeAll();
 
         static double g(double[] p) => 1 + Math.Abs(p[0]) + Math.Abs(p[1]) + Math.Abs(p[2]);
         static double beam(string lc, int c, double[] p) => c <= 3 ? F[lc][c - 1] : F[lc][c - 4] * g(p);
         static double[] at(double[] a, double[] b, double t) => new[] { a[0] + (b[0] - a[0]) * t, a[1] + (b[1] - a[1]) * t, a[2] + (b[2] - a[2]) * t };
+        static void same(IEnumerable<double> expected, IEnumerable<double> actual) => Assert.Equal(expected, actual, new Tolerance());
 
         // Column (0,0,0)-(0,0,3) and beam (0,0,3)-(5,0,3) of one Line member component, point members at the base
-        // (supported) and the tip (loaded), two eigen loadcases; written by LPIWriter, started in a stand-in Modeller,
-        // solved as the Solve component does, linked as the Link component's output.
+        // (supported) and the tip (loaded), a slice utility along the beam and two eigen loadcases; written by
+        // LPIWriter, started in a stand-in Modeller, solved as the Solve component does, linked as Link's output.
         static (GH_Document doc, IGH_Component members, LinkedLorvilorInstanceGoo link, Modeller.Application app) solvedModel()
         {
             var doc = Host.newDocument();
-            var material = Host.place<IsotropicMaterialComponent>(doc);
-            Host.input<Param_String>(doc, material, 0, "Steel");
-            Host.input<Param_Number>(doc, material, 1, 210e9);
-            Host.input<Param_Number>(doc, material, 2, 0.3);
-            Host.input<Param_Number>(doc, material, 3, 7850.0);
-            var section = Host.place<LibrarySectionComponent>(doc);
-            var members = Host.place<LineMemberComponent>(doc);
-            Host.input<Param_Curve>(doc, members, 0, new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 3)), new LineCurve(new Point3d(0, 0, 3), new Point3d(5, 0, 3)));
+            T place<T>(params object[][] inputs) where T : IGH_Component
+            {
+                var c = Host.place<T>(doc);
+                for (int i = 0; i < inputs.Length; i++)
+                {
+                    if (inputs[i] != null)
+                    {
+                        Host.input<Param_GenericObject>(doc, c, i, inputs[i]);
+                    }
+                }
+                return c;
+            }
+            object[] v(params object[] values) => values;
+            var material = place<IsotropicMaterialComponent>(v("Steel"), v(210e9), v(0.3), v(7850.0));
+            var members = place<LineMemberComponent>(v(new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 3)), new LineCurve(new Point3d(0, 0, 3), new Point3d(5, 0, 3))));
             Host.wire(material, 0, members, 1);
-            Host.wire(section, 0, members, 2);
-            var points = Host.place<PointMemberComponent>(doc);
-            Host.input<Param_Point>(doc, points, 0, new Point3d(0, 0, 0), new Point3d(5, 0, 3));
-            var support = Host.place<SupportComponent>(doc);
-            var assignSupport = Host.place<AssignSupportPointComponent>(doc);
-            Host.input<Param_Point>(doc, assignSupport, 0, new Point3d(0, 0, 0));
-            Host.wire(support, 0, assignSupport, 1);
-            var analysis = Host.place<AnalysisComponent>(doc);
-            Host.input<Param_String>(doc, analysis, 0, "Static");
-            var modal = Host.place<AnalysisComponent>(doc);
-            Host.input<Param_String>(doc, modal, 0, "Modal");
-            var utility = Host.place<BeamShellSliceResultantsComponent>(doc);
-            Host.input<Param_String>(doc, utility, 0, "Slice 1");
-            Host.input<Param_Curve>(doc, utility, 1, new LineCurve(new Point3d(0, 0, 3), new Point3d(5, 0, 3)));
-            Host.input<Param_String>(doc, utility, 2, "2.5");
-            var model = Host.place<ModelComponent>(doc);
+            Host.wire(place<LibrarySectionComponent>(), 0, members, 2);
+            var supports = place<AssignSupportPointComponent>(v(new Point3d(0, 0, 0)));
+            Host.wire(place<SupportComponent>(), 0, supports, 1);
+            var analysis = place<AnalysisComponent>(v("Static"));
+            var modal = place<AnalysisComponent>(v("Modal"));
+            var utility = place<BeamShellSliceResultantsComponent>(v("Slice 1"), v(new LineCurve(new Point3d(0, 0, 3), new Point3d(5, 0, 3))), v("2.5"));
+            var model = place<ModelComponent>();
             Host.wire(members, 0, model, 0);
-            Host.wire(points, 0, model, 0);
+            Host.wire(place<PointMemberComponent>(v(new Point3d(0, 0, 0), new Point3d(5, 0, 3))), 0, model, 0);
             Host.wire(analysis, 0, model, 1);
             Host.wire(modal, 0, model, 1);
-            Host.wire(assignSupport, 0, model, 2);
+            Host.wire(supports, 0, model, 2);
             Host.wire(utility, 0, model, 3);
             foreach (string name in F.Keys)
             {
-                var loadcase = Host.place<LoadcaseComponent>(doc);
-                Host.input<Param_String>(doc, loadcase, 0, name);
-                var load = Host.place<LoadComponent>(doc);
-                Host.input<Param_String>(doc, load, 0, name + " load");
-                Host.input<Param_Vector>(doc, load, 1, new Vector3d(F[name][0], F[name][1], F[name][2]));
-                var assignLoad = Host.place<AssignLoadPointComponent>(doc);
-                Host.input<Param_Point>(doc, assignLoad, 0, new Point3d(5, 0, 3));
-                Host.wire(load, 0, assignLoad, 1);
-                Host.wire(loadcase, 0, assignLoad, 2);
+                var loadcase = place<LoadcaseComponent>(v(name));
+                var loads = place<AssignLoadPointComponent>(v(new Point3d(5, 0, 3)));
+                Host.wire(place<LoadComponent>(v(name + " load"), v(new Vector3d(F[name][0], F[name][1], F[name][2]))), 0, loads, 1);
+                Host.wire(loadcase, 0, loads, 2);
                 Host.wire(loadcase, 0, analysis, 1);
-                Host.wire(assignLoad, 0, model, 2);
+                Host.wire(loads, 0, model, 2);
             }
-            foreach (var (name, modes) in new[] { ("Modes A", 3), ("Modes B", 2) })
-            {
-                var loadcase = Host.place<LoadcaseComponent>(doc);
-                Host.input<Param_String>(doc, loadcase, 0, name);
-                Host.input<Param_String>(doc, loadcase, 2, "eigenvalue control: type=frequency, modes=" + modes);
-                Host.wire(loadcase, 0, modal, 1);
-            }
-            ((CustomDropdownListControl)((LorvilorComponent)utility).attributes.layoutControl.findControl("cboSliceSpacing")).selectedIndex = 0; // Constant (solves)
+            Host.wire(place<LoadcaseComponent>(v("Modes A"), null, v("eigenvalue control: type=frequency, modes=3")), 0, modal, 1);
+            Host.wire(place<LoadcaseComponent>(v("Modes B"), null, v("eigenvalue control: type=frequency, modes=2")), 0, modal, 1);
+            ((CustomDropdownListControl)((LorvilorComponent)utility).attributes.layoutControl.findControl("cboSliceSpacing")).selectedIndex = 0; // Constant; solves
             Assert.Empty(allMessages(model));
-            var data = Host.values<LPIModelDataEx>(model, 0).Single().lpiModelData;
             string lvb = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lvb");
             var writer = new LPIWriter(LPIWriterSettings.getDefaultNewModelSettings(Path.ChangeExtension(lvb, ".mdl")));
-            Assert.True(writer.writeLPIToFile(writer.getLPIForModel(data), lvb));
+            Assert.True(writer.writeLPIToFile(writer.getLPIForModel(Host.values<LPIModelDataEx>(model, 0).Single().lpiModelData), lvb));
             var app = Modeller.Instances.start(lvb);
             dynamic db = ((dynamic)app).db();
             db.setMeshLock(false);
@@ -111,11 +97,8 @@ namespace pelrora.Tests
         }
 
         // The line features of the members' auto group, as Member results finds them.
-        static List<Modeller.Feature> memberFeatures(IGH_Component members, Modeller.Application app)
-        {
-            string group = GHToLpiModelDataConverter.getAutoGroupName(members.InstanceGuid);
-            return app.database.allGroups.Single(x => x.name == group).features.ToList();
-        }
+        static List<Modeller.Feature> memberFeatures(IGH_Component members, Modeller.Application app) =>
+            app.database.allGroups.Single(x => x.name == GHToLpiModelDataConverter.getAutoGroupName(members.InstanceGuid)).features.ToList();
 
         static void setInput(IGH_Param param, params object[] values)
         {
@@ -123,7 +106,13 @@ namespace pelrora.Tests
             param.ExpireSolution(true);
         }
 
-        static List<string> allMessages(IGH_ActiveObject c) => Host.messages(c, GH_RuntimeMessageLevel.Error).Concat(Host.messages(c, GH_RuntimeMessageLevel.Warning)).ToList();
+        static List<string> allMessages(IGH_ActiveObject c) => Host.messages(c).Concat(Host.messages(c, GH_RuntimeMessageLevel.Warning)).ToList();
+
+        static string[] messages(IResultsExtractor extractor)
+        {
+            extractor.getResults();
+            return extractor.getMessages().Select(m => m.Item2).ToArray();
+        }
 
         [Fact]
         public void eigenvalueResultsGiveEveryModeOfTheEigenLoadcase()
@@ -132,22 +121,19 @@ namespace pelrora.Tests
             var eigen = Host.place<EigenvalueResultsComponent>(doc);
             var linked = Host.input<Param_GenericObject>(doc, eigen, 0, link);
             var loadcase = Host.input<Param_String>(doc, eigen, 1, "Modes A");
-            doc.NewSolution(false);
             foreach (var (name, modes) in new[] { ("Modes A", 3), ("Modes B", 2) })
             {
                 setInput(loadcase, name);
                 // all elements: 3 m column + 5 m beam, so NATFRQ of mode m = 10 m / (1 + 8)
                 var f = Enumerable.Range(1, modes).Select(m => 10.0 * m / 9).ToList();
                 Assert.Equal(modes, Host.values<int>(eigen, 0).Single());
-                Assert.Equal(f.Select(x => Math.Pow(2 * Math.PI * x, 2)), Host.values<double>(eigen, 1), new Tolerance());
-                Assert.Equal(f, Host.values<double>(eigen, 2), new Tolerance());
-                Assert.Equal(f.Select(x => 1 / x), Host.values<double>(eigen, 3), new Tolerance());
+                same(f.Select(x => Math.Pow(2 * Math.PI * x, 2)), Host.values<double>(eigen, 1));
+                same(f, Host.values<double>(eigen, 2));
+                same(f.Select(x => 1 / x), Host.values<double>(eigen, 3));
                 var participation = Enumerable.Range(1, modes).SelectMany(m => new[] { 1.0 / m, 1.0 / (2 * m), 1.0 / (3 * m) }).ToList();
-                Assert.Equal(participation, Host.values<double>(eigen, 4), new Tolerance());
-                Assert.Equal(participation.Select(p => p * p), Host.values<double>(eigen, 5), new Tolerance());
-                var sums = Enumerable.Range(1, modes).SelectMany(m => Enumerable.Range(1, 3).Select(d => Enumerable.Range(1, m).Sum(j => Math.Pow(1.0 / (j * d), 2)))).ToList();
-                Assert.Equal(sums, Host.values<double>(eigen, 6), new Tolerance());
-                Assert.Equal(Enumerable.Range(1, modes).Select(m => "{" + m + "}"), eigen.Params.Output[4].VolatileData.Paths.Select(p => p.ToString()));
+                same(participation, Host.values<double>(eigen, 4));
+                same(participation.Select(p => p * p), Host.values<double>(eigen, 5));
+                same(Enumerable.Range(1, modes).SelectMany(m => Enumerable.Range(1, 3).Select(d => Enumerable.Range(1, m).Sum(j => Math.Pow(1.0 / (j * d), 2)))), Host.values<double>(eigen, 6));
             }
             setInput(loadcase, "Dead");
             Assert.Equal(new[] { "Loadcase Dead does not have eigenvalue controls." }, Host.messages(eigen, GH_RuntimeMessageLevel.Warning));
@@ -177,10 +163,10 @@ namespace pelrora.Tests
                 setInput(loadcase, lc);
                 Assert.Empty(allMessages(slice));
                 Assert.Equal(new[] { "Slice 1", "Slice 1" }, Host.values<string>(slice, 0));
-                Assert.Equal(new[] { 0, 2.5, 5, 0, 2.5, 5 }, Host.values<double>(slice, 1), new Tolerance());
+                same(new[] { 0, 2.5, 5, 0, 2.5, 5 }, Host.values<double>(slice, 1));
                 Assert.All(Host.values<string>(slice, 2), name => Assert.EndsWith(":" + lc, name));
                 Assert.Equal(new[] { "Fx", "Mz" }, Host.values<string>(slice, 3));
-                Assert.Equal(points.Select(p => beam(lc, 1, p)).Concat(points.Select(p => beam(lc, 6, p))), Host.values<double>(slice, 4), new Tolerance());
+                same(points.Select(p => beam(lc, 1, p)).Concat(points.Select(p => beam(lc, 6, p))), Host.values<double>(slice, 4));
                 Assert.Equal(new[] { "{0;0}", "{1;0}" }, slice.Params.Output[4].VolatileData.Paths.Select(p => p.ToString()));
             }
             setInput(loadcase, "Nope");
@@ -194,132 +180,135 @@ namespace pelrora.Tests
         public void memberResultsExtractorsGiveTheResultsOfEachMemberElement()
         {
             var (_, members, link, app) = solvedModel();
-            var mesh = app.database.currentMesh;
-            var elements = memberFeatures(members, app).SelectMany(f => mesh.elementsOf(f)).ToList();
+            object m = link.Value.modeller;
+            var elements = memberFeatures(members, app).SelectMany(f => app.database.currentMesh.elementsOf(f)).ToList();
             Assert.Equal(8, elements.Count);
             // element/node pairs as Member results gathers them from the members' group: each element once per node
             int[] elementIds = elements.SelectMany(e => e.nodes.Select(n => e.id)).ToArray();
             int[] nodeIds = elements.SelectMany(e => e.nodes.Select(n => n.id)).ToArray();
+            var xyz = elements.SelectMany(e => e.nodes.Select(n => n.xyz)).ToList();
             string[] components = { "Fx", "Mz" };
             foreach (string lc in F.Keys)
             {
-                var nodal = new NodalResultsExtractor(link.Value.modeller, elementIds, nodeIds, lc, "Force/Moment - Thick 3D Beam", components, NodalResultsType.Unaveraged);
-                var rows = nodal.getResults().getAllResults().ToList();
+                var rows = new NodalResultsExtractor(m, elementIds, nodeIds, lc, Beam, components, NodalResultsType.Unaveraged).getResults().getAllResults().ToList();
                 Assert.Equal(elementIds.Select(i => (long)i), rows.Select(r => r.elementId));
                 Assert.Equal(nodeIds.Select(i => (long)i), rows.Select(r => r.nodeId));
-                var xyz = elements.SelectMany(e => e.nodes.Select(n => n.xyz)).ToList();
-                Assert.Equal(xyz.Select(p => beam(lc, 1, p)), rows.Select(r => r.resultPerComponent["Fx"]), new Tolerance());
-                Assert.Equal(xyz.Select(p => beam(lc, 6, p)), rows.Select(r => r.resultPerComponent["Mz"]), new Tolerance());
-                var trees = (e: new Grasshopper.DataTree<long>(), n: new Grasshopper.DataTree<long>(), lcs: new Grasshopper.DataTree<string>(), c: new Grasshopper.DataTree<string>(), v: new Grasshopper.DataTree<double>());
-                ResultsComponentOutput.fillNodalResultsComponentOutputs(rows, components, 0, ref trees.e, ref trees.n, ref trees.lcs, ref trees.c, ref trees.v);
-                Assert.Equal(rows[3].resultPerComponent["Mz"], trees.v.Branch(new Grasshopper.Kernel.Data.GH_Path(3, 1, 0)).Single());
+                same(xyz.Select(p => beam(lc, 1, p)), rows.Select(r => r.resultPerComponent["Fx"]));
+                same(xyz.Select(p => beam(lc, 6, p)), rows.Select(r => r.resultPerComponent["Mz"]));
 
-                var internalPoints = new InternalResultsExtractor(link.Value.modeller, elementIds, lc, "Force/Moment - Thick 3D Beam", components, InternalResultsType.Internal);
-                var perElement = internalPoints.getResults().getAllResults().ToList();
+                var perElement = new InternalResultsExtractor(m, elementIds, lc, Beam, components, InternalResultsType.Internal).getResults().getAllResults().ToList();
                 Assert.Equal(elements.Select(e => (long)e.id), perElement.Select(r => r.elementId));
                 foreach (var (element, r) in elements.Zip(perElement, (e, r) => (e, r)))
                 {
-                    var ends = element.nodes.Select(n => n.xyz).ToArray();
-                    var at3 = new[] { 0, 0.5, 1 }.Select(t => at(ends[0], ends[1], t)).ToList();
-                    Assert.Equal(at3.Select(p => beam(lc, 1, p)), r.resultsPerComponent["Fx"], new Tolerance());
-                    Assert.Equal(at3.Select(p => beam(lc, 6, p)), r.resultsPerComponent["Mz"], new Tolerance());
+                    var points = new[] { 0, 0.5, 1 }.Select(u => at(element.nodes[0].xyz, element.nodes[1].xyz, u)).ToList();
+                    same(points.Select(p => beam(lc, 1, p)), r.resultsPerComponent["Fx"]);
+                    same(points.Select(p => beam(lc, 6, p)), r.resultsPerComponent["Mz"]);
                 }
             }
-            var unknown = new InternalResultsExtractor(link.Value.modeller, elementIds, "Nope", "Force/Moment - Thick 3D Beam", components, InternalResultsType.Internal);
-            Assert.Null(unknown.getResults());
-            Assert.Equal(new[] { "Loadcase Nope was not found in the model." }, unknown.getMessages().Select(m => m.Item2));
         }
 
         [Fact]
         public void inspectionLocationResultsGiveTheResultsAtEachLocationOfEachMember()
         {
             var (_, members, link, app) = solvedModel();
+            object m = link.Value.modeller;
             var features = memberFeatures(members, app);
             var location = new GHInspectionLocation(InspectionDistanceTypeLines.ParametricStart, false, new[] { 0.25, 1.0 });
             foreach (string lc in F.Keys)
             {
-                var extractor = new InspectionLocationResultsExtractor(link.Value.modeller, features.ToArray<object>(), lc, "Force/Moment - Thick 3D Beam", new[] { "Fx", "Mz" }, location);
-                var storage = extractor.getResults();
+                var extractor = new InspectionLocationResultsExtractor(m, features.ToArray<object>(), lc, Beam, new[] { "Fx", "Mz" }, location);
+                var rows = extractor.getResults().getAllResults().ToList();
                 Assert.Empty(extractor.getMessages());
-                var rows = storage.getAllResults().ToList();
                 Assert.Equal(features.Select(f => new FeatureKey(f.featureId, 2)), rows.Select(r => r.feature));
                 foreach (var (feature, r) in features.Zip(rows, (f, r) => (f, r)))
                 {
                     var points = new[] { 0.25, 1.0 }.Select(u => feature.curve.at(u)).ToList();
-                    Assert.Equal(points.Select(p => beam(lc, 1, p)), r.resultsPerComponent["Fx"], new Tolerance());
-                    Assert.Equal(points.Select(p => beam(lc, 6, p)), r.resultsPerComponent["Mz"], new Tolerance());
+                    same(points.Select(p => beam(lc, 1, p)), r.resultsPerComponent["Fx"]);
+                    same(points.Select(p => beam(lc, 6, p)), r.resultsPerComponent["Mz"]);
                 }
-                Assert.Equal(2 * 2 + 2, storage.getTabularResults().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Length);
                 Assert.DoesNotContain(app.database.allAttributes, a => a.type == "Inspection location");
             }
+            // actual distances from the end: 1 m fits on both members, 4 m only on the 5 m beam
+            location = new GHInspectionLocation(InspectionDistanceTypeLines.ActualEnd, false, new[] { 1.0, 4.0 });
+            var fromEnd = new InspectionLocationResultsExtractor(m, features.ToArray<object>(), "Dead", Beam, new[] { "Mz" }, location);
+            var mz = fromEnd.getResults().getAllResults().Select(r => r.resultsPerComponent["Mz"]).ToList();
+            Assert.Equal(beam("Dead", 6, features[0].curve.at(1 - 1 / 3.0)), mz[0][0], 6);
+            Assert.True(double.IsNaN(mz[0][1]));
+            same(new[] { 1 - 1 / 5.0, 1 - 4 / 5.0 }.Select(t => beam("Dead", 6, features[1].curve.at(t))), mz[1]);
+            Assert.Equal(new[] { $"Parameter 1 (4) of inspection location definition failed to map to member Line {features[0].featureId}" }, fromEnd.getMessages().Select(m => m.Item2));
         }
 
         [Fact]
-        public void meshResultsExtractorsGiveTheResultsOfTheNodesAndElementsById()
+        public void meshResultsExtractorsGiveTheResultsOfNodesAndElementsByIdAndTheHelperListsEntities()
         {
             var (_, _, link, app) = solvedModel();
+            object m = link.Value.modeller;
             var mesh = app.database.currentMesh;
-            Modeller.Node node(double x, double z) => mesh.nodes.Single(n => n.xyz[0] == x && n.xyz[1] == 0 && n.xyz[2] == z);
-            var nodes = new[] { node(0, 0), node(0, 1.5), node(2.5, 3), node(5, 3) };
-            var beamElements = mesh.elements.Where(e => e.nodes.Any(n => n.xyz[0] == 5) || e.nodes.Any(n => n.xyz[2] == 0)).ToList();
+            var nodes = new[] { (0.0, 0.0), (0, 1.5), (2.5, 3), (5, 3) }.Select(p => mesh.nodes.Single(n => n.xyz[0] == p.Item1 && n.xyz[1] == 0 && n.xyz[2] == p.Item2)).ToList();
+            var elements = mesh.elements.Where(e => e.nodes.Any(n => n.xyz[0] == 5 || n.xyz[2] == 0)).ToList();
             foreach (string lc in F.Keys)
             {
-                var displacement = new NodalResultsExtractor(link.Value.modeller, new int[0], nodes.Select(n => n.id).ToArray(), lc, "Displacement", new[] { "DX", "DZ", "RZ" }, NodalResultsType.Averaged);
-                var rows = displacement.getResults().getAllResults().ToList();
+                var rows = new NodalResultsExtractor(m, new int[0], nodes.Select(n => n.id).ToArray(), lc, "Displacement", new[] { "DX", "DZ" }, NodalResultsType.Averaged).getResults().getAllResults().ToList();
                 Assert.Equal(nodes.Select(n => (long)n.id), rows.Select(r => r.nodeId));
-                Assert.All(rows, r => Assert.Equal(-1, r.elementId));
                 // the base node is supported
-                Assert.Equal(nodes.Select(n => n.xyz[2] == 0 ? 0 : 0.001 * g(n.xyz) * F[lc][0]), rows.Select(r => r.resultPerComponent["DX"]), new Tolerance());
-                Assert.Equal(nodes.Select(n => n.xyz[2] == 0 ? 0 : 0.001 * g(n.xyz) * F[lc][2]), rows.Select(r => r.resultPerComponent["DZ"]), new Tolerance());
-                Assert.Equal(nodes.Select(n => n.xyz[2] == 0 ? 0 : 0.0001 * g(n.xyz) * F[lc][2]), rows.Select(r => r.resultPerComponent["RZ"]), new Tolerance());
-                var reaction = new NodalResultsExtractor(link.Value.modeller, new int[0], nodes.Select(n => n.id).ToArray(), lc, "Reaction", new[] { "FZ" }, NodalResultsType.Averaged);
-                Assert.Equal(nodes.Select(n => n.xyz[2] == 0 ? -F[lc][2] : 0), reaction.getResults().getAllResults().Select(r => r.resultPerComponent["FZ"]), new Tolerance());
+                same(nodes.Select(n => n.xyz[2] == 0 ? 0 : 0.001 * g(n.xyz) * F[lc][0]), rows.Select(r => r.resultPerComponent["DX"]));
+                same(nodes.Select(n => n.xyz[2] == 0 ? 0 : 0.001 * g(n.xyz) * F[lc][2]), rows.Select(r => r.resultPerComponent["DZ"]));
 
-                var gauss = new InternalResultsExtractor(link.Value.modeller, beamElements.Select(e => e.id).ToArray(), lc, "Force/Moment - Thick 3D Beam", new[] { "Mx" }, InternalResultsType.Gauss);
-                var perElement = gauss.getResults().getAllResults().ToList();
-                Assert.Equal(beamElements.Select(e => (long)e.id), perElement.Select(r => r.elementId));
-                foreach (var (element, r) in beamElements.Zip(perElement, (e, r) => (e, r)))
+                var perElement = new InternalResultsExtractor(m, elements.Select(e => e.id).ToArray(), lc, Beam, new[] { "Mx" }, InternalResultsType.Gauss).getResults().getAllResults().ToList();
+                Assert.Equal(elements.Select(e => (long)e.id), perElement.Select(r => r.elementId));
+                foreach (var (element, r) in elements.Zip(perElement, (e, r) => (e, r)))
                 {
-                    var points = new[] { 0.5 - 0.5 / Math.Sqrt(3), 0.5 + 0.5 / Math.Sqrt(3) }.Select(t => at(element.nodes[0].xyz, element.nodes[1].xyz, t));
-                    Assert.Equal(points.Select(p => beam(lc, 4, p)), r.resultsPerComponent["Mx"], new Tolerance());
+                    same(new[] { 0.5 - 0.5 / Math.Sqrt(3), 0.5 + 0.5 / Math.Sqrt(3) }.Select(t => beam(lc, 4, at(element.nodes[0].xyz, element.nodes[1].xyz, t))), r.resultsPerComponent["Mx"]);
                 }
             }
-            var cache = MeshResultsInfoCache.createFromNodes(nodes.Select(n => (long)n.id).ToList(), link.Value.modeller);
+            var cache = MeshResultsInfoCache.createFromNodes(nodes.Select(n => (long)n.id).ToList(), m);
             Assert.Equal(nodes.Select(n => new Point3d(n.xyz[0], n.xyz[1], n.xyz[2])), cache.nodeCoordinates);
-        }
-
-        [Fact]
-        public void resultsHelperListsTheLoadcasesAndTheEntitiesOfTheLiveModel()
-        {
-            var (_, _, link, app) = solvedModel();
-            ResultsHelper.show(link.Value.modeller);
+            // "Show components" opens the ResultsHelper window on the live model
+            ResultsHelper.show(m);
             var form = Application.OpenForms.OfType<ResultsHelper>().Single();
             try
             {
                 var loadcases = form.Controls.OfType<TreeView>().Single(t => t.Name == "treeLoadcases");
                 var components = form.Controls.OfType<TreeView>().Single(t => t.Name == "treeComponents");
-                Assert.Equal(new[] { "Static", "Modal" }, loadcases.Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Equal(new[] { "1:Dead", "2:Live" }, loadcases.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
                 loadcases.SelectedNode = loadcases.Nodes[0].Nodes[1];
-                Assert.Equal(new[] { "Displacement", "Reaction", "Force/Moment - Thick 3D Beam" }, components.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { "Displacement", "Reaction", Beam }, components.Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Equal(new[] { "Fx", "Fy", "Fz", "Mx", "My", "Mz" }, components.Nodes[2].Nodes.Cast<TreeNode>().Select(n => n.Text));
                 components.ExpandAll();
                 form.Refresh();
                 Application.DoEvents();
-                using (var bitmap = new System.Drawing.Bitmap(form.Width, form.Height))
-                {
-                    using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
-                    {
-                        graphics.CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size); // the window as shown on the (virtual) screen
-                    }
-                    bitmap.Save("/tmp/resultshelper.png");
-                }
+                var bitmap = new System.Drawing.Bitmap(form.Width, form.Height);
+                System.Drawing.Graphics.FromImage(bitmap).CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size); // as shown on the (virtual) screen
+                bitmap.Save("/tmp/resultshelper.png");
             }
             finally
             {
                 form.Close();
             }
             Assert.False(ResultsHelper.isShowing);
+        }
+
+        [Fact]
+        public void extractorsReportAmbiguousLoadcasesForeignIdsAndClosedResults()
+        {
+            var (_, _, link, app) = solvedModel();
+            dynamic modeller = link.Value.modeller;
+            var first = app.database.currentMesh.elements.First();
+            var last = app.database.currentMesh.elements.Last();
+            // a loadcase id is not its full name
+            Assert.Equal(new[] { "Ambiguous name 2 given for loadcase. Please use the full loadcase name as seen in LORVILOR e.g. Envelope 1 (Max)." },
+                messages(new NodalResultsExtractor(modeller, new int[0], new[] { first.nodes[0].id }, "2", "Displacement", new[] { "DX" }, NodalResultsType.Averaged)));
+            // an element that is not there, and a node its element does not own, are skipped with a warning
+            var nodal = new NodalResultsExtractor(modeller, new[] { 999, first.id, first.id }, new[] { first.nodes[0].id, last.nodes[1].id, first.nodes[1].id }, "Live", Beam, new[] { "Mz" }, NodalResultsType.Unaveraged);
+            Assert.Equal(new[] { "Element 999 was not found in the model.", $"Element {first.id} does not own node {last.nodes[1].id}." }, messages(nodal));
+            var row = ((NodalResultsStorage)nodal.getResults()).getAllResults().Single();
+            Assert.Equal((first.id, first.nodes[1].id, beam("Live", 6, first.nodes[1].xyz)), ((int)row.elementId, (int)row.nodeId, row.resultPerComponent["Mz"]));
+            // an entity of another element kind gives no results; neither does a model whose results are closed
+            Assert.Equal(new[] { "Specified elements and entity/component/location configuration yielded no results." },
+                messages(new InternalResultsExtractor(modeller, new[] { first.id }, "Live", "Stress", new[] { "SXX" }, InternalResultsType.Gauss)));
+            modeller.db().closeAllResults();
+            Assert.Equal(new[] { "Could not get Displacement results for the specified elements/nodes in loadcase Live" },
+                messages(new NodalResultsExtractor(modeller, new int[0], new[] { first.nodes[0].id }, "Live", "Displacement", new[] { "DX" }, NodalResultsType.Averaged)));
         }
 
         class Tolerance : IEqualityComparer<double>

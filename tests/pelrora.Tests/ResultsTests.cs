@@ -85,6 +85,7 @@ namespace pelrora.Tests
             var writer = new LPIWriter(LPIWriterSettings.getDefaultNewModelSettings(Path.ChangeExtension(lvb, ".mdl")));
             Assert.True(writer.writeLPIToFile(writer.getLPIForModel(Host.values<LPIModelDataEx>(model, 0).Single().lpiModelData), lvb));
             var app = Modeller.Instances.start(lvb);
+            File.Delete(lvb);
             dynamic db = ((dynamic)app).db();
             db.setMeshLock(false);
             db.updateMesh();

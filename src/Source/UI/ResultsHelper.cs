@@ -69,7 +69,7 @@ namespace pelrora.UI
             // Parent our window to the current Grasshopper window if it is visible.
             if (Instances.DocumentEditor != null)
             {
-                try { SetWindowLong(Handle, -8, Instances.DocumentEditor.Handle); } catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException) { } // Mono has no user32 SetWindowLong: Show(owner) owns the window there
+                SetWindowLong(Handle, -8, Instances.DocumentEditor.Handle);
                 TopMost = false;
             }
             else

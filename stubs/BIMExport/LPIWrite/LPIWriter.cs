@@ -26,7 +26,8 @@
 // Structural support (U V W THX THY THZ = R|F|S|C, springType Total|Length|Area, KU..KTHZ), Activate,
 // Deactivate (method), Tendon profile (points), rigid links (Point mesh, Joint, Joint material named
 // AttributeNames.rigidLinkMeshAttributeName()). Referred attributes are only assigned; custom attribute and
-// prepended/appended script text is copied verbatim (the Modeller skips lines it does not know).
+// prepended/appended script text is copied verbatim (the Modeller skips lines it does not know). An attribute without a
+// name is written as "Unnamed N", N counting the unnamed attributes of the script.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -47,6 +48,7 @@ namespace BIMExport.LPIWrite
         private List<(LPISurface surface, string label)> m_surfaces;
         private Dictionary<LPIMember, string> m_members;
         private int m_next;
+        private Dictionary<LPIAttribute, string> m_names;
 
         public LPIWriter(LPIWriterSettings settings)
         {
@@ -61,6 +63,7 @@ namespace BIMExport.LPIWrite
             m_surfaces = new List<(LPISurface, string)>();
             m_members = new Dictionary<LPIMember, string>();
             m_next = 0;
+            m_names = new Dictionary<LPIAttribute, string>();
 
             add("' LORVILOR model script written by BIMExport LPIWriter (format: see LPIWriter.cs)");
             verbatim(prependedScript);
@@ -304,6 +307,21 @@ namespace BIMExport.LPIWrite
 
         #region Attributes
 
+        // The attribute's name; an unnamed attribute gets one of its own, so that two of them stay apart.
+        private string nameOf(LPIAttribute attribute)
+        {
+            if (!string.IsNullOrEmpty(attribute.name))
+            {
+                return attribute.name;
+            }
+            if (!m_names.TryGetValue(attribute, out string name))
+            {
+                name = "Unnamed " + (m_names.Count + 1);
+                m_names.Add(attribute, name);
+            }
+            return name;
+        }
+
         private void attribute(string type, string name, string subType, params object[] keyValues)
         {
             add(new object[] { "ATTRIBUTE", q(type), q(name), q(subType) }.Concat(keyValues.Select((v, i) => i % 2 == 1 && v is string s ? q(s) : v)).ToArray());
@@ -315,12 +333,12 @@ namespace BIMExport.LPIWrite
             {
                 if (material is LPIIsotropicMaterial iso)
                 {
-                    attribute("Material", iso.name, "Isotropic", "E", iso.youngsModulus, "nu", iso.poissonsRatio, "rho", iso.density, "alpha", iso.thermalExpansion);
+                    attribute("Material", nameOf(iso), "Isotropic", "E", iso.youngsModulus, "nu", iso.poissonsRatio, "rho", iso.density, "alpha", iso.thermalExpansion);
                 }
                 else if (material is LPILibraryMaterial lib)
                 {
                     LPIIsotropicMaterial a = lib.associatedMaterial;
-                    attribute("Material", lib.name, "Library", new object[] { "type", lib.type, "region", lib.region, "standard", lib.standard, "grade", lib.grade }
+                    attribute("Material", nameOf(lib), "Library", new object[] { "type", lib.type, "region", lib.region, "standard", lib.standard, "grade", lib.grade }
                         .Concat(a == null ? new object[0] : new object[] { "E", a.youngsModulus, "nu", a.poissonsRatio, "rho", a.density, "alpha", a.thermalExpansion }).ToArray());
                 }
             }
@@ -330,11 +348,11 @@ namespace BIMExport.LPIWrite
             }
             foreach (LPIGeometricLine g in model.geometricAttributes)
             {
-                attribute("Geometric", g.name, "Line", "section", g.startSection?.name ?? "", "ey", g.ey, "ez", g.ez);
+                attribute("Geometric", nameOf(g), "Line", "section", g.startSection == null ? "" : nameOf(g.startSection), "ey", g.ey, "ez", g.ez);
             }
             foreach (LPIGeometricSurface g in model.surfaceGeometricAttributes)
             {
-                attribute("Surface geometric", g.name, "Surface", "thickness", g.thickness, "eccentricity", g.eccentricity);
+                attribute("Surface geometric", nameOf(g), "Surface", "thickness", g.thickness, "eccentricity", g.eccentricity);
             }
             foreach (LPIMesh mesh in model.meshes)
             {
@@ -352,16 +370,16 @@ namespace BIMExport.LPIWrite
             {
                 if (a is LPIDeactivate d)
                 {
-                    attribute("Deactivate", d.name, "", "method", GlobalHelpers.getDescription(d.deactivateMethod));
+                    attribute("Deactivate", nameOf(d), "", "method", GlobalHelpers.getDescription(d.deactivateMethod));
                 }
                 else
                 {
-                    attribute("Activate", a.name, "");
+                    attribute("Activate", nameOf(a), "");
                 }
             }
             foreach (LPITendonProfile t in model.tendonProfiles)
             {
-                attribute("Tendon profile", t.name, t.profile.GetType().Name.Substring(3),
+                attribute("Tendon profile", nameOf(t), t.profile.GetType().Name.Substring(3),
                     "points", Enumerable.Range(0, 9).SelectMany(i => { LPIPoint p = t.profile.pointAt(i / 8.0); return new[] { p.X, p.Y, p.Z }; }).ToList());
             }
             foreach (LPICustomAttribute c in model.customAttributes)
@@ -375,14 +393,14 @@ namespace BIMExport.LPIWrite
             switch (section)
             {
                 case LPIParametricSection p:
-                    attribute("Section", p.name, p.GetType().Name.Replace("LPIParametricSection", ""),
+                    attribute("Section", nameOf(p), p.GetType().Name.Replace("LPIParametricSection", ""),
                         new object[] { "Type", 1 }.Concat(p.parameterTypes.Zip(p.parameters, (t, v) => new object[] { t.ToString(), v }).SelectMany(x => x)).ToArray());
                     break;
                 case LPILibrarySection l:
-                    attribute("Section", l.name, "Library", "Type", 0, "country", l.country, "category", l.category, "section", l.type); // not "type": value names are case-insensitive like "Type"
+                    attribute("Section", nameOf(l), "Library", "Type", 0, "country", l.country, "category", l.category, "section", l.type); // not "type": value names are case-insensitive like "Type"
                     break;
                 case LPIArbitrarySection a:
-                    attribute("Section", a.name, "Arbitrary", "Type", 0,
+                    attribute("Section", nameOf(a), "Arbitrary", "Type", 0,
                         "outline", a.curves.Where(c => c != null).SelectMany(c => new[] { c.startPoint.X, c.startPoint.Y, c.startPoint.Z, c.endPoint.X, c.endPoint.Y, c.endPoint.Z }).ToList());
                     break;
             }
@@ -393,19 +411,19 @@ namespace BIMExport.LPIWrite
             switch (mesh)
             {
                 case LPILineMesh l:
-                    attribute("Line mesh", l.name, l.type.getData().LongName,
+                    attribute("Line mesh", nameOf(l), l.type.getData().LongName,
                         "order", GlobalHelpers.getDescription(l.elementOrder),
                         l.spacing.byDivisions ? "divisions" : "elementLength", l.spacing.byDivisions ? l.spacing.divisions : l.spacing.elementLength,
                         "startReleases", l.startReleases?.ToString() ?? "", "endReleases", l.endReleases?.ToString() ?? "");
                     break;
                 case LPISurfaceMesh s:
-                    attribute("Surface mesh", s.name, s.type.getData().LongName,
+                    attribute("Surface mesh", nameOf(s), s.type.getData().LongName,
                         "shape", GlobalHelpers.getDescription(s.shape), "order", GlobalHelpers.getDescription(s.elementOrder), "regular", s.spacing.regular, "allowIrregular", s.spacing.allowIrregular,
                         s.spacing.divisions > 0 ? "divisions" : "elementSize", s.spacing.divisions > 0 ? s.spacing.divisions : s.spacing.elementSize);
                     break;
                 case LPIVolumeMesh v:
                     int divisions = Math.Max(v.spacing.divisionsU, Math.Max(v.spacing.divisionsV, v.spacing.divisionsW));
-                    attribute("Volume mesh", v.name, v.type.getData().LongName,
+                    attribute("Volume mesh", nameOf(v), v.type.getData().LongName,
                         "shape", GlobalHelpers.getDescription(v.shape), "order", GlobalHelpers.getDescription(v.elementOrder), "regular", v.spacing.regular,
                         divisions > 0 ? "divisions" : "elementSize", divisions > 0 ? divisions : v.elementSize);
                     break;
@@ -421,12 +439,12 @@ namespace BIMExport.LPIWrite
         {
             if (load is LPIConcentratedPointLoad)
             {
-                attribute("Loading", load.name, "Concentrated Load", values(new[] { "FX", "FY", "FZ", "MX", "MY", "MZ" }, load.loadValues));
+                attribute("Loading", nameOf(load), "Concentrated Load", values(new[] { "FX", "FY", "FZ", "MX", "MY", "MZ" }, load.loadValues));
             }
             else
             {
                 string type = load is LPIGlobalDistributedAreaLoad ? "Area" : "Length";
-                attribute("Loading", load.name, "Global Distributed Load", new object[] { "type", type }.Concat(values(new[] { "WX", "WY", "WZ", "TX", "TY", "TZ" }, load.loadValues)).ToArray());
+                attribute("Loading", nameOf(load), "Global Distributed Load", new object[] { "type", type }.Concat(values(new[] { "WX", "WY", "WZ", "TX", "TY", "TZ" }, load.loadValues)).ToArray());
             }
         }
 
@@ -447,7 +465,7 @@ namespace BIMExport.LPIWrite
                     : support.springDistributionType == LPISupportSpringDistribution.TOTAL_BY_LENGTH ? "Length" : "Total");
                 keyValues.AddRange(values(freedoms.Select(f => "K" + f).ToArray(), support.springStiffnesses));
             }
-            attribute("Structural support", support.name, "", keyValues.ToArray());
+            attribute("Structural support", nameOf(support), "", keyValues.ToArray());
         }
 
         #endregion
@@ -486,35 +504,35 @@ namespace BIMExport.LPIWrite
                 string l = member(m);
                 foreach (LPIMaterialAssignment a in m.materialAssignments)
                 {
-                    assign("Material", a.material.name, l, analysisOption(a.analysisName));
+                    assign("Material", nameOf(a.material), l, analysisOption(a.analysisName));
                 }
                 if (m is LPIGeometricMember g)
                 {
                     foreach (LPIGeometricAssignment a in g.geometricAssignments)
                     {
-                        assign(a.geometric is LPIGeometricSurface ? "Surface geometric" : "Geometric", a.geometric.name, l, analysisOption(a.analysisName));
+                        assign(a.geometric is LPIGeometricSurface ? "Surface geometric" : "Geometric", nameOf(a.geometric), l, analysisOption(a.analysisName));
                     }
                 }
                 if (m is LPILineMember line && line.lineMeshAssignment != null)
                 {
-                    assign("Line mesh", line.lineMeshAssignment.mesh.name, l, "beta", line.lineMeshAssignment.betaAngle);
+                    assign("Line mesh", nameOf(line.lineMeshAssignment.mesh), l, "beta", line.lineMeshAssignment.betaAngle);
                 }
                 LPIMesh mesh = m is LPISurfaceMember s ? s.mesh : m is LPIVolumeMember v ? (LPIMesh)v.mesh : null;
                 if (mesh != null)
                 {
-                    assign(mesh is LPISurfaceMesh ? "Surface mesh" : "Volume mesh", mesh.name, l);
+                    assign(mesh is LPISurfaceMesh ? "Surface mesh" : "Volume mesh", nameOf(mesh), l);
                 }
                 foreach (LPILoadAssignment a in m.loadAssignments)
                 {
-                    assign("Loading", a.load.name, l, scopeOptions(a.loadAssignmentScope));
+                    assign("Loading", nameOf(a.load), l, scopeOptions(a.loadAssignmentScope));
                 }
                 foreach (LPISupportAssignment a in m.supportAssignments)
                 {
-                    assign("Structural support", a.support.name, l, string.IsNullOrEmpty(a.loadcaseName) ? new object[0] : new object[] { "loadcase", a.loadcaseName });
+                    assign("Structural support", nameOf(a.support), l, string.IsNullOrEmpty(a.loadcaseName) ? new object[0] : new object[] { "loadcase", a.loadcaseName });
                 }
                 foreach ((LPIAttribute attribute, string loadcase) in m.activateDeactivateAssignments)
                 {
-                    assign(attribute is LPIDeactivate ? "Deactivate" : "Activate", attribute.name, l, "loadcase", loadcase);
+                    assign(attribute is LPIDeactivate ? "Deactivate" : "Activate", nameOf(attribute), l, "loadcase", loadcase);
                 }
                 foreach (LPIReferredAttribute r in m.referredAttributes)
                 {

@@ -246,6 +246,23 @@ namespace pelrora.Tests
             Assert.Empty(loadTips(records));
             Assert.DoesNotContain(records, r => r.Kind.StartsWith("Brep"));
             Assert.Equal(12, records.Count(r => r.Color.ToArgb() == Color.DarkGreen.ToArgb()));
+
+            // In a millimetre model the point load and the support stay at the member nodes.
+            control<Checkbox>(preview, "chkPreviewLoads").value = true;
+            control<Dropdown>(preview, "cboLoadcase").selectItem("Dead");
+            try
+            {
+                Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem = Rhino.UnitSystem.Millimeters;
+                doc.RunScheduledSolution();
+                control<Dropdown>(c["ModelComponent"], "cboUnits").selectItem("N,mm,t,s,C");
+                records = draw();
+                Assert.Equal(new[] { new Point3d(5, 0, 3) }, loadTips(records));
+                Assert.Equal(3, records.Count(r => r.Color.ToArgb() == Color.DarkGreen.ToArgb() && r.Kind == "ArrowHead" && ((Line)r.Geometry).To == Point3d.Origin));
+            }
+            finally
+            {
+                Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem = Rhino.UnitSystem.Meters;
+            }
         }
 
         [Fact]

@@ -156,8 +156,8 @@ namespace pelrora.Goos
                 {
                     var m_rigid = rigidLinks[i];
 
-                    var primaryPoint = GeometryConversions.lpiPtToRhinoPt(m_rigid.primary.point);
-                    var secondPoint = GeometryConversions.lpiPtToRhinoPt(m_rigid.secondary.point);
+                    var primaryPoint = GeometryConversions.lpiPtToRhinoPt(m_rigid.primary.point, false);
+                    var secondPoint = GeometryConversions.lpiPtToRhinoPt(m_rigid.secondary.point, false);
                     args.Pipeline.DrawLine(new Line(primaryPoint, secondPoint), Color.FromArgb(255, 80, 80, 80));
                     previewManager.draw2dText("Z", (primaryPoint + secondPoint) / 2, Color.FromArgb(255, 80, 80, 80));
                 }
@@ -370,7 +370,7 @@ namespace pelrora.Goos
             var rhinoCurve = m_modelGoo.Value.getRhinoCurveFor(member.curve);
 
             if (rhinoCurve == null)
-                rhinoCurve = GeometryConversions.lpiCurveToRhinoCurve(member.curve);
+                rhinoCurve = GeometryConversions.lpiCurveToRhinoCurve(member.curve, false);
 
             // Check breps cache.
             LineMemberPreviewKey key = new LineMemberPreviewKey(rhinoCurve, geomAssignment, member.lineMeshAssignment);
@@ -447,7 +447,7 @@ namespace pelrora.Goos
                     // Concentrated loads
                     if (load.load is LPIConcentratedPointLoad concLoad)
                     {
-                        var rPt = GeometryConversions.lpiPtToRhinoPt(pointMember.point);
+                        var rPt = GeometryConversions.lpiPtToRhinoPt(pointMember.point, false);
 
                         previewLoad(previewManager, rPt, concLoad.loadValues);
                         continue;
@@ -462,7 +462,7 @@ namespace pelrora.Goos
                         var rCurve = m_modelGoo.Value.getRhinoCurveFor(lineMember.curve);
 
                         if (rCurve == null)
-                            rCurve = GeometryConversions.lpiCurveToRhinoCurve(lineMember.curve);
+                            rCurve = GeometryConversions.lpiCurveToRhinoCurve(lineMember.curve, false);
 
                         var con = getCurvePreviewPoints(rCurve, modelScale);
 
@@ -502,7 +502,7 @@ namespace pelrora.Goos
 
             if (member is LPIPointMember pointMember)
             {
-                var rPt = GeometryConversions.lpiPtToRhinoPt(pointMember.point);
+                var rPt = GeometryConversions.lpiPtToRhinoPt(pointMember.point, false);
 
                 previewSupport(previewManager, rPt, supportAssigment.support);
 
@@ -513,7 +513,7 @@ namespace pelrora.Goos
                 var rCurve = m_modelGoo.Value.getRhinoCurveFor(lineMember.curve);
 
                 if (rCurve == null)
-                    rCurve = GeometryConversions.lpiCurveToRhinoCurve(lineMember.curve);
+                    rCurve = GeometryConversions.lpiCurveToRhinoCurve(lineMember.curve, false);
 
                 var con = getCurvePreviewPoints(rCurve, modelScale);
 

@@ -170,6 +170,11 @@ namespace pelrora.Tests
                 same(points.Select(p => beam(lc, 1, p)).Concat(points.Select(p => beam(lc, 6, p))), Host.values<double>(slice, 4));
                 Assert.Equal(new[] { "{0;0}", "{1;0}" }, slice.Params.Output[4].VolatileData.Paths.Select(p => p.ToString()));
             }
+            var utilityName = doc.Objects.OfType<BeamShellSliceResultantsComponent>().Single().Params.Input[0].Sources[0];
+            setInput(utilityName, "Slice 2");
+            Assert.Equal(new[] { "Beam/Shell slice resultants utility Slice 2 was not found in the model." }, Host.messages(slice));
+            Assert.Empty(Host.output(slice, 4));
+            setInput(utilityName, "Slice 1");
             setInput(loadcase, "Nope");
             Assert.Equal(new[] { "Loadcase Nope was not found in the model." }, Host.messages(slice));
             Assert.Empty(Host.output(slice, 4));

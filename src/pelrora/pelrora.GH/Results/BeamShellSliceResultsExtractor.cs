@@ -66,6 +66,7 @@ namespace pelrora.Results
                     catch
                     {
                         addMessage(MessageSeverity.Error, $"Beam/Shell slice resultants utility {m_sliceUtilityName} was not found in the model.");
+                        return null;
                     }
 
                     // Choose whether to show beam and shell resultants too depending on whether a primary component is provided.

@@ -92,6 +92,7 @@ namespace Modeller
         public Database database => m_db;
         public IReadOnlyList<string> textLines => m_textWin.lines;
         public bool uiEnabled { get; private set; } = true;
+        public string commandBatch { get; internal set; }
 
         internal void report(string kind, string text)
         {
@@ -122,7 +123,7 @@ namespace Modeller
         private ResultsContext newResultsContext(object parent) => new ResultsContext();
         private void fileOpen(string path) => runScript(path);
         private void openProject(string path, bool readOnly) => open(path);
-        private void beginCommandBatch(object db, string name, string kind) { }
+        private void beginCommandBatch(object db, string name, string kind) => commandBatch = name;
         private int getMessageSuppression() => m_suppression;
         private void suppressMessages(int level) => m_suppression = level;
         private void enableTrees(bool on) { }

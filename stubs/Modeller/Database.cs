@@ -362,7 +362,7 @@ namespace Modeller
             }
         }
 
-        private void closeCommandBatch() { }
+        private void closeCommandBatch() => app.commandBatch = null; // closing when none is open is no error
         private void startUsingScriptedResults() => usingScriptedResults = true;
         private void stopUsingScriptedResults() => usingScriptedResults = false;
     }

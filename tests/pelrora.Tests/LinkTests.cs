@@ -8,6 +8,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using pelrora.Common;
 using pelrora.Components;
+using pelrora.DataModels;
 using pelrora.CustomControls;
 using pelrora.Goos;
 using pelrora.LiveUpdate;
@@ -173,6 +174,35 @@ namespace pelrora.Tests
             Assert.Equal(new[] { "Dead", "Live", "Modes" }, db.allLoadsets.Select(l => l.name));
             Assert.Single(db.allLoadsets[2].controlLines);
             Assert.DoesNotContain(Modeller.Instances.running.Single().textLines, l => l.Contains("Skipped script line"));
+        }
+
+        [Fact]
+        public void liveLinkModeClickedOnTheCanvasResolvesTheComponent()
+        {
+            var doc = Host.newDocument();
+            var component = Host.place<LinkComponent>(doc);
+            doc.NewSolution(false);
+            Host.editor.Canvas.Refresh();
+            component.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "stale");
+            var bounds = component.attributes.layoutControl.findControl("optWholeModel").actualBounds;
+            Host.editor.Canvas.SimulateClick(new System.Drawing.PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2));
+            Assert.True(((CustomRadioControl)component.attributes.layoutControl.findControl("optWholeModel")).value);
+            Assert.DoesNotContain("stale", Host.messages(component, GH_RuntimeMessageLevel.Warning)); // expired and solved again
+        }
+
+        [Fact]
+        public void liveLinkStoppedByTheConverterClosesTheCommandBatchAndEnablesTheUI()
+        {
+            var d = build();
+            var component = Host.place<LinkComponent>(d.doc);
+            Assert.True((bool)call(component, "startFreshLorvilorAndCreateEmptyModel", Path.Combine(m_dir, "live.mdl"), d.goo.Value));
+            var raw = d.goo.rawModelData;
+            var twice = new GHModelData(raw.analyses.Concat(raw.analyses).ToList(), raw.members.ToList(), raw.assignments.ToList(), raw.utilities.ToList(), raw.unitSet, raw.analysisCategory, raw.uniqueModelId);
+            var instance = ModellerInstanceManager.getAllRunningModellerInstances(GhLogger.logger).Single();
+            var updater = new ModelUpdater(instance, twice, d.goo.Value.lpiModelData, LinkComponent.getSettingsForLink(true), new ModelUpdateSettings { newModel = true });
+            Assert.False(updater.updateModel(null, null, true, component.InstanceGuid.toFlattenedString()));
+            var modeller = Modeller.Instances.running.Single();
+            Assert.Equal((null, true), (modeller.commandBatch, modeller.uiEnabled));
         }
 
         [Fact]

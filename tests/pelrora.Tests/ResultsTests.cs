@@ -149,7 +149,7 @@ namespace pelrora.Tests
         [Fact]
         public void beamShellSliceResultsGiveTheTickedResultantsAtEachSlice()
         {
-            var (doc, _, link, _) = solvedModel();
+            var (doc, _, link, app) = solvedModel();
             var slice = Host.place<BeamShellSliceResultsComponent>(doc);
             var linked = Host.input<Param_GenericObject>(doc, slice, 0, link);
             Host.wire(doc.Objects.OfType<BeamShellSliceResultantsComponent>().Single(), 0, slice, 1);
@@ -178,6 +178,9 @@ namespace pelrora.Tests
             setInput(loadcase, "Nope");
             Assert.Equal(new[] { "Loadcase Nope was not found in the model." }, Host.messages(slice));
             Assert.Empty(Host.output(slice, 4));
+            ((dynamic)app.database).createLoadcase("L3", "Static"); // its analysis is not solved since
+            setInput(loadcase, "L3");
+            Assert.Equal(new[] { "Beam/Shell slice resultants utility Slice 1 does not have results for this configuration." }, Host.messages(slice));
             setInput(linked, (object)null);
             Assert.Equal(new[] { "Linked model is invalid." }, Host.messages(slice));
         }

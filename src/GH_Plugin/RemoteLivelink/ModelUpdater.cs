@@ -57,6 +57,7 @@ namespace pelrora.LiveUpdate
 
                 if (hasErrors)
                 {
+                    resetParameters(prevSuppressionState, prevMeshLockState);
                     return false;
                 }
 
@@ -128,6 +129,7 @@ namespace pelrora.LiveUpdate
                 LPIModelDataEx lpiModelDataEx = ghToLpiConverter.convertLPIModelData(m_rawModelData, liveGroups);
                 if (ghToLpiConverter.hasErrors)
                 {
+                    resetParameters(prevSuppressionState, prevMeshLockState);
                     return false;
                 }
 

@@ -89,6 +89,7 @@ namespace pelrora.Results
                     catch
                     {
                         addMessage(MessageSeverity.Error, $"Beam/Shell slice resultants utility {m_sliceUtilityName} does not have results for this configuration.");
+                        return null;
                     }
 
                     return new BeamShellSliceResultsStorage(m_sliceUtilityName, resultsContext.comObject.getActiveLoadset().getIDAndNameAndDescription(), m_components, resultantValues, m_primaryComponent);

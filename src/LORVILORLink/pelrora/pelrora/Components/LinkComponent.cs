@@ -578,6 +578,8 @@ namespace pelrora.Components
 
             m_updateOnlyModifiedGroups.value = true;
 
+            m_updateWholeModel.ValueChanged += linkModeChanged;
+            m_updateOnlyModifiedGroups.ValueChanged += linkModeChanged;
             CustomControlUndo.startRecordingUndoActions(attributes.layoutControl);
         }
 

@@ -634,20 +634,41 @@ namespace Modeller
         }
     }
 
-    // A Beam/Shell slicing utility along a line feature, slices at the given curve parameters.
+    // A Beam/Shell slicing utility: a path of line features from a start point, slices at distances along it.
     public class SliceUtility : LateBound
     {
         private readonly Database m_db;
         public string name { get; }
-        public Feature path { get; }
+        public Feature start { get; }
+        public Feature[] path { get; }
         public double[] at { get; }
 
-        internal SliceUtility(Database db, string name, Feature path, double[] at)
+        internal SliceUtility(Database db, string name, Feature start, Feature[] path, double[] at)
         {
             m_db = db;
             this.name = name;
+            this.start = start;
             this.path = path;
             this.at = at;
+        }
+
+        // The point at distance d along the path: each line runs on from the end the path has reached, its
+        // parameter being the distance along it over its length.
+        internal double[] pointAt(double d)
+        {
+            Feature end = start;
+            foreach (Feature f in path)
+            {
+                bool reversed = f.ends[0] != end && f.ends[1] == end;
+                end = f.ends[reversed ? 0 : 1];
+                double length = f.curve.length, t = Math.Max(0, Math.Min(1, d / length));
+                if (d <= length || f == path.Last())
+                {
+                    return f.curve.at(reversed ? 1 - t : t);
+                }
+                d -= length;
+            }
+            return start.point;
         }
 
         private object[,] getAllResults(string mode, ResultsContext context, object unused) => Solver.sliceResults(m_db, this, context);

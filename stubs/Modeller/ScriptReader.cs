@@ -426,10 +426,15 @@ namespace Modeller
                 case "SLICING":
                 {
                     string name = text();
-                    Feature path = label();
+                    Feature start = label();
+                    var path = new List<Feature>();
+                    while (more && !(m_tokens[m_next] is object[]))
+                    {
+                        path.Add(label());
+                    }
                     double[] at = ((object[])next()).Select(Convert.ToDouble).ToArray();
                     m_db.slices.RemoveAll(x => string.Equals(x.name, name, StringComparison.OrdinalIgnoreCase));
-                    m_db.slices.Add(new SliceUtility(m_db, name, path, at));
+                    m_db.slices.Add(new SliceUtility(m_db, name, start, path.ToArray(), at));
                     break;
                 }
                 case "VALUE":
@@ -519,7 +524,7 @@ namespace Modeller
             }
             foreach (SliceUtility u in db.slices)
             {
-                yield return "SLICING " + quote(u.name) + " f" + u.path.id + " " + format(u.at.Cast<object>().ToArray());
+                yield return "SLICING " + quote(u.name) + " f" + u.start.id + string.Concat(u.path.Select(f => " f" + f.id)) + " " + format(u.at.Cast<object>().ToArray());
             }
             foreach (string line in valueStatements(db))
             {

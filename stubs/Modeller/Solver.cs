@@ -21,8 +21,9 @@
 // an inspection location u (lines: parameter 0..1, or a distance for "Actual" types, measured from the end for
 // "from end" types) or (u, v) (surfaces: parameters over the bounding rectangle in the surface plane; volumes:
 // over the box in x and z) is evaluated at that point with the feature's entity.
-// Beam/Shell slicing utility along its line with slice parameters t_k: row k at t_k, columns Fx..Mz = the beam rule
-// at the point, column 6 = the distance t_k * length.
+// Beam/Shell slicing utility along its path (line features in path order from its start point, each run on from the
+// end the path has reached) with slice distances d_k: row k at the point at distance d_k along the path (kept within
+// its ends; along a line, parameter = distance / length), columns Fx..Mz = the beam rule at the point, column 6 = d_k.
 // Eigenvalue loadcases (a control line mentioning "eigen", the last integer on it = number of modes, default 12):
 // mode m has NATFRQ f = 10 m / (1 + M), M = sum of the measures of all elements; EIGVL = (2 pi f)^2;
 // PRTFCX, PRTFCY, PRTFCZ = 1/m, 1/(2m), 1/(3m); PMASSd = PRTFCd^2; SUMPMd = sum of PMASSd over modes 1..m.
@@ -180,12 +181,12 @@ namespace Modeller
             var rows = new object[slice.at.Length, 7];
             for (int k = 0; k < slice.at.Length; k++)
             {
-                double[] p = slice.path.curve.at(slice.at[k]);
+                double[] p = slice.pointAt(slice.at[k]);
                 for (int c = 1; c <= 6; c++)
                 {
                     rows[k, c - 1] = element(lc, c, p);
                 }
-                rows[k, 6] = slice.at[k] * slice.path.curve.length;
+                rows[k, 6] = slice.at[k];
             }
             return rows;
         }

@@ -34,8 +34,9 @@ namespace pelrora.Tests
         static void same(IEnumerable<double> expected, IEnumerable<double> actual) => Assert.Equal(expected, actual, new Tolerance());
 
         // Column (0,0,0)-(0,0,3) and beam (0,0,3)-(5,0,3) of one Line member component, point members at the base
-        // (supported) and the tip (loaded), a slice utility along the beam and two eigen loadcases; written by
-        // LPIWriter, started in a stand-in Modeller, solved as the Solve component does, linked as Link's output.
+        // (supported) and the tip (loaded), slice utilities along column + beam and along both drawn back from the tip,
+        // two eigen loadcases; written by LPIWriter, started in a stand-in Modeller, solved as the Solve component does,
+        // linked as Link's output.
         static (GH_Document doc, IGH_Component members, LinkedLorvilorInstanceGoo link, Modeller.Application app) solvedModel()
         {
             var doc = Host.newDocument();
@@ -60,7 +61,9 @@ namespace pelrora.Tests
             Host.wire(place<SupportComponent>(), 0, supports, 1);
             var analysis = place<AnalysisComponent>(v("Static"));
             var modal = place<AnalysisComponent>(v("Modal"));
-            var utility = place<BeamShellSliceResultantsComponent>(v("Slice 1"), v(new LineCurve(new Point3d(0, 0, 3), new Point3d(5, 0, 3))), v("2.5"));
+            Point3d o = new Point3d(0, 0, 0), corner = new Point3d(0, 0, 3), tip = new Point3d(5, 0, 3);
+            var utility = place<BeamShellSliceResultantsComponent>(v("Slice 1"), v(new LineCurve(o, corner), new LineCurve(corner, tip)), v("0.2", "0.6"));
+            var back = place<BeamShellSliceResultantsComponent>(v("Slice 2"), v(new LineCurve(tip, corner), new LineCurve(corner, o)), v("1"));
             var model = place<ModelComponent>();
             Host.wire(members, 0, model, 0);
             Host.wire(place<PointMemberComponent>(v(new Point3d(0, 0, 0), new Point3d(5, 0, 3))), 0, model, 0);
@@ -68,6 +71,7 @@ namespace pelrora.Tests
             Host.wire(modal, 0, model, 1);
             Host.wire(supports, 0, model, 2);
             Host.wire(utility, 0, model, 3);
+            Host.wire(back, 0, model, 3);
             foreach (string name in F.Keys)
             {
                 var loadcase = place<LoadcaseComponent>(v(name));
@@ -79,7 +83,7 @@ namespace pelrora.Tests
             }
             Host.wire(place<LoadcaseComponent>(v("Modes A"), null, v("eigenvalue control: type=frequency, modes=3")), 0, modal, 1);
             Host.wire(place<LoadcaseComponent>(v("Modes B"), null, v("eigenvalue control: type=frequency, modes=2")), 0, modal, 1);
-            ((CustomDropdownListControl)((LorvilorComponent)utility).attributes.layoutControl.findControl("cboSliceSpacing")).selectedIndex = 0; // Constant; solves
+            ((CustomDropdownListControl)((LorvilorComponent)utility).attributes.layoutControl.findControl("cboSliceSpacing")).selectedIndex = 1; // Parametric; solves
             Assert.Empty(allMessages(model));
             string lvb = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lvb");
             var writer = new LPIWriter(LPIWriterSettings.getDefaultNewModelSettings(Path.ChangeExtension(lvb, ".mdl")));
@@ -147,34 +151,41 @@ namespace pelrora.Tests
         }
 
         [Fact]
-        public void beamShellSliceResultsGiveTheTickedResultantsAtEachSlice()
+        public void beamShellSliceResultsGiveTheTickedResultantsAtEachSliceAlongThePath()
         {
             var (doc, _, link, _) = solvedModel();
             var slice = Host.place<BeamShellSliceResultsComponent>(doc);
             var linked = Host.input<Param_GenericObject>(doc, slice, 0, link);
-            Host.wire(doc.Objects.OfType<BeamShellSliceResultantsComponent>().Single(), 0, slice, 1);
+            var utilities = doc.Objects.OfType<BeamShellSliceResultantsComponent>().ToList();
             var loadcase = Host.input<Param_String>(doc, slice, 2, "Dead");
             var layout = ((LorvilorComponent)slice).attributes.layoutControl;
             ((CustomCheckboxControl)layout.findControl("chkFx")).value = true;
             ((CustomCheckboxControl)layout.findControl("chkMz")).value = true;
-            // constant spacing 2.5 along the 5 m beam: slices at t = 0, 0.5, 1
-            var points = new[] { 0, 0.5, 1 }.Select(t => new[] { 5 * t, 0, 3 }).ToList();
-            foreach (string lc in F.Keys)
+            // Slice 1: parametric 0.2, 0.6 along column + beam (8 m): 1.6 m up the column, 1.8 m along the beam;
+            // Slice 2: 1 m from the tip along the beam drawn back to the corner
+            var slices = new[] { (new[] { 1.6, 4.8 }, new[] { new[] { 0, 0, 1.6 }, new[] { 1.8, 0, 3.0 } }), (new[] { 1.0 }, new[] { new[] { 4.0, 0, 3 } }) };
+            for (int i = 0; i < slices.Length; i++)
             {
-                setInput(loadcase, lc);
-                Assert.Empty(allMessages(slice));
-                Assert.Equal(new[] { "Slice 1", "Slice 1" }, Host.values<string>(slice, 0));
-                same(new[] { 0, 2.5, 5, 0, 2.5, 5 }, Host.values<double>(slice, 1));
-                Assert.All(Host.values<string>(slice, 2), name => Assert.EndsWith(":" + lc, name));
-                Assert.Equal(new[] { "Fx", "Mz" }, Host.values<string>(slice, 3));
-                same(points.Select(p => beam(lc, 1, p)).Concat(points.Select(p => beam(lc, 6, p))), Host.values<double>(slice, 4));
-                Assert.Equal(new[] { "{0;0}", "{1;0}" }, slice.Params.Output[4].VolatileData.Paths.Select(p => p.ToString()));
+                var (distances, points) = slices[i];
+                slice.Params.Input[1].RemoveAllSources();
+                Host.wire(utilities[i], 0, slice, 1);
+                foreach (string lc in F.Keys)
+                {
+                    setInput(loadcase, lc);
+                    Assert.Empty(allMessages(slice));
+                    Assert.Equal(new[] { "Slice " + (i + 1), "Slice " + (i + 1) }, Host.values<string>(slice, 0));
+                    same(distances.Concat(distances), Host.values<double>(slice, 1));
+                    Assert.All(Host.values<string>(slice, 2), name => Assert.EndsWith(":" + lc, name));
+                    Assert.Equal(new[] { "Fx", "Mz" }, Host.values<string>(slice, 3));
+                    same(points.Select(p => beam(lc, 1, p)).Concat(points.Select(p => beam(lc, 6, p))), Host.values<double>(slice, 4));
+                    Assert.Equal(new[] { "{0;0}", "{1;0}" }, slice.Params.Output[4].VolatileData.Paths.Select(p => p.ToString()));
+                }
             }
-            var utilityName = doc.Objects.OfType<BeamShellSliceResultantsComponent>().Single().Params.Input[0].Sources[0];
-            setInput(utilityName, "Slice 2");
-            Assert.Equal(new[] { "Beam/Shell slice resultants utility Slice 2 was not found in the model." }, Host.messages(slice));
+            var utilityName = utilities[1].Params.Input[0].Sources[0];
+            setInput(utilityName, "Slice 3");
+            Assert.Equal(new[] { "Beam/Shell slice resultants utility Slice 3 was not found in the model." }, Host.messages(slice));
             Assert.Empty(Host.output(slice, 4));
-            setInput(utilityName, "Slice 1");
+            setInput(utilityName, "Slice 2");
             setInput(loadcase, "Nope");
             Assert.Equal(new[] { "Loadcase Nope was not found in the model." }, Host.messages(slice));
             Assert.Empty(Host.output(slice, 4));

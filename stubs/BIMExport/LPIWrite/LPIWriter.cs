@@ -17,7 +17,10 @@
 //   GROUP "name" label ...
 //   ATTRIBUTE "type" "name" "subtype" key value ...      (defines or redefines)
 //   ASSIGN "type" "name" label [loadcase "lc" | analysis "a" | from "lc1" [to "lc2"]] [key value ...]
-//   SLICING "name" c [ t1 t2 ... ]            Beam/Shell slicing utility, slices at curve parameters t
+//   SLICING "name" p c1 c2 ... [ d1 d2 ... ] Beam/Shell slicing utility: a path from point p along the lines c1 c2 ...
+//                                             in path order, each run on from the end the path has reached; slices at
+//                                             distances d along the path (p: c1's start, or its end when c2 does not
+//                                             join that end)
 //   VALUE "name" value    GROUPVALUE "group" "name" value    ANALYSISVALUE "analysis" "name" value
 // Attribute types and keys written: Material (Isotropic: E nu rho alpha; Library: type region standard grade),
 // Section (Type 0 arbitrary or library / 1 parametric, with the dimensions), Geometric (section ey ez),
@@ -573,18 +576,20 @@ namespace BIMExport.LPIWrite
         {
             foreach (LPIBeamShellSliceResultants u in model.utilities)
             {
-                LPILineMember line = u.lines.FirstOrDefault();
-                if (line == null)
+                List<LPICurve> path = u.lines.Select(l => l.curve).ToList();
+                if (path.Count == 0)
                 {
                     add("' Beam/Shell slicing " + u.name + " has no line");
                     continue;
                 }
-                add("SLICING", q(u.name), member(line), sliceParameters(u, line.curve.length));
+                bool reversed = path.Count > 1 && !new[] { path[1].startPoint, path[1].endPoint }.Any(p => p.coincidesWith(path[0].endPoint));
+                add(new object[] { "SLICING", q(u.name), point(reversed ? path[0].endPoint : path[0].startPoint) }.Concat(u.lines.Select(member))
+                    .Concat(new object[] { slicePositions(u, path.Sum(c => c.length)) }).ToArray());
             }
         }
 
-        // Slice positions as curve parameters from the utility's spacing definition.
-        private static List<double> sliceParameters(LPIBeamShellSliceResultants u, double length)
+        // Slice positions as distances along the path from the utility's spacing definition.
+        private static List<double> slicePositions(LPIBeamShellSliceResultants u, double length)
         {
             List<double> values = (u.sliceLocations ?? "").Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToList();
@@ -595,11 +600,11 @@ namespace BIMExport.LPIWrite
                     double step = values.FirstOrDefault();
                     for (double d = 0; step > 0 && d <= length + 1e-9; d += step)
                     {
-                        result.Add(Math.Min(1, d / length));
+                        result.Add(Math.Min(length, d));
                     }
                     break;
                 case LPIBeamShellSliceSpacing.Parametric:
-                    result.AddRange(values);
+                    result.AddRange(values.Select(v => v * length));
                     break;
                 case LPIBeamShellSliceSpacing.SpacingValues:
                     double sum = 0;
@@ -607,11 +612,11 @@ namespace BIMExport.LPIWrite
                     foreach (double v in values)
                     {
                         sum += v;
-                        result.Add(Math.Min(1, sum / length));
+                        result.Add(Math.Min(length, sum));
                     }
                     break;
                 default:
-                    result.AddRange(values.Select(v => Math.Min(1, v / length)));
+                    result.AddRange(values.Select(v => Math.Min(length, v)));
                     break;
             }
             return result;

@@ -516,9 +516,24 @@ namespace Modeller
             this.feature = feature;
         }
 
-        // Whether the assignment acts in the loadcase (no scope means every loadcase).
+        private static readonly string[][] s_kinds = { new[] { "Material" }, new[] { "Geometric", "Surface geometric" }, new[] { "Line mesh", "Surface mesh", "Volume mesh" }, new[] { "Structural support" } };
+
+        private static string[] kindOf(Attribute a) => s_kinds.FirstOrDefault(k => k.Contains(a.type, StringComparer.OrdinalIgnoreCase));
+
+        // Whether the assignment acts in the loadcase. Loading and the other kinds: by its own scope (none means every
+        // loadcase). Material, section (Geometric, Surface geometric), mesh and Structural support assignments follow
+        // two rules of LORVILOR: what is assigned in the base analysis holds in every analysis that inherits from it
+        // (inheritFromBase not "None"), and what is assigned in a loadcase holds from that loadcase on, in the later
+        // loadcases of its analysis, until another assignment of the kind to the feature replaces it. Of those of the
+        // kind to the feature that hold in the loadcase, the one latest in rank() acts.
         internal bool activeIn(Database db, Loadset lc)
         {
+            string[] kind = kindOf(db.attributes.First(a => a.assignments.Contains(this)));
+            if (kind != null)
+            {
+                int r = rank(db, lc);
+                return r >= 0 && db.attributes.Where(a => kindOf(a) == kind).SelectMany(a => a.assignments).All(x => x.feature != feature || x.rank(db, lc) <= r);
+            }
             if (analysis != null && !string.Equals(analysis, lc.analysis.name, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
@@ -535,6 +550,28 @@ namespace Modeller
                 return a >= 0 && b >= 0 && i >= a && i <= b && db.loadsets[a].analysis == lc.analysis;
             }
             return true;
+        }
+
+        // Order: no scope; the base analysis, then its loadcases (a range by its first); the loadcase's analysis, then
+        // its loadcases up to the loadcase. -1 when the assignment's scope is not among these.
+        private int rank(Database db, Loadset lc)
+        {
+            var order = new List<object> { null };
+            foreach (Analysis a in db.analyses.Where(x => x.isBase && x != lc.analysis && lc.analysis.inheritFromBase != "None").Concat(new[] { lc.analysis }))
+            {
+                order.Add(a);
+                foreach (Loadset l in a.loadcases)
+                {
+                    order.Add(l);
+                    if (l == lc)
+                    {
+                        break;
+                    }
+                }
+            }
+            string scope = loadcase ?? loadcaseFrom;
+            object target = scope != null ? (object)db.findLoadset(scope) : analysis != null ? db.findAnalysis(analysis) : null;
+            return target == null && (scope ?? analysis) != null ? -1 : order.IndexOf(target);
         }
     }
 

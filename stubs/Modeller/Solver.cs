@@ -7,6 +7,9 @@
 //          where measure is the length of a line feature or the area of a surface feature (sum of its elements);
 //          gravity is not part of the rule;
 //   S(L) = the nodes of features that carry a Structural support assignment active in L;
+//   (active as AttributeAssignment.activeIn gives: a load by its own loadcase scope; a support with no scope in every
+//   loadcase, one assigned in a loadcase from it on in the later loadcases of its analysis until another support
+//   assignment to the feature replaces it; a support assigned in the base analysis also in the analyses inheriting from it)
 //   g(p) = 1 + |x| + |y| + |z| for a point p = (x, y, z).
 // Then, for a node at p:
 //   Displacement  DX, DY, DZ = 0.001 * g(p) * F(L);  RX, RY, RZ = 0.0001 * g(p) * F(L);  all 0 when the node is in S(L)

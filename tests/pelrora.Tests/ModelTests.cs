@@ -1,15 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using BIMExport.LPIModelObjects;
+using BIMExport.LPIWrite;
+using BIMExport.ModellerLink;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using pelrora.Components;
 using pelrora.DataModels;
 using pelrora.Goos;
+using pelrora.Results;
 using Rhino.Geometry;
 using Xunit;
 using static pelrora.Tests.Host;
@@ -262,6 +266,87 @@ namespace pelrora.Tests
             finally
             {
                 Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem = Rhino.UnitSystem.Meters;
+            }
+        }
+
+        // LORVILOR's rules: what is assigned in the base analysis A1 holds in A2 too (a section assigned with no analysis
+        // goes to A1); a spring support assigned to A1 (so in its first loadcase D) holds in the later loadcase L too.
+        [Fact]
+        public void baseAnalysisAssignmentsHoldInEveryAnalysisAndASupportInTheLaterLoadcases()
+        {
+            var doc = newDocument();
+            var material = place<IsotropicMaterialComponent>(doc);
+            object[] properties = { "Steel", 210e9, 0.3, 7850.0 };
+            for (int i = 0; i < properties.Length; i++)
+            {
+                input<Param_GenericObject>(doc, material, i, properties[i]);
+            }
+            var column = new LineCurve(Point3d.Origin, new Point3d(0, 0, 3));
+            var lines = place<LineMemberComponent>(doc);
+            input<Param_Curve>(doc, lines, 0, column, new LineCurve(new Point3d(0, 0, 3), new Point3d(5, 0, 3)));
+            wire(material, 0, lines, 1);
+            wire(place<LibrarySectionComponent>(doc), 0, lines, 2);
+            var spring = place<SupportComponent>(doc);
+            input<Param_Vector>(doc, spring, 1, new Vector3d(1e6, 0, 0));
+            var support = place<AssignSupportLineComponent>(doc);
+            input<Param_Curve>(doc, support, 0, column);
+            wire(spring, 0, support, 1);
+            input<Param_String>(doc, support, 2, "A1");
+            var load = place<LoadComponent>(doc);
+            input<Param_Vector>(doc, load, 1, new Vector3d(0, 0, -10000));
+            var tipLoad = place<AssignLoadPointComponent>(doc);
+            input<Param_Point>(doc, tipLoad, 0, new Point3d(5, 0, 3));
+            wire(load, 0, tipLoad, 1);
+            input<Param_String>(doc, tipLoad, 2, "L");
+            var modelComponent = place<ModelComponent>(doc);
+            wire(lines, 0, modelComponent, 0);
+            Array.ForEach(new IGH_Component[] { support, tipLoad }, a => wire(a, 0, modelComponent, 2));
+            var analyses = new[] { new[] { "A1", "D", "L" }, new[] { "A2", "E" } }.Select(a =>
+            {
+                var analysis = place<AnalysisComponent>(doc);
+                input<Param_String>(doc, analysis, 0, a[0]);
+                input<Param_String>(doc, analysis, 1, a.Skip(1).ToArray());
+                wire(analysis, 0, modelComponent, 1);
+                return analysis;
+            }).ToList();
+            var preview = place<ModelPreviewComponent>(doc);
+            wire(modelComponent, 0, preview, 0);
+            doc.NewSolution(false);
+            control<Checkbox>(analyses[0], "chkBaseAnalysis").value = true;
+            Assert.Equal("A1", model(modelComponent).baseAnalysis);
+            (int sections, int springs) draw()
+            {
+                var pipeline = new Rhino.Display.DisplayPipeline();
+                doc.DrawViewportMeshes(new GH_PreviewArgs(doc, pipeline, new Rhino.Display.RhinoViewport()));
+                doc.DrawViewportWires(new GH_PreviewArgs(doc, pipeline, new Rhino.Display.RhinoViewport()));
+                return (pipeline.Records.Count(r => r.Kind == "BrepShaded"), pipeline.Records.Count(r => r.Color.ToArgb() == Color.DarkGreen.ToArgb()));
+            }
+            Assert.Equal((2, 5), draw()); // D
+            control<Dropdown>(preview, "cboLoadcase").selectItem("L");
+            Assert.Equal((2, 5), draw());
+            control<Dropdown>(preview, "cboAnalysis").selectItem("A2");
+            Assert.Equal((2, 5), draw()); // E
+
+            // Solved: in L the column's nodes carry the reactions of the rule at the top of Solver.cs.
+            string lvb = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lvb");
+            var writer = new LPIWriter(LPIWriterSettings.getDefaultNewModelSettings(Path.ChangeExtension(lvb, ".mdl")));
+            Assert.True(writer.writeLPIToFile(writer.getLPIForModel(model(modelComponent)), lvb));
+            var app = Modeller.Instances.start(lvb);
+            File.Delete(lvb);
+            try
+            {
+                var solve = place<SolveComponent>(doc);
+                input<Param_GenericObject>(doc, solve, 0, new LinkedLorvilorInstanceGoo(ModellerInstanceManager.getAllRunningModellerInstances().Single()));
+                wire(analyses[0], 0, solve, 1);
+                doc.NewSolution(false);
+                Assert.Empty(messages(solve));
+                var nodes = app.database.currentMesh.nodes.Where(n => n.xyz[0] == 0).Select(n => n.id).ToArray();
+                var rows = new NodalResultsExtractor(values<ModellerInstance>(solve, 0).Single().modeller, new int[0], nodes, "L", "Reaction", new[] { "FZ" }, NodalResultsType.Averaged).getResults().getAllResults();
+                Assert.Equal(Enumerable.Repeat(10000.0 / nodes.Length, nodes.Length), rows.Select(r => r.resultPerComponent["FZ"]));
+            }
+            finally
+            {
+                Modeller.Instances.closeAll();
             }
         }
 

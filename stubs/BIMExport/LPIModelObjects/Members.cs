@@ -9,7 +9,7 @@ namespace BIMExport.LPIModelObjects
     // by reference and deepCopy returns the member itself. Created by the LPIModelData factories.
     public abstract class LPIMember : LPIUniqueIdObject
     {
-        readonly LPIModelData m_model;
+        protected readonly LPIModelData m_model;
         readonly List<string> m_groupNames = new List<string>();
 
         protected LPIMember(LPIModelData model, int id)
@@ -96,11 +96,26 @@ namespace BIMExport.LPIModelObjects
             materialAssignments.Add(new LPIMaterialAssignment(material, analysisName ?? ""));
         }
 
-        // The support assigned to the loadcase itself, else one assigned to all loadcases.
+        // Rules of LORVILOR: a support assigned in a loadcase holds from that loadcase on, in the later loadcases of its
+        // analysis, until another support assignment to the member replaces it; what is assigned in the base analysis
+        // holds in every analysis. So the last one found holds, walking the assignments to all loadcases, then those
+        // in the base analysis' loadcases, then those in the loadcases of the loadcase's analysis up to it.
         public LPISupportAssignment getSupportAssignmentActiveInLoadcase(string loadcase)
         {
-            return supportAssignments.LastOrDefault(s => s.loadcaseName == loadcase && loadcase != null)
-                ?? supportAssignments.LastOrDefault(s => string.IsNullOrEmpty(s.loadcaseName));
+            string analysisName = m_model.getAnalysisFromLoadcase(loadcase);
+            LPISupportAssignment held = supportAssignments.LastOrDefault(s => string.IsNullOrEmpty(s.loadcaseName));
+            foreach (LPIAnalysis analysis in m_model.analyses.Where(a => a.name == m_model.baseAnalysis && a.name != analysisName).Concat(m_model.analyses.Where(a => a.name == analysisName)))
+            {
+                foreach (LPILoadcase lc in analysis.loadcases)
+                {
+                    held = supportAssignments.LastOrDefault(s => s.loadcaseName == lc.name) ?? held;
+                    if (lc.name == loadcase)
+                    {
+                        break;
+                    }
+                }
+            }
+            return held;
         }
 
         public override bool Equals(object obj)
@@ -148,11 +163,12 @@ namespace BIMExport.LPIModelObjects
             geometricAssignments.Add(new LPIGeometricAssignment(attribute, analysisName ?? ""));
         }
 
-        // The assignment to the analysis itself, else the one to all analyses.
+        // The assignment to the analysis itself, else the one to all analyses or to the base analysis (rule of LORVILOR:
+        // what is assigned in the base analysis holds in every analysis).
         public LPIGeometricAssignment getGeometricAssignmentActiveInAnalysis(string analysisName)
         {
             return geometricAssignments.LastOrDefault(g => g.analysisName == analysisName && !string.IsNullOrEmpty(analysisName))
-                ?? geometricAssignments.LastOrDefault(g => g.analysisName == "");
+                ?? geometricAssignments.LastOrDefault(g => g.analysisName == "" || g.analysisName == m_model.baseAnalysis);
         }
     }
 

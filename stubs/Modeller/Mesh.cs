@@ -4,8 +4,8 @@
 //  - a point feature gets one node;
 //  - a line feature is split into N equal-parameter two-node elements (N = "divisions" of an assigned Line mesh
 //    attribute, else ceil(length / "elementLength"), else 4); a line that bounds a surface and has no Line mesh
-//    attribute only gets its two end nodes; surfaces and volumes take N likewise, with "elementSize" over their
-//    largest extent;
+//    attribute gets no elements, its nodes are its two end nodes and the other features' nodes lying on it;
+//    surfaces and volumes take N likewise, with "elementSize" over their largest extent;
 //  - a planar surface is projected to its plane (x axis along the first boundary edge), its bounding
 //    rectangle is split into N x N cells and every cell whose centre lies inside the outer loop and outside
 //    the holes becomes a four-node element (N from a Surface mesh attribute, else 4); a NURBS surface is split
@@ -37,6 +37,26 @@ namespace Modeller
         // Point at normalised parameter t in [0, 1].
         public abstract double[] at(double t);
         internal virtual int segments => 8;
+
+        // Distance from p to the curve: the nearest of 65 points along it, refined by ternary search around it.
+        public double distanceTo(double[] p)
+        {
+            Func<double, double> d = t => V.len(V.sub(at(t), p));
+            double best = Enumerable.Range(0, 65).Select(i => i / 64.0).OrderBy(d).First();
+            double a = Math.Max(0, best - 1 / 64.0), b = Math.Min(1, best + 1 / 64.0);
+            for (int i = 0; i < 60; i++)
+            {
+                if (d(a + (b - a) / 3) < d(b - (b - a) / 3))
+                {
+                    b -= (b - a) / 3;
+                }
+                else
+                {
+                    a += (b - a) / 3;
+                }
+            }
+            return d((a + b) / 2);
+        }
 
         public double length
         {
@@ -371,6 +391,10 @@ namespace Modeller
                 {
                     m.meshVolume(f, divisions(db, f, "Volume mesh", 2, size(f)));
                 }
+            }
+            foreach (Feature f in db.features.Where(f => f.kind == "Line" && !m.elementsOf(f).Any()))
+            {
+                m.nodes.Where(n => f.curve.distanceTo(n.xyz) <= 1e-6).ToList().ForEach(n => m.node(n.xyz, f));
             }
             return m;
         }

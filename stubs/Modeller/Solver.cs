@@ -4,7 +4,8 @@
 //   F(L) = sum over the Loading attribute assignments active in L of
 //            (FX, FY, FZ) * factor                          for a "Concentrated Load",
 //            (WX, WY, WZ) * factor * measure(feature)       for a "Global Distributed Load"
-//          where measure is the length of a line feature or the area of a surface feature (sum of its elements);
+//          where measure is the length of a line feature (its curve, also for a surface edge line without elements)
+//          or the area of a surface feature (sum of its elements);
 //          gravity is not part of the rule;
 //   S(L) = the nodes of features that carry a Structural support assignment active in L;
 //   g(p) = 1 + |x| + |y| + |z| for a point p = (x, y, z).
@@ -48,7 +49,7 @@ namespace Modeller
 
         public static double g(double[] p) => 1 + Math.Abs(p[0]) + Math.Abs(p[1]) + Math.Abs(p[2]);
 
-        public static double measure(Mesh mesh, Feature f) => mesh.elementsOf(f).Sum(e => e.measure);
+        public static double measure(Mesh mesh, Feature f) => f.kind == "Line" ? f.curve.length : mesh.elementsOf(f).Sum(e => e.measure);
 
         public static double[] appliedLoad(Database db, Loadset lc)
         {

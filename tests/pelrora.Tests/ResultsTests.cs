@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using BIMExport.LPIWrite;
 using BIMExport.ModellerLink;
@@ -81,9 +82,17 @@ namespace pelrora.Tests
             Host.wire(place<LoadcaseComponent>(v("Modes B"), null, v("eigenvalue control: type=frequency, modes=2")), 0, modal, 1);
             ((CustomDropdownListControl)((LorvilorComponent)utility).attributes.layoutControl.findControl("cboSliceSpacing")).selectedIndex = 0; // Constant; solves
             Assert.Empty(allMessages(model));
+            var (app, _) = solve(model);
+            return (doc, members, new LinkedLorvilorInstanceGoo(ModellerInstanceManager.getAllRunningModellerInstances().Single()), app);
+        }
+
+        // The Model component's model written by LPIWriter, started in a stand-in Modeller and solved as the Solve component does.
+        static (Modeller.Application app, string script) solve(IGH_Component model)
+        {
             string lvb = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lvb");
             var writer = new LPIWriter(LPIWriterSettings.getDefaultNewModelSettings(Path.ChangeExtension(lvb, ".mdl")));
-            Assert.True(writer.writeLPIToFile(writer.getLPIForModel(Host.values<LPIModelDataEx>(model, 0).Single().lpiModelData), lvb));
+            string script = writer.getLPIForModel(Host.values<LPIModelDataEx>(model, 0).Single().lpiModelData);
+            Assert.True(writer.writeLPIToFile(script, lvb));
             var app = Modeller.Instances.start(lvb);
             File.Delete(lvb);
             dynamic db = ((dynamic)app).db();
@@ -94,7 +103,7 @@ namespace pelrora.Tests
                 Assert.Equal(0, (int)a.solve(true));
             }
             db.openAllResults(false);
-            return (doc, members, new LinkedLorvilorInstanceGoo(ModellerInstanceManager.getAllRunningModellerInstances().Single()), app);
+            return (app, script);
         }
 
         // The line features of the members' auto group, as Member results finds them.
@@ -315,6 +324,68 @@ namespace pelrora.Tests
             modeller.db().closeAllResults();
             Assert.Equal(new[] { "Could not get Displacement results for the specified elements/nodes in loadcase Live" },
                 messages(new NodalResultsExtractor(modeller, new int[0], new[] { first.nodes[0].id }, "Live", "Displacement", new[] { "DX" }, NodalResultsType.Averaged)));
+        }
+
+        // A 5 x 4 slab with no line members: a line load (1000 N/m down, loadcase "L") on its edge y = 4 and a line support
+        // on its edge x = 0 go to line members made on these edges, drawn along them, written as the slab's edge lines.
+        [Fact]
+        public void lineLoadAndSupportOnASlabEdgeActOnTheEdgeLine()
+        {
+            var doc = Host.newDocument();
+            T place<T>(params object[] first) where T : IGH_Component
+            {
+                var c = Host.place<T>(doc);
+                Host.input<Param_GenericObject>(doc, c, 0, first);
+                return c;
+            }
+            var model = Host.place<ModelComponent>(doc);
+            Host.wire(place<SurfaceMemberComponent>(Brep.CreateFromCornerPoints(new Point3d(0, 0, 0), new Point3d(5, 0, 0), new Point3d(5, 4, 0), new Point3d(0, 4, 0), 0.001)), 0, model, 0);
+            var loadcase = place<LoadcaseComponent>("L");
+            Host.wire(loadcase, 0, place<AnalysisComponent>("Static"), 1);
+            Host.wire(doc.Objects.OfType<AnalysisComponent>().Single(), 0, model, 1);
+            var load = place<AssignLoadLineComponent>(new LineCurve(new Point3d(5, 4, 0), new Point3d(0, 4, 0)));
+            var w = place<LoadComponent>("W");
+            Host.input<Param_Vector>(doc, w, 1, new Vector3d(0, 0, -1000));
+            Host.wire(w, 0, load, 1);
+            Host.wire(loadcase, 0, load, 2);
+            var support = place<AssignSupportLineComponent>(new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 4, 0)));
+            Host.wire(place<SupportComponent>("Fixed"), 0, support, 1);
+            ((LorvilorComponent)doc.Objects.OfType<SupportComponent>().Single()).attributes.layoutControl.allControls().OfType<CustomCheckboxControl>().ToList().ForEach(x => x.value = true);
+            Host.wire(load, 0, model, 2);
+            Host.wire(support, 0, model, 2);
+            var preview = Host.place<ModelPreviewComponent>(doc);
+            Host.wire(model, 0, preview, 0);
+            doc.NewSolution(true);
+            Assert.Empty(allMessages(model));
+
+            var pipeline = new Rhino.Display.DisplayPipeline();
+            doc.DrawViewportWires(new GH_PreviewArgs(doc, pipeline, new Rhino.Display.RhinoViewport()));
+            var tips = pipeline.Records.Where(r => r.Kind == "ArrowHead").ToLookup(r => r.Color.ToArgb(), r => ((Line)r.Geometry).To);
+            var loadTips = tips[System.Drawing.Color.Cyan.ToArgb()];
+            var supportTips = tips[System.Drawing.Color.DarkGreen.ToArgb()];
+            Assert.Contains(loadTips, p => p.X > 0 && p.X < 5);
+            Assert.All(loadTips, p => Assert.Equal((4.0, 0.0), (p.Y, p.Z)));
+            Assert.Contains(supportTips, p => p.X == 0 && p.Z == 0 && p.Y > 0 && p.Y < 4);
+
+            // one LINE statement per edge, the loop's own; the load and the support are assigned to such a line
+            var (app, script) = solve(model);
+            string[] statements = script.Split(new[] { "\r\n" }, StringSplitOptions.None);
+            var lines = statements.Where(l => l.StartsWith("LINE ")).Select(l => l.Split(' ')[1]).ToList();
+            Assert.Equal(4, lines.Count);
+            Assert.Contains(statements, l => l.StartsWith("LOOP ") && lines.All(l.Split(' ').Contains));
+            foreach (string a in new[] { "Loading", "Structural support" })
+            {
+                Assert.Contains(Regex.Match(script, $"ASSIGN \"{a}\" \"[^\"]*\" (\\S+)").Groups[1].Value, lines);
+            }
+            // after solving: F(L) = W x 5 m, its reaction shared by the support edge's nodes
+            var db = app.database;
+            same(new[] { 0, 0, -5000.0 }, db.allLoadsets.Single().appliedLoad);
+            var edge = db.currentMesh.nodesOf(db.allAttributes.Single(a => a.type == "Structural support").assignedTo.Single().feature);
+            Assert.Equal(new[] { (0.0, 0.0), (0, 1), (0, 2), (0, 3), (0, 4) }, edge.Select(n => (n.xyz[0], n.xyz[1])).OrderBy(p => p.Item2));
+            object m = ModellerInstanceManager.getAllRunningModellerInstances().Single().modeller;
+            var nodes = db.currentMesh.nodes;
+            var reactions = new NodalResultsExtractor(m, new int[0], nodes.Select(n => n.id).ToArray(), "L", "Reaction", new[] { "FZ" }, NodalResultsType.Averaged).getResults().getAllResults();
+            same(nodes.Select(n => edge.Contains(n) ? 1000 : 0.0), reactions.Select(r => r.resultPerComponent["FZ"]));
         }
 
         class Tolerance : IEqualityComparer<double>

@@ -216,9 +216,7 @@ namespace BIMExport.LPIModelObjects
         public LPIPointMember getPointMemberAt(LPIPoint point)
         {
             LPIPointMember member = pointMembers.FirstOrDefault(m => m.point.coincidesWith(point));
-            IEnumerable<LPICurve> curves = lineMembers.Select(m => m.curve)
-                .Concat(surfaceMembers.SelectMany(m => m.surface.allCurves()))
-                .Concat(volumeMembers.SelectMany(m => m.volume.surfaces.SelectMany(s => s.allCurves())));
+            IEnumerable<LPICurve> curves = lineMembers.Select(m => m.curve).Concat(edgeCurves);
             if (member == null && curves.Any(c => c.startPoint.coincidesWith(point) || c.endPoint.coincidesWith(point)))
             {
                 member = createPointMember(point);
@@ -226,9 +224,17 @@ namespace BIMExport.LPIModelObjects
             return member;
         }
 
+        // Edge curves of the surface members and of the volume members' faces.
+        IEnumerable<LPICurve> edgeCurves => surfaceMembers.SelectMany(m => m.surface.allCurves())
+            .Concat(volumeMembers.SelectMany(m => m.volume.surfaces.SelectMany(s => s.allCurves())));
+
+        // The line member on curve; one is created on a surface or volume face edge that coincides with curve (sharing
+        // that edge curve, so the script writes one line feature for both), as line loads and supports go to edges.
         public LPILineMember getLineMemberAt(LPICurve curve)
         {
-            return lineMembers.FirstOrDefault(m => m.curve.coincidesWith(curve));
+            LPILineMember member = lineMembers.FirstOrDefault(m => m.curve.coincidesWith(curve));
+            LPICurve edge = member == null ? edgeCurves.FirstOrDefault(c => c.coincidesWith(curve)) : null;
+            return edge == null ? member : createLineMember(edge);
         }
 
         public LPISurfaceMember getSurfaceMemberAt(LPISurface surface)

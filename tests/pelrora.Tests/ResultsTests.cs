@@ -200,7 +200,7 @@ namespace pelrora.Tests
             Assert.Empty(Host.output(slice, 4));
             ((dynamic)app.database).createLoadcase("L3", "Static"); // its analysis is not solved since
             setInput(loadcase, "L3");
-            Assert.Equal(new[] { "Beam/Shell slice resultants utility Slice 1 does not have results for this configuration." }, Host.messages(slice));
+            Assert.Equal(new[] { "Beam/Shell slice resultants utility Slice 2 does not have results for this configuration." }, Host.messages(slice));
             setInput(linked, (object)null);
             Assert.Equal(new[] { "Linked model is invalid." }, Host.messages(slice));
         }

@@ -75,7 +75,6 @@ namespace Modeller
         public IReadOnlyList<Attribute> allAttributes => attributes;
         public IReadOnlyList<Analysis> allAnalyses => analyses;
         public IReadOnlyList<Loadset> allLoadsets => loadsets;
-        public IReadOnlyList<SliceUtility> allSlices => slices;
         public Mesh currentMesh => mesh;
         public string unitSetName => unitSet;
         public string analysisCategory => category;
@@ -639,7 +638,6 @@ namespace Modeller
         public IReadOnlyList<string> controlLines => controls;
         public double[] appliedLoad { get; internal set; }   // total applied load when solved (null = no results)
         public IReadOnlyList<Loadset> modes => resultsLoadcases;
-        public double modeValue(string key) => modeValues[key];
 
         internal Loadset(Database db, int id, string name, int typeCode, Analysis analysis)
         {

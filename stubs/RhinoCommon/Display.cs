@@ -34,14 +34,7 @@ namespace Rhino.Display
             Diffuse = diffuse;
         }
 
-        public DisplayMaterial(Color diffuse, double transparency)
-        {
-            Diffuse = diffuse;
-            Transparency = transparency;
-        }
-
         public Color Diffuse { get; set; }
-        public double Transparency { get; set; }
     }
 
     public class RhinoViewport

@@ -103,12 +103,6 @@ namespace Rhino
         {
             return IntPtr.Zero;
         }
-
-        // Raises Closing (the host's way to end the application).
-        public static void Exit()
-        {
-            Closing?.Invoke(null, EventArgs.Empty);
-        }
     }
 
     public static class RhinoMath

@@ -294,7 +294,7 @@ namespace pelrora.Tests
                     tree.Nodes.Cast<TreeNode>().Select(n => n.Text + ": " + string.Join(",", n.Nodes.Cast<TreeNode>().Select(c => c.Text))));
                 Assert.Equal("Attributes in " + Path.GetFileName(Path.ChangeExtension(file, ".mdl")), dialog.Text);
                 dialog.Close();
-                Assert.False(ReferAttributeHelper.isShowing);
+                Assert.Empty(Application.OpenForms.OfType<ReferAttributeHelper>());
             }
             finally
             {

@@ -172,7 +172,6 @@ namespace pelrora.Tests
             analysis.Attributes.PerformLayout();
             var button = control<CustomControls.CustomButtonControl>(analysis, "btnReorder");
             Assert.True(button.enabled);
-            string shot = "/tmp/reorder_loadcases.png";
             var timer = new Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
@@ -188,14 +187,6 @@ namespace pelrora.Tests
                 mouse(list, "OnMouseDown", list.Items[2].Bounds, list.Items[2].Bounds.Height / 2);
                 mouse(list, "OnMouseMove", list.Items[1].Bounds, 2);
                 mouse(list, "OnMouseUp", list.Items[1].Bounds, 2);
-                form.Refresh();
-                Application.DoEvents();
-                using (var bitmap = new Bitmap(form.Width, form.Height))
-                using (var g = Graphics.FromImage(bitmap))
-                {
-                    g.CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size);
-                    bitmap.Save(shot);
-                }
                 ((Button)form.Controls.Find("btnOK", true).Single()).PerformClick();
             };
             timer.Start();

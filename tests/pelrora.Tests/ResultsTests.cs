@@ -303,12 +303,6 @@ namespace pelrora.Tests
                 loadcases.SelectedNode = loadcases.Nodes[0].Nodes[1];
                 Assert.Equal(new[] { "Displacement", "Reaction", Beam }, components.Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Equal(new[] { "Fx", "Fy", "Fz", "Mx", "My", "Mz" }, components.Nodes[2].Nodes.Cast<TreeNode>().Select(n => n.Text));
-                components.ExpandAll();
-                form.Refresh();
-                Application.DoEvents();
-                var bitmap = new System.Drawing.Bitmap(form.Width, form.Height);
-                System.Drawing.Graphics.FromImage(bitmap).CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size); // as shown on the (virtual) screen
-                bitmap.Save("/tmp/resultshelper.png");
             }
             finally
             {

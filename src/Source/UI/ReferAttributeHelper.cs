@@ -37,17 +37,6 @@ namespace pelrora.UI
         private System.Windows.Forms.StatusStrip statusStrip1;
         private System.Windows.Forms.ToolStripStatusLabel lblStatus;
 
-        /// <summary>
-        /// Checks if this window is currently open.
-        /// </summary>
-        public static bool isShowing
-        {
-            get
-            {
-                return instance != null;
-            }
-        }
-
         private ReferAttributeHelper(object modeller)
         {
             InitializeComponent();

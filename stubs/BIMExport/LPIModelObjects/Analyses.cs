@@ -90,20 +90,11 @@ namespace BIMExport.LPIModelObjects
         {
             string[] parts = (name ?? "").Split(',').Select(p => p.Trim()).ToArray();
             LORVILORUnitSetName = string.Join(",", parts);
-            string part(int i) => i < parts.Length ? parts[i] : "";
-            forceUnits = part(0);
-            lengthUnits = part(1);
-            massUnits = part(2);
-            timeUnits = part(3);
-            temperatureUnits = part(4);
+            lengthUnits = parts.Length > 1 ? parts[1] : "";
         }
 
         public string LORVILORUnitSetName { get; }
-        public string forceUnits { get; }
         public string lengthUnits { get; }
-        public string massUnits { get; }
-        public string timeUnits { get; }
-        public string temperatureUnits { get; }
 
         public static IEnumerable<string> supportedUnitSets => s_supported;
 

@@ -47,9 +47,6 @@ namespace BIMExport.UI
             }
         }
 
-        public static string currentMessage => s_message;
-        public static bool isShown => s_form != null;
-
         private static bool canShow()
         {
             if (GlobalHelpers.isQArun())

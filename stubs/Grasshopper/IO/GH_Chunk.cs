@@ -50,8 +50,6 @@ namespace GH_IO.Serialization
         }
 
         public string Name { get; }
-        public int ItemCount => m_items.Count;
-        public IList<GH_Chunk> Chunks => m_chunks;
 
         public void SetBoolean(string itemName, bool itemValue) => m_items[itemName] = itemValue;
         public void SetInt32(string itemName, int itemValue) => m_items[itemName] = itemValue;

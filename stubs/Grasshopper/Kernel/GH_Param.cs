@@ -38,7 +38,6 @@ namespace Grasshopper.Kernel
 
         public IList<IGH_Param> Sources => m_sources;
         public IList<IGH_Param> Recipients => m_recipients;
-        public int SourceCount => m_sources.Count;
 
         public GH_Structure<T> VolatileData => m_data;
         IGH_Structure IGH_Param.VolatileData => m_data;
@@ -221,8 +220,6 @@ namespace Grasshopper.Kernel
         {
         }
 
-        public GH_Structure<T> PersistentData => m_persistent;
-
         // Host entry: raw values or goos, each converted to T as Grasshopper does for input data.
         public void SetPersistentData(params object[] values)
         {
@@ -233,8 +230,6 @@ namespace Grasshopper.Kernel
                 m_persistent.Append(ConvertItem(value), new GH_Path(0));
             }
         }
-
-        public void ClearPersistentData() => m_persistent.Clear();
 
         internal override void CollectPersistentData()
         {

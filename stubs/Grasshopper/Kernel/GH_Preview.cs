@@ -32,8 +32,8 @@ namespace Grasshopper.Kernel
         public int DefaultCurveThickness { get; set; } = 2;
         public Color WireColour { get; set; } = Color.FromArgb(150, 0, 0);
         public Color WireColour_Selected { get; set; } = Color.FromArgb(50, 220, 50);
-        public DisplayMaterial ShadeMaterial { get; set; } = new DisplayMaterial(Color.FromArgb(150, 0, 0), 0.5);
-        public DisplayMaterial ShadeMaterial_Selected { get; set; } = new DisplayMaterial(Color.FromArgb(50, 220, 50), 0.5);
+        public DisplayMaterial ShadeMaterial { get; set; } = new DisplayMaterial(Color.FromArgb(150, 0, 0));
+        public DisplayMaterial ShadeMaterial_Selected { get; set; } = new DisplayMaterial(Color.FromArgb(50, 220, 50));
     }
 
     public class GH_PreviewWireArgs

@@ -451,11 +451,6 @@ namespace Rhino.Geometry
                 p.PointAt(x0, y0, z1), p.PointAt(x1, y0, z1), p.PointAt(x1, y1, z1), p.PointAt(x0, y1, z1),
             };
         }
-
-        public Brep ToBrep()
-        {
-            return Brep.CreateFromBox(this);
-        }
     }
 
     public struct ControlPoint

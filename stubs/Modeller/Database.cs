@@ -530,8 +530,9 @@ namespace Modeller
             string[] kind = kindOf(db.attributes.First(a => a.assignments.Contains(this)));
             if (kind != null)
             {
-                int r = rank(db, lc);
-                return r >= 0 && db.attributes.Where(a => kindOf(a) == kind).SelectMany(a => a.assignments).All(x => x.feature != feature || x.rank(db, lc) <= r);
+                List<object> order = scopeOrder(db, lc);
+                int r = rank(db, order);
+                return r >= 0 && db.attributes.Where(a => kindOf(a) == kind).SelectMany(a => a.assignments).All(x => x.feature != feature || x.rank(db, order) <= r);
             }
             if (analysis != null && !string.Equals(analysis, lc.analysis.name, StringComparison.OrdinalIgnoreCase))
             {
@@ -551,9 +552,9 @@ namespace Modeller
             return true;
         }
 
-        // Order: no scope; the base analysis, then its loadcases (a range by its first); the loadcase's analysis, then
-        // its loadcases up to the loadcase. -1 when the assignment's scope is not among these.
-        private int rank(Database db, Loadset lc)
+        // Order of the scopes that reach lc: no scope; the base analysis, then its loadcases; the loadcase's analysis,
+        // then its loadcases up to the loadcase.
+        private static List<object> scopeOrder(Database db, Loadset lc)
         {
             var order = new List<object> { null };
             foreach (Analysis a in db.analyses.Where(x => x.isBase && x != lc.analysis && lc.analysis.inheritFromBase != "None").Concat(new[] { lc.analysis }))
@@ -568,6 +569,12 @@ namespace Modeller
                     }
                 }
             }
+            return order;
+        }
+
+        // The assignment's scope in that order (a range by its first loadcase); -1 when its scope is not among them.
+        private int rank(Database db, List<object> order)
+        {
             string scope = loadcase ?? loadcaseFrom;
             object target = scope != null ? (object)db.findLoadset(scope) : analysis != null ? db.findAnalysis(analysis) : null;
             return target == null && (scope ?? analysis) != null ? -1 : order.IndexOf(target);

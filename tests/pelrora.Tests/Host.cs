@@ -2,7 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using BIMExport.LPIModelObjects;
+using BIMExport.LPIWrite;
 using Grasshopper;
 using Grasshopper.GUI;
 using Grasshopper.Kernel;
@@ -76,6 +79,18 @@ namespace pelrora.Tests
         public static List<T> values<T>(IGH_Component component, int index)
         {
             return output(component, index).Select(g => (T)((dynamic)g).Value).ToList();
+        }
+
+        // The model written by LPIWriter as a new model's script and opened in a stand-in Modeller; with the script's text.
+        public static (Modeller.Application app, string script) startModeller(LPIModelData model)
+        {
+            string lvb = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lvb");
+            var writer = new LPIWriter(LPIWriterSettings.getDefaultNewModelSettings(Path.ChangeExtension(lvb, ".mdl")));
+            string script = writer.getLPIForModel(model);
+            Xunit.Assert.True(writer.writeLPIToFile(script, lvb));
+            var app = Modeller.Instances.start(lvb);
+            File.Delete(lvb);
+            return (app, script);
         }
 
         public static List<string> messages(IGH_ActiveObject obj, GH_RuntimeMessageLevel level = GH_RuntimeMessageLevel.Error)

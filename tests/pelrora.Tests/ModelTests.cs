@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using BIMExport.LPIModelObjects;
-using BIMExport.LPIWrite;
 using BIMExport.ModellerLink;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -319,11 +317,7 @@ namespace pelrora.Tests
             Assert.Equal((2, 5), draw()); // E
 
             // Solved: in L the column's nodes carry the reactions of the rule at the top of Solver.cs.
-            string lvb = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lvb");
-            var writer = new LPIWriter(LPIWriterSettings.getDefaultNewModelSettings(Path.ChangeExtension(lvb, ".mdl")));
-            Assert.True(writer.writeLPIToFile(writer.getLPIForModel(model(modelComponent)), lvb));
-            var app = Modeller.Instances.start(lvb);
-            File.Delete(lvb);
+            var (app, _) = startModeller(model(modelComponent));
             try
             {
                 var solve = place<SolveComponent>(doc);

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using BIMExport.LPIWrite;
 using BIMExport.ModellerLink;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -93,12 +91,7 @@ namespace pelrora.Tests
         // The Model component's model written by LPIWriter, started in a stand-in Modeller and solved as the Solve component does.
         static (Modeller.Application app, string script) solve(IGH_Component model)
         {
-            string lvb = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lvb");
-            var writer = new LPIWriter(LPIWriterSettings.getDefaultNewModelSettings(Path.ChangeExtension(lvb, ".mdl")));
-            string script = writer.getLPIForModel(Host.values<LPIModelDataEx>(model, 0).Single().lpiModelData);
-            Assert.True(writer.writeLPIToFile(script, lvb));
-            var app = Modeller.Instances.start(lvb);
-            File.Delete(lvb);
+            var (app, script) = Host.startModeller(Host.values<LPIModelDataEx>(model, 0).Single().lpiModelData);
             dynamic db = ((dynamic)app).db();
             db.setMeshLock(false);
             db.updateMesh();

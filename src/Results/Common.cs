@@ -100,7 +100,7 @@ namespace pelrora.Results
             }
 
             if (text.Length > 6)
-                return text.Substring(0, 6);
+                return text.Contains("E") ? string.Format("{0:0.#E+0}", val) : text.Substring(0, 6);
             else
                 return text;
         }

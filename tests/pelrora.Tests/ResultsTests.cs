@@ -258,6 +258,13 @@ namespace pelrora.Tests
             Assert.True(double.IsNaN(mz[0][1]));
             same(new[] { 1 - 1 / 5.0, 1 - 4 / 5.0 }.Select(t => beam("Dead", 6, features[1].curve.at(t))), mz[1]);
             Assert.Equal(new[] { $"Parameter 1 (4) of inspection location definition failed to map to member Line {features[0].featureId}" }, fromEnd.getMessages().Select(m => m.Item2));
+            // the table keeps the exponent of a distance near the start (1.5E-5, not 1.5E-0)
+            location = new GHInspectionLocation(InspectionDistanceTypeLines.ActualStart, false, new[] { 0.000015 });
+            Assert.Contains(" 1.5E-5 ", new InspectionLocationResultsExtractor(m, features.ToArray<object>(), "Dead", Beam, new[] { "Mz" }, location).getResults().getTabularResults());
+            // a member given twice fails the extraction with a message, not the results up to it as a success
+            var twice = new InspectionLocationResultsExtractor(m, features.Concat(features).ToArray<object>(), "Dead", Beam, new[] { "Mz" }, location);
+            Assert.Null(twice.getResults());
+            Assert.StartsWith("Error extracting inspection location results", twice.getMessages().Single().Item2);
         }
 
         [Fact]

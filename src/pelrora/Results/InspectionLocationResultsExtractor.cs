@@ -80,13 +80,19 @@ namespace pelrora.Results
                         modeller.suppressMessages( DEFAULT_INTERNAL_POINT_DIVISIONS );
 
                         dynamic inspLocnAttribute = createInspectionLocationAttribute( m_inspectionLocation );
-                        if( inspLocnAttribute == null ) return null;
+                        if( inspLocnAttribute == null )
+                        {
+                            modeller.suppressMessages( suppressedMessages );
+                            foreach( DisposableCom resultComponentSets in resultsComponentSets.Values ) resultComponentSets.Dispose();
+                            return null;
+                        }
 
                         Dictionary<InspectionLocationResultsKey, double[]> resultValues = new Dictionary<InspectionLocationResultsKey, double[]>();
 
                         // Local storage for inspection locations
                         HashSet<FeatureKey> successfulFeatureLoopOutcomes = new HashSet<FeatureKey>();
                         HashSet<FeatureKey> failedFeatureLoopOutcomesNoResults = new HashSet<FeatureKey>();
+                        bool extractionFailed = false;
 
                         // Extract results for all members in loadcase
                         try
@@ -133,6 +139,8 @@ namespace pelrora.Results
                         catch (Exception e)
                         {
                             GhLogger.appendLineWithTimestamp(this.GetType().Name + ": Error extracting inspection location results: " + e.Message + "." );
+                            addMessage( MessageSeverity.Error, "Error extracting inspection location results: " + e.Message + "." );
+                            extractionFailed = true;
                         }
 
                         inspLocnAttribute.deassignFrom( "all" );
@@ -143,6 +151,8 @@ namespace pelrora.Results
                         {
                             resultComponentSets.Dispose();
                         }
+
+                        if( extractionFailed ) return null;
 
                         if( !resultValues.Any() )
                         {

@@ -358,7 +358,7 @@ namespace pelrora.Components
 
             attributes.layoutControl.addRow(2, new double[] { 3, 1 });
             CustomLabelControl lblNeutralAxis = new CustomLabelControl("lblNeutralAxis", 100, 20, "Neutral axis") { fillParent = true };
-            lblIncludeAtPoints.horizontalAlign = StringAlignment.Near;
+            lblNeutralAxis.horizontalAlign = StringAlignment.Near;
             CustomControlToolip neutralAxisToolTip = new CustomControlToolip("Neutral axis radio button", "Moments will be calculated about the neutral axis.");
             lblNeutralAxis.tooltip = neutralAxisToolTip;
             m_optNeutralAxis = new CustomRadioControl("optNeutralAxis");
@@ -369,7 +369,7 @@ namespace pelrora.Components
 
             attributes.layoutControl.addRow(2, new double[] { 3, 1 });
             CustomLabelControl lblSlicePath = new CustomLabelControl("lblSlicePath", 100, 20, "Slice path") { fillParent = true };
-            lblSmoothCorners.horizontalAlign = StringAlignment.Near;
+            lblSlicePath.horizontalAlign = StringAlignment.Near;
             CustomControlToolip slicePathToolTip = new CustomControlToolip("Slice path radio button", "Moments will be calculated about the slice path.");
             lblSlicePath.tooltip = slicePathToolTip;
             m_optSlicePath = new CustomRadioControl("optSlicePath");

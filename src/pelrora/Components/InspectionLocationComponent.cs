@@ -68,12 +68,15 @@ namespace pelrora.Components
                 CustomControlGraphics.initScaleFactor(Instances.ActiveCanvas);
             }
 
+            CentralSettings.CanvasFullNamesChanged -= OnCanvasFullNamesChanged; // once, also when a removal is undone
+            CentralSettings.CanvasFullNamesChanged += OnCanvasFullNamesChanged;
             base.AddedToDocument(document);
         }
 
         public override void RemovedFromDocument(GH_Document document)
         {
             attributes.layoutControl.Dispose();
+            CentralSettings.CanvasFullNamesChanged -= OnCanvasFullNamesChanged;
             base.RemovedFromDocument(document);
         }
 
@@ -401,7 +404,7 @@ namespace pelrora.Components
                 {
                     for (int i = Params.Input.Count - 1; i >= 1; i--)
                     {
-                        Params.Input[i].Sources.Clear();
+                        Params.Input[i].RemoveAllSources();
                         Params.UnregisterInputParameter(Params.Input[i]);
                         paramsChanged = true;
                     }
@@ -410,7 +413,7 @@ namespace pelrora.Components
                 {
                     for (int i = Params.Input.Count - 1; i >= 2; i--)
                     {
-                        Params.Input[i].Sources.Clear();
+                        Params.Input[i].RemoveAllSources();
                         Params.UnregisterInputParameter(Params.Input[i]);
                         paramsChanged = true;
                     }

@@ -92,12 +92,15 @@ namespace pelrora.Components
 				CustomControlGraphics.initScaleFactor(Instances.ActiveCanvas);
 			}
 
+			CentralSettings.CanvasFullNamesChanged -= OnCanvasFullNamesChanged; // once, also when a removal is undone
+			CentralSettings.CanvasFullNamesChanged += OnCanvasFullNamesChanged;
 			base.AddedToDocument(document);
 		}
 
 		public override void RemovedFromDocument(GH_Document document)
 		{
 			attributes.layoutControl.Dispose();
+			CentralSettings.CanvasFullNamesChanged -= OnCanvasFullNamesChanged;
 			base.RemovedFromDocument(document);
 		}
 
@@ -638,6 +641,7 @@ namespace pelrora.Components
 			}
 			finally
 			{
+				OperationProgressWindow.CancelClicked -= progressWindowCancelled;
 				OperationProgressWindow.close();
 			}
 		}
@@ -789,7 +793,7 @@ namespace pelrora.Components
 					// prepare input parameters
 					if (Params.Input.Count >= PARAM_INSP_LOCN_INDEX + 1)
 					{
-						Params.Input[PARAM_INSP_LOCN_INDEX].Sources.Clear();
+						Params.Input[PARAM_INSP_LOCN_INDEX].RemoveAllSources();
 						Params.UnregisterInputParameter(Params.Input[PARAM_INSP_LOCN_INDEX]);
 						changes = true;
 					}

@@ -520,82 +520,76 @@ namespace pelrora.Components
             OperationProgressWindow.CancelClicked += progressWindowCancelled;
             OperationProgressWindow.setMessage(this, "Connecting to LORVILOR");
 
-            try
+            if (!ModellerInstanceManager.existsLorvilorInstance())
             {
-                if (!ModellerInstanceManager.existsLorvilorInstance())
+                showErrorMessageBox("No LORVILOR instance found.");
+            }
+            else
+            {
+
+
+                double timeoutMilliseconds = 0;
+                bool aborted = false;
+                List<ModellerInstance> runningModellerInstances = new List<ModellerInstance>();
+                do
                 {
-                    showErrorMessageBox("No LORVILOR instance found.");
-                }
-                else
-                {
+                    DateTime startGetModellerInstances = DateTime.Now;
+                    Task<List<ModellerInstance>> modellerInstancesTask = getModellerInstances();
 
+                    Task.WaitAny(Task.Delay(TimeSpan.FromMilliseconds(30000)), modellerInstancesTask);
 
-                    double timeoutMilliseconds = 0;
-                    bool aborted = false;
-                    List<ModellerInstance> runningModellerInstances = new List<ModellerInstance>();
-                    do
+                    //Timed out
+                    if (!modellerInstancesTask.IsCompleted)
                     {
-                        DateTime startGetModellerInstances = DateTime.Now;
-                        Task<List<ModellerInstance>> modellerInstancesTask = getModellerInstances();
-
-                        Task.WaitAny(Task.Delay(TimeSpan.FromMilliseconds(30000)), modellerInstancesTask);
-
-                        //Timed out
-                        if (!modellerInstancesTask.IsCompleted)
-                        {
-                            showErrorMessageBox("Timeout: could not connect to Modeller via COM. Please make sure LORVILOR is running and try again.");
-                            aborted = true;
-                            break;
-                        }
-
-
-                        runningModellerInstances = modellerInstancesTask.Result;
-                        if (runningModellerInstances == null || runningModellerInstances.Count == 0)
-                        {
-                            showErrorMessageBox("No running instance of LORVILOR found.");
-                            aborted = true;
-                            break;
-                        }
-
-                        //This shouldn't happen as link already checks if there are multiple instances etc
-                        if (runningModellerInstances.Count > 1)
-                        {
-                            showErrorMessageBox("Multiple LORVILOR instances are running. Ensure that only one instance is running and try again.");
-                            aborted = true;
-                            break;
-                        }
-
-                        if (m_connectionCancelled)
-                        {
-                            m_connectionCancelled = false;
-                            aborted = true;
-                            break;
-                        }
-
-                        System.Threading.Thread.Sleep(100);
-                        timeoutMilliseconds += DateTime.Now.Subtract(startGetModellerInstances).TotalMilliseconds;
-
-                        //if too long, modeller wait for (possibly) user input (e.g. user told to save file)
-                        if (timeoutMilliseconds > 40000)
-                        {
-                            showErrorMessageBox("Timeout: running instance of LORVILOR is busy. Please close all open dialogs and try again.");
-                            aborted = true;
-                            break;
-                        }
-                    } while (runningModellerInstances.Count == 1 && (runningModellerInstances[0] == null || !runningModellerInstances[0].hasInitialized));
-
-
-                    if (!aborted)
-                    {
-                        ResultsHelper.show(runningModellerInstances.First().modeller);
+                        showErrorMessageBox("Timeout: could not connect to Modeller via COM. Please make sure LORVILOR is running and try again.");
+                        aborted = true;
+                        break;
                     }
+
+
+                    runningModellerInstances = modellerInstancesTask.Result;
+                    if (runningModellerInstances == null || runningModellerInstances.Count == 0)
+                    {
+                        showErrorMessageBox("No running instance of LORVILOR found.");
+                        aborted = true;
+                        break;
+                    }
+
+                    //This shouldn't happen as link already checks if there are multiple instances etc
+                    if (runningModellerInstances.Count > 1)
+                    {
+                        showErrorMessageBox("Multiple LORVILOR instances are running. Ensure that only one instance is running and try again.");
+                        aborted = true;
+                        break;
+                    }
+
+                    if (m_connectionCancelled)
+                    {
+                        m_connectionCancelled = false;
+                        aborted = true;
+                        break;
+                    }
+
+                    System.Threading.Thread.Sleep(100);
+                    timeoutMilliseconds += DateTime.Now.Subtract(startGetModellerInstances).TotalMilliseconds;
+
+                    //if too long, modeller wait for (possibly) user input (e.g. user told to save file)
+                    if (timeoutMilliseconds > 40000)
+                    {
+                        showErrorMessageBox("Timeout: running instance of LORVILOR is busy. Please close all open dialogs and try again.");
+                        aborted = true;
+                        break;
+                    }
+                } while (runningModellerInstances.Count == 1 && (runningModellerInstances[0] == null || !runningModellerInstances[0].hasInitialized));
+
+
+                if (!aborted)
+                {
+                    ResultsHelper.show(runningModellerInstances.First().modeller);
                 }
             }
-            finally
-            {
-                OperationProgressWindow.CancelClicked -= progressWindowCancelled;
-                OperationProgressWindow.close();
-            }
+            OperationProgressWindow.CancelClicked -= progressWindowCancelled;
+            OperationProgressWindow.close();
         }
 
 

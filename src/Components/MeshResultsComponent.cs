@@ -588,6 +588,7 @@ namespace pelrora.Components
                     ResultsHelper.show(runningModellerInstances.First().modeller);
                 }
             }
+            OperationProgressWindow.CancelClicked -= progressWindowCancelled;
             OperationProgressWindow.close();
         }
 

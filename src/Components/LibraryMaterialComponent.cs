@@ -102,7 +102,7 @@ namespace pelrora.Components
                 return;
             }
 
-            var name = "";
+            var name = selectedMaterial.name;
             if (DA.GetData(0, ref name) && string.IsNullOrWhiteSpace(name))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Name cannot be empty.");

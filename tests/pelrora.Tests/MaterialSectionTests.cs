@@ -43,7 +43,7 @@ namespace pelrora.Tests
             var component = Host.place<LibraryMaterialComponent>(doc);
             doc.NewSolution(false);
             var material = (LPILibraryMaterial)Host.values<LPIMaterial>(component, 0).Single();
-            Assert.Equal(("", "Steel", "Europe", "EN 1993-1-1", "S235", 210e9), (material.name, material.type, material.region, material.standard, material.grade, material.associatedMaterial.youngsModulus));
+            Assert.Equal(("S235", "Steel", "Europe", "EN 1993-1-1", "S235", 210e9), (material.name, material.type, material.region, material.standard, material.grade, material.associatedMaterial.youngsModulus));
             Assert.Equal(7850.0, Host.values<double>(component, 1).Single());
 
             dropdown(component, "cboGrade").selectedIndex = 2;
@@ -79,7 +79,8 @@ namespace pelrora.Tests
             var component = Host.place<LibrarySectionComponent>(doc);
             doc.NewSolution(false);
             var section = (LPILibrarySection)Host.values<LPISection>(component, 0).Single();
-            Assert.Equal(("Europe", "IPE", "IPE 200"), (section.country, section.category, section.type));
+            // with no name given the section keeps the library's own name
+            Assert.Equal(("IPE 200", "Europe", "IPE", "IPE 200"), (section.name, section.country, section.category, section.type));
             // I shape: two flanges, the web and the four root fillets
             Assert.Equal(2 * 0.1 * 0.0085 + (0.2 - 2 * 0.0085) * 0.0056 + (4 - Math.PI) * 0.012 * 0.012, Host.values<double>(component, 1).Single(), 9);
             Assert.NotNull(section.sectionGeometry);

@@ -77,7 +77,7 @@ namespace pelrora.Components.Upgraders
                 var newParam = newTemplateComponent.Params.Input[1];
 
                 // Prepend new second parameter
-                newComponent.Params.RegisterInputParam(newParam);
+                newComponent.Params.RegisterInputParam(newParam, 1);
 
                 // Update strings for new and old parameters
                 UpgradeUtils.copyStrings(newTemplateComponent, newComponent);
@@ -135,7 +135,7 @@ namespace pelrora.Components.Upgraders
                 var newParam = newTemplateComponent.Params.Input[1];
 
                 // Prepend new second parameter
-                newComponent.Params.RegisterInputParam(newParam);
+                newComponent.Params.RegisterInputParam(newParam, 1);
 
                 // Update strings for new and old parameters
                 UpgradeUtils.copyStrings(newTemplateComponent, newComponent);

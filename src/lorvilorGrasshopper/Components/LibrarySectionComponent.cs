@@ -116,7 +116,7 @@ namespace pelrora.Components
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Selected section has no available preview.");
             }
 
-            string overrideName = "";
+            string overrideName = lpiSection.name;
 
             if (DA.GetData(0, ref overrideName)
                 && string.IsNullOrWhiteSpace(overrideName))

@@ -78,11 +78,6 @@ namespace pelrora.Components
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "This component is valid only if a activation/deactivation loadcase is defined.");
                 return;
             }
-            else if (string.Equals(act_in, deact_in))
-            {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Activation and deactivation loadcases must be different.");
-                return;
-            }
 
             if (actCaseWasDefined)
             {
@@ -110,6 +105,12 @@ namespace pelrora.Components
                 {
                     deact_in = deact_in.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None).First();
                 }
+            }
+
+            if (string.Equals(act_in, deact_in))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Activation and deactivation loadcases must be different.");
+                return;
             }
 
             (LPIActivate, string) actData = default;

@@ -249,14 +249,14 @@ namespace pelrora.Components
                 }
 
                 // Loadcases are different
-                if (m_lastLoadcases.Count != loadcases.Count)
+                if (m_lastLoadcases.Count != loadcaseGooItems.Count)
                 {
                     return true;
                 }
 
-                foreach (IGH_Goo newLoadcase in loadcases)
+                foreach (LoadcaseGoo newLoadcase in loadcaseGooItems)
                 {
-                    if (!m_lastLoadcases.Contains(newLoadcase))
+                    if (!m_lastLoadcases.Any(l => l.Value.name == newLoadcase.Value.name && l.loadcaseType == newLoadcase.loadcaseType && l.controlLPI == newLoadcase.controlLPI && l.gravityFactor == newLoadcase.gravityFactor))
                     {
                         return true;
                     }

@@ -102,18 +102,18 @@ namespace pelrora.Components
             // Use plain text for loadcase name
             else if (loadcaseScope is GH_String ghStr)
             {
-                // Check the name of the input loadcase string
-                if (string.IsNullOrWhiteSpace(ghStr.Value) || char.IsNumber(ghStr.Value.First()))
-                {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loadcase name cannot be an empty string or start with a number.");
-                    return;
-                }
-
                 // Check if the loadcase is multi-line. We only take the first entry
                 string firstGhStrValue = ghStr.Value;
                 if (ghStr.Value.Contains(Environment.NewLine))
                 {
                     firstGhStrValue = ghStr.Value.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None)[0];
+                }
+
+                // Check the name of the input loadcase string
+                if (string.IsNullOrWhiteSpace(firstGhStrValue) || char.IsNumber(firstGhStrValue.First()))
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loadcase name cannot be an empty string or start with a number.");
+                    return;
                 }
 
                 // Specific loadcase scope

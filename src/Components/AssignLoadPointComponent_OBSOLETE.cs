@@ -48,14 +48,14 @@ namespace pelrora.Components
                 return;
             if (!DA.GetData(2, ref loadcaseInput))
                 return;
+            if (loadcaseInput.Contains(Environment.NewLine))
+            {
+                loadcaseInput = loadcaseInput.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None).First();
+            }
             if (string.IsNullOrWhiteSpace(loadcaseInput) || char.IsDigit(loadcaseInput.First()))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loadcase name cannot be an empty string or start with a number.");
                 return;
-            }
-            if (loadcaseInput.Contains(Environment.NewLine))
-            {
-                loadcaseInput = loadcaseInput.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None).First();
             }
             LPILoadcaseAssignmentScope loadcaseAssignmentScope = new LPILoadcaseAssignmentScopeSpecific(loadcaseInput);
 

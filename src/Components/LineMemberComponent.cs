@@ -170,13 +170,13 @@ namespace pelrora.Components
                 filteredGroups.UnionWith(splitNames);
             }
 
+            // filter inputs
+            curves = curves.Where(c => c != null && c.IsValid).ToList();
+
             if (hasStateChanged(curves, materials, sections, lineMesh, otherAttributes, filteredGroups))
             {
                 m_lastModified = DateTime.Now.Ticks;
             }
-
-            // filter inputs
-            curves = curves.Where(c => c != null && c.IsValid).ToList();
 
             // set member outputs
             List<LineMemberGoo> lineMemberOutputs = new List<LineMemberGoo>();
@@ -201,7 +201,7 @@ namespace pelrora.Components
         private bool hasStateChanged(List<Curve> curves,  List<MaterialGoo> materials, List<SectionGoo> sections, LineMeshGoo lineMesh, List<IGH_Goo> otherAttributes, HashSet<string> filteredGroups)
         {
             // has inputs changed?
-            if (m_lastCurveCRCs.Count != curves.Count)
+            if (m_lastCurveCRCs.Count != Utils.getGeometryCRCs(curves).Count)
             {
                 return true;
             }

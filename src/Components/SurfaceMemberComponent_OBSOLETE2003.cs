@@ -182,7 +182,7 @@ namespace pelrora.Components
             HashSet<string> filteredGroups = groups.ToHashSet();
 
             // Determine if the inputs to this component have changed.
-            if (m_lastBrepCRCs.Count != breps.Count)
+            if (m_lastBrepCRCs.Count != Utils.getGeometryCRCs(breps).Count)
                 m_lastModified = DateTime.Now.Ticks;
             else if (!filteredGroups.SetEquals(m_lastGroups))
                 m_lastModified = DateTime.Now.Ticks;

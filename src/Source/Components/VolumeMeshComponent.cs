@@ -145,6 +145,12 @@ namespace pelrora.Components
                 LPIVolumeMeshSpacing spacing;
                 if (hasDiv)
                 {
+                    if (divisions <= 0)
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Divisions must be a positive number larger than 0.");
+                        return;
+                    }
+
                     spacing = new LPIVolumeMeshSpacing(divisions, divisions, divisions);
                 }
                 else

@@ -84,7 +84,7 @@ namespace pelrora.UI
         {
             try
             {
-                return System.IO.Path.GetFileName(m_modeller.db().getDBFilename);
+                return System.IO.Path.GetFileName(m_modeller.db().getDBFilename());
             }
             catch
             {

@@ -153,7 +153,7 @@ namespace pelrora.UI
         {
             try
             {
-                return System.IO.Path.GetFileName(m_modeller.db().getDBFilename);
+                return System.IO.Path.GetFileName(m_modeller.db().getDBFilename());
             }
             catch
             {

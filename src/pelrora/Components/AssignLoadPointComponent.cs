@@ -71,18 +71,18 @@ namespace pelrora.Components
             }
             else if (loadcaseInput is GH_String ghString)
             {
-                if (string.IsNullOrWhiteSpace(ghString.Value) || char.IsDigit(ghString.Value.First()))
-                {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loadcase name cannot be an empty string or start with a number.");
-                    return;
-                }
-
                 // take the first line in the input parameter if there are many entered
                 var parsedName = ghString.Value;
                 if (ghString.Value.Contains(Environment.NewLine))
                 {
                     parsedName = ghString.Value.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None)[0];
                 }
+                if (string.IsNullOrWhiteSpace(parsedName) || char.IsDigit(parsedName.First()))
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loadcase name cannot be an empty string or start with a number.");
+                    return;
+                }
+
                 loadcaseScope = new LPILoadcaseAssignmentScopeSpecific(parsedName);
             }
             else if (loadcaseInput is LoadcaseAssignmentScopeGoo loadcaseAssignmentScope)

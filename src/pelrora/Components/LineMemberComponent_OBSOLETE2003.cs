@@ -157,12 +157,12 @@ namespace pelrora.Components
 				return;
 
 			var filteredGroups = groups.ToHashSet();
+			curves = curves.Where(c => c != null && c.IsValid).ToList();
 
 			// Check and update the timestamp if anything changed
 			if (hasChanged())
 				m_lastModified = DateTime.Now.Ticks;
 
-			curves = curves.Where(c => c != null && c.IsValid).ToList();
 			List<LineMemberGoo> lineMembers = new List<LineMemberGoo>();
 
 			foreach (Curve curve in curves)
@@ -183,7 +183,7 @@ namespace pelrora.Components
 
 			bool hasChanged()
 			{
-				if (m_lastCurveCRCs.Count != curves.Count)
+				if (m_lastCurveCRCs.Count != Utils.getGeometryCRCs(curves).Count)
 					return true;
 
 				if (!m_lastGroups.SetEquals(filteredGroups))

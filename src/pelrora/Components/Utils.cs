@@ -52,7 +52,7 @@ namespace pelrora.Components
             var newGeometryList = newGeometry.ToList();
 
             // Check if different lengths
-            if (lastGeometryCRCs.Count != newGeometryList.Count)
+            if (lastGeometryCRCs.Count != getGeometryCRCs(newGeometryList).Count)
             {
                 return true;
             }

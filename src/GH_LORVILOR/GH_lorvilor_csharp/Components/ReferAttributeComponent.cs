@@ -196,6 +196,7 @@ namespace pelrora.Components
 
             //close progress window
             OperationProgressWindow.close();
+            OperationProgressWindow.CancelClicked -= progressWindowCancelled;
         }
 
         private void showErrorMessageBox(string message)

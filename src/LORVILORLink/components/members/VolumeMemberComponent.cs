@@ -193,7 +193,7 @@ namespace pelrora.Components
 
             bool haveComponentInputsChanged()
             {
-                if (m_lastBrepCRCs.Count != breps.Count) { return true; }
+                if (m_lastBrepCRCs.Count != Utils.getGeometryCRCs(breps).Count) { return true; }
                 else if (!m_lastGroups.SetEquals(filteredGroups)) { return true; }
                 else if (m_lastMaterials.Count != materials.Count) { return true; }
                 foreach (MaterialGoo goo in m_lastMaterials)

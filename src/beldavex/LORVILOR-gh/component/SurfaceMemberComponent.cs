@@ -222,7 +222,7 @@ namespace pelrora.Components
             HashSet<string> filteredGroups)
         {
             // Check brep count
-            if (m_lastBrepCRCs.Count != breps.Count) return true;
+            if (m_lastBrepCRCs.Count != Utils.getGeometryCRCs(breps).Count) return true;
 
             // Check group names
             if (!m_lastGroups.SetEquals(filteredGroups)) return true;

@@ -140,13 +140,13 @@ public class PointMemberComponent : LorvilorComponent
         //  =====================
 
         //  PROCESS==============
+        //  Filter out invalid points
+        points = [.. points.Where(p => p.IsValid)];
+
         if (inputsWereModified())
         {
             m_lastModified = DateTime.Now.Ticks;
         }
-
-        //  Filter out invalid points
-        points = [.. points.Where(p => p.IsValid)];
 
         List<PointMemberGoo> pointMembers = [];
 
@@ -171,7 +171,7 @@ public class PointMemberComponent : LorvilorComponent
 
         bool inputsWereModified()
         {
-            if (m_lastPointHashes.Count != points.Count) return true;
+            if (m_lastPointHashes.Count != points.Distinct().Count()) return true;
             if (!m_lastGroups.SetEquals(filteredGroups)) return true;
 
             if (m_lastOtherAttributes.Count != otherAttributes.Count) return true;

@@ -73,14 +73,14 @@ namespace pelrora.Components
             if (!DA.GetData(1, ref load)) return;
             if (!DA.GetData(2, ref loadcaseName)) return;
 
+            if (loadcaseName.Contains(Environment.NewLine))
+                loadcaseName = loadcaseName.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None)[0];
+
             if (string.IsNullOrWhiteSpace(loadcaseName) || char.IsDigit(loadcaseName.First()))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Loadcase name cannot be an empty string or start with a number.");
                 return;
             }
-
-            if (loadcaseName.Contains(Environment.NewLine))
-                loadcaseName = loadcaseName.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None)[0];
 
             var assignmentScope = new LPILoadcaseAssignmentScopeSpecific(loadcaseName);
             

@@ -45,9 +45,15 @@ namespace pelrora
     /// <param name="e"> </param>
     void onTimerTick(Object sender, System.Timers.ElapsedEventArgs e)
     {
-      if (Instances.DocumentEditor != null)
+      if (Instances.DocumentEditor != null && Instances.DocumentEditor.IsHandleCreated)
       {
         m_timer.Stop();
+        if (Instances.DocumentEditor.InvokeRequired)
+        {
+          // Windows Forms controls belong to the editor's UI thread: build the menu there.
+          Instances.DocumentEditor.BeginInvoke(new System.Timers.ElapsedEventHandler(onTimerTick), sender, e);
+          return;
+        }
 
         foreach (Object ob in Instances.DocumentEditor.Controls)
         {

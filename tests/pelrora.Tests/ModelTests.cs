@@ -156,7 +156,7 @@ namespace pelrora.Tests
         public void reorderDialogChangesAndKeepsTheAnalysisLoadcaseOrder()
         {
             var doc = newDocument();
-            // GhWindowMenu adds its menu from a timer's worker thread: let it finish before a dialog runs on the UI thread.
+            // GhWindowMenu adds its menu on the UI thread once its timer sees the editor: let it finish before a dialog runs there.
             var start = DateTime.Now;
             while (!editor.MainMenu.Items.Cast<ToolStripItem>().Any(i => i.Text == "LORVILOR") && DateTime.Now - start < TimeSpan.FromSeconds(10))
             {

@@ -198,6 +198,7 @@ namespace pelrora.CustomControls
                     itemY += textHeight + (2);//Line thickness, two lines padding.
                 }
             }
+            format.Dispose();
         }
 
         private PointF[] getDropdownArrowPoints(RectangleF dropdownArrowRect)
@@ -337,7 +338,7 @@ namespace pelrora.CustomControls
             int length = this.m_dropdownItemsBounds.Length;
             for (int index = 0; index < length; index++)
             {
-                if (this.m_dropdownItemsBounds[index].Contains(canvasLocation))
+                if (this.m_dropdownItemsBounds[index].Contains(canvasLocation) && this.m_scrollbar.value + index < this.m_items.Count)
                 {
                     outValue = this.m_scrollbar.value + index;
                     break;

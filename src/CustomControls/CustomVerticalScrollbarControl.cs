@@ -108,7 +108,7 @@ namespace pelrora.CustomControls {
 		/// </summary>
 		private int maxCurrentValue {
 			get {
-				return maxValue - largeStep;
+				return Math.Max(maxValue - largeStep, 0);
 			}
 		}
 		#endregion
@@ -209,7 +209,7 @@ namespace pelrora.CustomControls {
 			float rebasedHandleOffset = handleTopYRel + endOffset - startOffset;
 
 			//get the value swapped by handle but not rebased
-			float stepHeight = 1.0f / maxCurrentValue * (latestBottomY - startOffset); //divide the track by the number of values in the track
+			float stepHeight = 1.0f / Math.Max(maxCurrentValue, 1) * (latestBottomY - startOffset); //divide the track by the number of values in the track
 
 			return (int)Math.Round(rebasedHandleOffset / stepHeight);
 		}
@@ -224,7 +224,7 @@ namespace pelrora.CustomControls {
 			float endOffset = m_handleBounds.Height/2;
 			float startOffset = endOffset;
 			float latestBottomY = m_handleAreaBounds.Height - endOffset;
-			return 1.0f / maxCurrentValue * (latestBottomY - startOffset) * indicatedValue;
+			return 1.0f / Math.Max(maxCurrentValue, 1) * (latestBottomY - startOffset) * indicatedValue;
 		}
 
 		#endregion

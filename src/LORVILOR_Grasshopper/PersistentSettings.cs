@@ -25,7 +25,14 @@ namespace pelrora
       string settingsFileName = getXmlFilename();
       if (File.Exists(settingsFileName))
       {
-        Current = deserialize<PersistentSettings>(new XmlSerializer(typeof(PersistentSettings)), settingsFileName);
+        try
+        {
+          Current = deserialize<PersistentSettings>(new XmlSerializer(typeof(PersistentSettings)), settingsFileName);
+        }
+        catch (InvalidOperationException)
+        {
+          // An empty or corrupted file: keep the defaults.
+        }
       }
       else
       {

@@ -108,6 +108,24 @@ namespace pelrora.Tests
         }
 
         [Fact]
+        public void blankRowOfAnEmptiedDropdownSelectsNothing()
+        {
+            var doc = Host.newDocument();
+            var component = Host.place<LoadcaseComponent>(doc);
+            var canvas = Host.editor.Canvas;
+            canvas.Refresh();
+            var list = dropdown(component);
+            list.clearItems();
+            canvas.SimulateClick(centre(list.actualBounds));
+            canvas.Refresh();
+            var blank = new PointF(list.actualBounds.X + list.actualBounds.Width / 2, (list.actualBounds.Bottom + list.extendedBounds.Bottom) / 2);
+            canvas.SimulateMouseMove(blank);
+            canvas.SimulateClick(blank);
+            Assert.Equal(-1, list.selectedIndex);
+            canvas.SimulateClick(centre(list.actualBounds));
+        }
+
+        [Fact]
         public void checkboxClickedOnTheCanvasToggles()
         {
             var doc = Host.newDocument();
@@ -152,6 +170,40 @@ namespace pelrora.Tests
         }
 
         [Fact]
+        public void lorvilorMenuIsBuiltOnTheEditorsThread()
+        {
+            var old = lorvilorMenu();
+            bool offThread = true;
+            ToolStripItemEventHandler added = (s, e) => offThread = Host.editor.InvokeRequired;
+            Host.editor.MainMenu.ItemAdded += added;
+            new GhWindowMenu().PriorityLoad();
+            Assert.NotNull(lorvilorMenu(old));
+            Host.editor.MainMenu.ItemAdded -= added;
+            Assert.False(offThread);
+        }
+
+        [Fact]
+        public void settingsFallBackToDefaultsWhenTheirFileIsEmpty()
+        {
+            Host.load();
+            string file = Path.Combine(Path.GetDirectoryName(typeof(pelroraInfo).Assembly.Location), "pelrora.Settings.xml");
+            bool kept = PersistentSettings.Current.DynamicFleshing;
+            try
+            {
+                PersistentSettings.Current.DynamicFleshing = true;
+                File.WriteAllText(file, "");
+                // the plug-in's next start reads the settings file anew
+                typeof(PersistentSettings).TypeInitializer.Invoke(null, null);
+                Assert.False(PersistentSettings.Current.DynamicFleshing);
+            }
+            finally
+            {
+                PersistentSettings.Current.DynamicFleshing = kept;
+                PersistentSettings.save();
+            }
+        }
+
+        [Fact]
         public void manualWarnsWhenItCannotBeOpened()
         {
             var menu = lorvilorMenu();
@@ -171,16 +223,17 @@ namespace pelrora.Tests
             Assert.Equal("LORVILOR Grasshopper manual", warning);
         }
 
-        // GhWindowMenu builds its menu from a timer thread and tags it last.
-        static ToolStripMenuItem lorvilorMenu()
+        // GhWindowMenu builds its menu on the editor's thread once its timer sees the editor, and tags it last.
+        static ToolStripMenuItem lorvilorMenu(ToolStripMenuItem old = null)
         {
             var start = DateTime.Now;
             ToolStripMenuItem menu;
-            while ((menu = Host.editor.MainMenu.Items.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == "LORVILOR" && i.Tag != null)) == null && DateTime.Now - start < TimeSpan.FromSeconds(10))
+            while (((menu = Host.editor.MainMenu.Items.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == "LORVILOR" && i.Tag != null)) == null || menu == old) && DateTime.Now - start < TimeSpan.FromSeconds(10))
             {
+                Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
             }
-            return menu;
+            return menu == old ? null : menu;
         }
 
         static CustomDropdownListControl dropdown(LorvilorComponent component)

@@ -18,7 +18,7 @@ namespace pelrora.CustomControls {
             RectangleF bounds = actualBounds;
 
             RectangleF m = actualBounds;
-            m.Inflate(-1.5f, 1.5f);
+            m.Inflate(-1.5f, -1.5f);
 
             var palette = enabled ? GH_Palette.Grey : GH_Palette.Locked;
             var capsule = GH_Capsule.CreateTextCapsule(bounds, m, palette, text, CustomControlGraphics.adjustFontScale(font), 2, 0);

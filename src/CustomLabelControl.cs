@@ -106,6 +106,7 @@ namespace pelrora.CustomControls
             var textColor = this.enabled ? this.brush : CustomControlGraphics.DISABLED_CONTROL_BRUSH_DARK;
 
             graphics.DrawString(this.text, adjustedFont, textColor, textBounds, format);
+            format.Dispose();
         }
     }
 }

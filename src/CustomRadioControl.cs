@@ -35,7 +35,7 @@ namespace pelrora.CustomControls
             RectangleF outlineBounds = this.actualBounds;
 
             //Unselected
-            graphics.DrawEllipse(new Pen(Brushes.Black, 1), outlineBounds.X, outlineBounds.Y, outlineBounds.Width, outlineBounds.Height);
+            graphics.DrawEllipse(Pens.Black, outlineBounds.X, outlineBounds.Y, outlineBounds.Width, outlineBounds.Height);
             outlineBounds.Inflate(-0.5f,-0.5f);
 
             graphics.FillEllipse(Brushes.White, outlineBounds);

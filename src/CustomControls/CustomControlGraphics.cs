@@ -51,6 +51,8 @@ namespace pelrora.CustomControls {
 			PointF startPoint = pt1 + new SizeF(0, mainPen.Width / 2 + bevelPen.Width / 2);
 			PointF endPoint = pt2 + new SizeF(0, mainPen.Width / 2 + bevelPen.Width / 2);
 			graphics.DrawLine(bevelPen, startPoint, endPoint);
+			mainPen.Dispose();
+			bevelPen.Dispose();
 		}
 
 		public static void fillRoundedRectangle(this Graphics graphics, Brush brush,

@@ -231,7 +231,7 @@ namespace pelrora.CustomControls {
 		internal float getRequiredWidth() {
 			float res = LAYOUT_BUFFER_SIZE_PX; //account for leading control margin
 			foreach (TableRow row in m_rows) {
-				res = Math.Max(res, row.minRequiredRowWidth + row.columns * LAYOUT_BUFFER_SIZE_PX);
+				res = Math.Max(res, row.minRequiredRowWidth + (row.columns + 1) * LAYOUT_BUFFER_SIZE_PX);
 			}
 			return res;
 		}
@@ -388,7 +388,7 @@ namespace pelrora.CustomControls {
 				if (columnRelativeWidth.Length < m_columns) {
 					throw new ArgumentException($"At least {m_columns} column widths must be specified.", nameof(columnRelativeWidth));
 				}
-				double totalColWidth = columnRelativeWidth.Sum();
+				double totalColWidth = columnRelativeWidth.Take(m_columns).Sum();
 				m_columnWidthPercent = new double[m_columns];
 				for (int index = 0; index < m_columns; index++) {
 					m_columnWidthPercent[index] = columnRelativeWidth[index] / totalColWidth;

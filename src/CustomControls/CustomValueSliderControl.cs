@@ -132,6 +132,7 @@ namespace pelrora.CustomControls {
 				textBounds.X = paintHandleRect.Left - 1 - textBounds.Width;
 			}
 			graphics.DrawString(value, adjusted, Brushes.Black, textBounds, format);
+			format.Dispose();
 		}
 
 		private void setValue(double value) {

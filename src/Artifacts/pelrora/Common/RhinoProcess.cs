@@ -12,9 +12,15 @@ namespace pelrora.Common
         [DllImport("kernel32.dll")]
         private static extern Int32 GetProcessId(IntPtr Handle);
 
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr Handle);
+
         public static int getRhinoProcessId()
         {
-            return GetProcessId(GetProcessHandleFromHwnd(RhinoApp.MainWindowHandle()));
+            IntPtr handle = GetProcessHandleFromHwnd(RhinoApp.MainWindowHandle());
+            int id = GetProcessId(handle);
+            CloseHandle(handle);
+            return id;
         }
     }
 }

@@ -206,6 +206,48 @@ namespace pelrora.Tests
         }
 
         [Fact]
+        public void liveLinkFailsWhenItsUpdateScriptFailsOrCannotBeWritten()
+        {
+            var d = build();
+            var component = Host.place<LinkComponent>(d.doc);
+            Assert.True((bool)call(component, "startFreshLorvilorAndCreateEmptyModel", Path.Combine(m_dir, "live.mdl"), d.goo.Value));
+            var instance = ModellerInstanceManager.getAllRunningModellerInstances(GhLogger.logger).Single();
+            ModelUpdater updater() => new ModelUpdater(instance, d.goo.rawModelData, d.goo.Value.lpiModelData, LinkComponent.getSettingsForLink(true), new ModelUpdateSettings { newModel = true });
+            var failed = updater();
+            Assert.False(failed.updateModel("BASEANALYSIS \"Missing\"", null, true, component.InstanceGuid.toFlattenedString()));
+            Assert.Contains((GH_RuntimeMessageLevel.Error, "LORVILOR encountered an error during model update."), failed.updateMessages);
+
+            // A folder where the script is to be written.
+            string session = Guid.NewGuid().ToString("N");
+            string folder = BIMExport.Common.TempFileManager.getTempFilename(session, "lvb");
+            Directory.CreateDirectory(folder);
+            var unwritten = updater();
+            bool written = unwritten.updateModel(null, null, true, session);
+            Directory.Delete(folder);
+            Assert.False(written);
+            Assert.Contains((GH_RuntimeMessageLevel.Error, "Could not write LVB script for model update."), unwritten.updateMessages);
+        }
+
+        [Fact]
+        public void liveLinkKeepsAnAnalysisLinkedWhoseRenameIsSkipped()
+        {
+            var d = build();
+            var component = Host.place<LinkComponent>(d.doc);
+            Assert.True((bool)call(component, "startFreshLorvilorAndCreateEmptyModel", Path.Combine(m_dir, "live.mdl"), d.goo.Value));
+            var instance = ModellerInstanceManager.getAllRunningModellerInstances(GhLogger.logger).Single();
+            var first = new ModelUpdater(instance, d.goo.rawModelData, d.goo.Value.lpiModelData, LinkComponent.getSettingsForLink(true), new ModelUpdateSettings { newModel = true });
+            Assert.True(first.updateModel(null, "ANALYSIS \"Extra\"", true, component.InstanceGuid.toFlattenedString()));
+
+            var name = (Param_String)d.stat.Params.Input[0].Sources[0];
+            name.SetPersistentData("Extra");
+            name.ExpireSolution(true);
+            var updater = link(component, d.goo, false);
+            Assert.Contains((GH_RuntimeMessageLevel.Warning, "Skipped renaming analysis Static to Extra: live model already contains analysis with the same name."), updater.updateMessages);
+            dynamic stat = Modeller.Instances.running.Single().database.allAnalyses.Single(a => a.name == "Static");
+            Assert.True(stat.existsValue("GH_Analysis_InternalId"));
+        }
+
+        [Fact]
         public void solveReportsEachAnalysisOfTheLinkedModel()
         {
             var d = build();
@@ -277,9 +319,37 @@ namespace pelrora.Tests
             string script = Path.Combine(m_dir, "live.lvb");
             File.WriteAllLines(script, new[] { "NEWDB \"" + Path.Combine(m_dir, "live.mdl") + "\"", "ATTRIBUTE \"Loading\" \"Push\" \"Global Distributed Load\" type \"Length\" WZ -1" });
             Modeller.Instances.start(script);
-            var instance = ModellerInstanceManager.getAllRunningModellerInstances(GhLogger.logger).Single();
+            ModellerInstance instance = ModellerInstanceManager.getAllRunningModellerInstances(GhLogger.logger).Single();
             Assert.False((bool)call(component, "verifyAttributes", d.goo.Value.lpiModelData, instance));
             Assert.Equal(new[] { "A load attribute named Push already exists in the model with a different type." }, Host.messages(component));
+
+            // Live attributes that lack the value telling their kind (a spring support, a distributed load, a section).
+            Modeller.Instances.closeAll();
+            Host.input<Param_Vector>(d.doc, d.doc.Objects.OfType<SupportComponent>().Single(), 1, new Vector3d(1000, 0, 0)).ExpireSolution(true);
+            File.WriteAllLines(script, new[] { "NEWDB \"" + Path.Combine(m_dir, "live.mdl") + "\"", "ATTRIBUTE \"Structural support\" \"Fixed\" \"Support\" U \"S\" KU 1",
+                "ATTRIBUTE \"Loading\" \"Push\" \"Global Distributed Load\" WZ -1", "ATTRIBUTE \"Section\" \"IPE\" \"Library\"" });
+            Modeller.Instances.start(script);
+            component.ClearRuntimeMessages();
+            instance = ModellerInstanceManager.getAllRunningModellerInstances(GhLogger.logger).Single();
+            Assert.False((bool)call(component, "verifyAttributes", d.goo.Value.lpiModelData, instance));
+            Assert.Equal(new[] { "A support attribute named Fixed already exists in the model with a different type.", "A load attribute named Push already exists in the model with a different type.",
+                "A section attribute named IPE already exists in the model with a different type." }, Host.messages(component));
+        }
+
+        [Fact]
+        public void obsoleteLinkExportsNoPrependedScriptOnceItsInputIsEmptied()
+        {
+            var d = build();
+            var obsolete = Host.place<LinkComponent_OBSOLETE1002>(d.doc);
+            Host.wire(d.model, 0, obsolete, 0);
+            var prepend = Host.input<Param_String>(d.doc, obsolete, 1, "' prepended");
+            d.doc.NewSolution(false);
+            obsolete.Params.Input[1].RemoveSource(prepend);
+            obsolete.Params.Input[1].ExpireSolution(true);
+            ((CustomRadioControl)((CustomControlsAttributes)obsolete.Attributes).layoutControl.findControl("optLvb")).value = true;
+            string lvb = Path.Combine(m_dir, "link.lvb");
+            call(obsolete, "exportToFile", lvb);
+            Assert.DoesNotContain("' prepended", File.ReadAllLines(lvb));
         }
     }
 }

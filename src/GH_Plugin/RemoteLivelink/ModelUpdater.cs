@@ -150,12 +150,14 @@ namespace pelrora.LiveUpdate
                         appendLine("Stacktrace: " + ex2.StackTrace);
                         m_modeller.textWin.writeLine("Error updating model from Grasshopper", "error");
                         m_updateMessages.Add((GH_RuntimeMessageLevel.Error, "LORVILOR encountered an error during model update."));
+                        overallSuccess = false;
                     }
                 }
                 else
                 {
                     appendLineWithTimestamp("Could not write LVB script for model update to location: " + path);
                     m_updateMessages.Add((GH_RuntimeMessageLevel.Error, "Could not write LVB script for model update."));
+                    overallSuccess = false;
                 }
                 // Store information about how the groups are assigned
                 foreach (dynamic group in (object[])m_db.getObjects("Group"))

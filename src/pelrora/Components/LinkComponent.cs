@@ -103,6 +103,8 @@ namespace pelrora.Components
 
             if (!DA.GetData(0, ref model)) return;
 
+            m_prependedScript = null;
+            m_appendedScript = null;
             DA.GetData(1, ref m_prependedScript);
             DA.GetData(2, ref m_appendedScript);
 

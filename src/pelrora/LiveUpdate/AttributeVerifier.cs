@@ -352,6 +352,7 @@ namespace pelrora.LiveUpdate
 
                             switch (liveAttribute.type)
                             {
+                                case LiveAttributeType.Undefined:
                                 case LiveAttributeType.SupportNoSprings:
                                     addConflict(outgoingAttributeInformation);
                                     break;
@@ -400,6 +401,7 @@ namespace pelrora.LiveUpdate
                                         addConflict(outgoingAttributeInformation);
                                     }
                                     break;
+                                case LiveAttributeType.Undefined:
                                 case LiveAttributeType.LoadingDistributedNotSupported:
                                     addConflict(outgoingAttributeInformation);
                                     break;
@@ -423,6 +425,9 @@ namespace pelrora.LiveUpdate
                                     {
                                         addConflict(outgoingAttributeInformation);
                                     }
+                                    break;
+                                case LiveAttributeType.Undefined:
+                                    addConflict(outgoingAttributeInformation);
                                     break;
                                 default:
                                     throw new NotSupportedException();

@@ -46,6 +46,7 @@ namespace pelrora.LiveUpdate
                         {
                             m_updateMessages.Add(new(GH_RuntimeMessageLevel.Warning,
                                 $"Skipped renaming analysis {existingName} to {analysis.Value.name}: live model already contains analysis with the same name."));
+                            analysesUpdated.Add(analysis.componentId);
                             continue;
                         }
 
@@ -197,7 +198,15 @@ namespace pelrora.LiveUpdate
                     return;
                 }
 
-                string firstLoadcaseName = analysis.Value.loadcases.First().Value.name;
+                string[] loadcasesInExistingAnalysis = ((object[])m_db.getLoadsets("loadcase", "all", analysis.Value.name))
+                    .Select(ll => (string)((dynamic)ll).getName()).ToArray();
+
+                int iOffset = analysis.Value.loadcases.ToList().FindIndex(l => loadcasesInExistingAnalysis.Contains(l.Value.name));
+                if (iOffset < 0)
+                {
+                    return;
+                }
+                string firstLoadcaseName = analysis.Value.loadcases[iOffset].Value.name;
 
                 dynamic firstLoadcase = m_db.getLoadsets("loadcase", "all", analysis.Value.name)[0];
                 dynamic firstInSapModel = m_db.getLoadset(firstLoadcaseName);
@@ -206,11 +215,7 @@ namespace pelrora.LiveUpdate
                     firstLoadcase.moveAfter(firstInSapModel, false);
                 }
 
-                string[] loadcasesInExistingAnalysis = ((object[])m_db.getLoadsets("loadcase", "all", analysis.Value.name))
-                    .Select(ll => (string)((dynamic)ll).getName()).ToArray();
-
-                int iOffset = 0;
-                for (int i = 1; i < analysis.Value.loadcases.Count; i++)
+                for (int i = iOffset + 1; i < analysis.Value.loadcases.Count; i++)
                 {
                     if (!loadcasesInExistingAnalysis.Contains(analysis.Value.loadcases[i].Value.name)) continue;
                     {

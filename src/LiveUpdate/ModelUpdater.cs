@@ -62,7 +62,7 @@ namespace pelrora.LiveUpdate {
                 var linkGroupId = getLinkAutoGroupId(link);
                 var primaryMemberGroupId = getMemberAutoGroupId(link.primary);
                 var secondaryMemberGroupId = getMemberAutoGroupId(link.secondary);
-                if (primaryMemberGroupId == Guid.Empty && secondaryMemberGroupId == Guid.Empty) {
+                if (primaryMemberGroupId == Guid.Empty || secondaryMemberGroupId == Guid.Empty) {
                     continue;
                 }
                 if (primaryMemberGroupId == secondaryMemberGroupId) {
@@ -143,7 +143,7 @@ namespace pelrora.LiveUpdate {
             }
 
             Guid getMemberAutoGroupId(LPIMember member) {
-                if (member.groupNames == null) {
+                if (member.groupNames == null || !member.groupNames.Any(g => g.StartsWith("GH_Auto_"))) {
                     return Guid.Empty;
                 }
                 return new Guid(
@@ -154,7 +154,7 @@ namespace pelrora.LiveUpdate {
             }
 
             Guid getLinkAutoGroupId(LPIRigidLink link) {
-                if (link.primary.groupNames == null) {
+                if (link.primary.groupNames == null || !link.primary.groupNames.Any(g => g.StartsWith("GH_Auto_"))) {
                     return Guid.Empty;
                 }
                 return new Guid(

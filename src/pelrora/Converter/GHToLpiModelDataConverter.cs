@@ -576,7 +576,7 @@ namespace pelrora.Converter
                     throw new InvalidOperationException("Analysis does not exist in the model.");
                 }
                 LPIAnalysis analysis = lpiModelData.analyses.FirstOrDefault(a => string.Equals(a.name, targetName));
-                return analysis == null ? null : analysis.loadcases.First()?.name;
+                return analysis == null ? null : analysis.loadcases.FirstOrDefault()?.name;
             }
             throw new NotSupportedException();
         }

@@ -221,7 +221,7 @@ namespace pelrora.Components
                             goto done;
                         }
 
-                        LorvilorInstallation.tryRunLatestLorvilorM(filename);
+                        LorvilorInstallation.tryRunLatestLorvilorM(@"""" + filename + @"""");
                     }
 
                     var timeSoFar = 0d;
@@ -395,6 +395,7 @@ namespace pelrora.Components
             GhLogger.appendLineWithTimestamp(GetType().Name + ": Finished model update");
 
         done:
+            OperationProgressWindow.CancelClicked -= progressWindowCancelled;
             OperationProgressWindow.close();
             return;
 

@@ -237,8 +237,9 @@ namespace pelrora.Components
 
                     return _solveSuccess;
                 }
-                catch
+                catch (Exception e)
                 {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Could not solve the analyses in the live model: " + e.Message);
                     return false;
                 }
             }

@@ -175,6 +175,7 @@ namespace pelrora.Components
                 }
             }
 
+            OperationProgressWindow.CancelClicked -= progressWindowCancelled;
             OperationProgressWindow.close();
         }
 
@@ -295,7 +296,7 @@ namespace pelrora.Components
             if (result == DialogResult.OK && !string.IsNullOrEmpty(dlg.FileName))
             {
                 m_lastBrowsedDirectory = System.IO.Path.GetDirectoryName(dlg.FileName);
-                m_lastExportFilename = System.IO.Path.GetFileName(dlg.FileName);
+                m_lastExportFilename = dlg.FileName;
                 filename = dlg.FileName;
             }
             return result;

@@ -194,7 +194,7 @@ namespace pelrora.Components
                         if (browseForOpenFilename(out filename) != DialogResult.OK)
                             goto EXIT;
 
-                        LorvilorInstallation.tryRunLatestLorvilorM(new string[] { filename });
+                        LorvilorInstallation.tryRunLatestLorvilorM(new string[] { $"\"{filename}\"" });
                     }
 
                     int timeElapsedMs = 0;

@@ -2,6 +2,7 @@ using System.Linq;
 using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Types;
 using pelrora.Components;
 using pelrora.CustomControls;
 using pelrora.DataModels;
@@ -58,6 +59,12 @@ namespace pelrora.Tests
             return (T)Host.output(component, 0).Single();
         }
 
+        // As the Assignment parameter casts what it gets.
+        static bool castsToItself<T>(T goo) where T : class, IGH_Goo
+        {
+            return goo.CastTo(out T same) && same == goo;
+        }
+
         static CustomControl control(IGH_Component component, string name)
         {
             return ((LorvilorComponent)component).attributes.layoutControl.findControl(name);
@@ -104,6 +111,14 @@ namespace pelrora.Tests
             LineMeshGoo mesh = single<LineMeshGoo>(assignMesh);
             Assert.Equal((LineMeshType.ThickBeam, 30.0), (mesh.Value.type, mesh.betaAngle));
 
+            // Kept in a Data parameter, each is duplicated with its analysis, eccentricity and beta angle.
+            var kept = new Param_GenericObject();
+            kept.SetPersistentData(assigned, sectionGoo, surface, mesh);
+            doc.AddObject(kept, false);
+            doc.NewSolution(false);
+            var copies = kept.VolatileData.AllData(false).ToList();
+            Assert.Equal(("Panel", "Panel", 0.1, "Slab", 30.0), (((MaterialGoo)copies[0]).analysis, ((SectionGoo)copies[1]).analysis, ((SectionGoo)copies[1]).ez, ((SurfaceSectionGoo)copies[2]).analysis, ((LineMeshGoo)copies[3]).betaAngle));
+
             ((Param_String)surfaceAnalysis).SetPersistentData("1st");
             surfaceAnalysis.ExpireSolution(true);
             Assert.Equal(new[] { "Analysis name cannot be an empty string or start with a number." }, Host.messages(assignSurface));
@@ -142,6 +157,7 @@ namespace pelrora.Tests
             Assert.Equal(areas.Select(b => b.DataCRC(0)), areaLoad.breps.Select(b => b.DataCRC(0)));
             Assert.Equal(new GHLoad("Wind", new double[] { 1, 2, -3 }), areaLoad.Value);
             Assert.Equal(new LPILoadcaseAssignmentScopeSpecific("Snow"), areaLoad.loadcaseAssignmentScope);
+            Assert.True(castsToItself(pointLoad) && castsToItself(lineLoad) && castsToItself(areaLoad));
 
             ((Param_String)areaLoadcase).SetPersistentData("2nd");
             areaLoadcase.ExpireSolution(true);
@@ -194,6 +210,7 @@ namespace pelrora.Tests
             AssignSupportAreaGoo areaSupport = single<AssignSupportAreaGoo>(area);
             Assert.Equal((2, pinned, SupportAssignmentTarget.Loadcase, "Wind"), (areaSupport.breps.Count, areaSupport.Value, areaSupport.assignmentTarget, areaSupport.targetName));
             Assert.Equal(new[] { "Analysis parameter will not be used when loadcase is specified." }, Host.messages(area, GH_RuntimeMessageLevel.Remark));
+            Assert.True(castsToItself(pointSupport) && castsToItself(lineSupport) && castsToItself(areaSupport));
 
             ((Param_String)lineAnalysis).SetPersistentData("2nd");
             lineAnalysis.ExpireSolution(true);

@@ -48,7 +48,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new SurfaceSectionGoo(Value.getDeepCopy(), null);
+            return new SurfaceSectionGoo(Value.getDeepCopy(), m_analysis);
         }
 
         public override string ToString()

@@ -65,7 +65,7 @@ namespace pelrora.Goos
 				}
 				else
 				{
-					target = (Q)(object)Value;
+					target = (Q)(object)this;
 				}
 				return true;
 			}

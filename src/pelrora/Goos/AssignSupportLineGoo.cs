@@ -71,7 +71,7 @@ namespace pelrora.Goos
 				}
 				else
 				{
-					target = (Q)(object)Value;
+					target = (Q)(object)this;
 				}
 				return true;
 			}

@@ -32,7 +32,7 @@ namespace pelrora.Goos
 
 		public override IGH_Goo  Duplicate()
         {
-			return (new LineMeshGoo(Value.getDeepCopy()));
+			return (new LineMeshGoo(Value.getDeepCopy(), m_betaAngle));
         }
 
 		public override string ToString()

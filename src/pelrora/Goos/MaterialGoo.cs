@@ -32,7 +32,7 @@ namespace pelrora.Goos
 
 		public override IGH_Goo  Duplicate()
         {
-            return(new MaterialGoo(Value.getDeepCopy())); 
+            return(new MaterialGoo(Value.getDeepCopy(), m_analysis)); 
         }
    
 		public override string ToString()

@@ -40,7 +40,7 @@ namespace pelrora.Goos
 
 		public override IGH_Goo  Duplicate()
         {
-            return(new SectionGoo(Value.getDeepCopy())); 
+            return(new SectionGoo(Value.getDeepCopy(), m_analysis, m_ez, m_ey)); 
         }
    
 		public override string ToString()
@@ -89,8 +89,6 @@ namespace pelrora.Goos
 
 			hash = hash + Value.GetHashCode() * 31;
 			hash = hash + (m_analysis == null ? 0 : m_analysis.GetHashCode()) * 31;
-			hash = hash + m_ey.GetHashCode() * 31;
-			hash = hash + m_ez.GetHashCode() * 31;
 
 			return hash;
 		}

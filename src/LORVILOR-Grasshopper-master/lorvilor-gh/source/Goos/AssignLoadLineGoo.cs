@@ -67,7 +67,7 @@ namespace pelrora.Goos
                 }
                 else
                 {
-                    target = (Q)(object)(this.Value);
+                    target = (Q)(object)this;
                 }
 
                 return true;

@@ -219,6 +219,10 @@ namespace pelrora.Tests
             set(curves, rectangle(0.2, 0.1), new ArcCurve(new Circle(new Point3d(0.1, 0.05, 0), 0.02)));
             Assert.Equal(0.02 - Math.PI * 0.0004, Host.values<double>(component, 1).Single(), 6);
 
+            // a rational NURBS circle
+            set(curves, new ArcCurve(new Circle(new Point3d(0.1, 0.05, 0), 0.05)).ToNurbsCurve());
+            Assert.Equal(Math.PI * 0.0025, Host.values<double>(component, 1).Single(), 6);
+
             set(curves, new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(0.2, 0, 0), new Point3d(0.2, 0.1, 0) }));
             Assert.Equal(new[] { "The section curves do not form closed loops." }, Host.messages(component));
             Assert.Empty(Host.output(component, 0));

@@ -4,6 +4,7 @@ using BIMExport.LPIGeometry;
 using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Types;
 using pelrora.Components;
 using pelrora.DataModels;
 using pelrora.Goos;
@@ -125,6 +126,58 @@ namespace pelrora.Tests
             Assert.Single(Host.output(component, 0));
         }
 
+        // Trims are in the face's uv space: they move with the knots, which LPI starts at zero.
+        [Fact]
+        public void nurbsSurfaceTrimsStartWhereItsKnotsDo()
+        {
+            var doc = Host.newDocument();
+            var component = Host.place<SurfaceMemberComponent>(doc);
+            var surface = NurbsSurface.CreateFromPoints(Enumerable.Range(0, 9).Select(i => pt(i / 3 * 2, i % 3 * 2, i == 4 ? 1 : 0)), 3, 3, 2, 2);
+            for (int i = 0; i < 4; i++)
+            {
+                surface.KnotsU[i] += 2;
+                surface.KnotsV[i] += 5;
+            }
+            var shell = Brep.CreateFromSurface(surface);
+            Host.input<Param_Brep>(doc, component, 0, shell);
+            doc.NewSolution(false);
+
+            var nurbs = (LPINurbsSurface)Host.values<GHSurfaceMember>(component, 0).Single().surface;
+            Assert.Equal(new double[] { 0, 0, 0, 1, 1, 1 }, nurbs.vKnotValues);
+            Curve shifted(Curve c)
+            {
+                Curve d = c.DuplicateCurve();
+                d.Transform(Transform.Translation(-2, -5, 0));
+                return d;
+            }
+            Assert.All(shell.Faces[0].Loops[0].Trims, t => Assert.Contains(nurbs.nurbsOuterLoop.trims, l => matches(shifted(t.TrimCurve), l.trimCurve)));
+        }
+
+        // Grasshopper's casts: a surface member to a surface, and raw members (as a script gives them) to member goos.
+        [Fact]
+        public void memberGoosCastToTheirGeometryAlsoWhenMadeFromRawMembers()
+        {
+            var doc = Host.newDocument();
+            var points = Host.place<PointMemberComponent>(doc);
+            Host.input<Param_Point>(doc, points, 0, pt(1, 2, 3));
+            var lines = Host.place<LineMemberComponent>(doc);
+            var line = new LineCurve(pt(0, 0, 0), pt(0, 0, 3));
+            Host.input<Param_Curve>(doc, lines, 0, line);
+            var surfaces = Host.place<SurfaceMemberComponent>(doc);
+            Host.input<Param_Brep>(doc, surfaces, 0, Brep.CreateFromCornerPoints(pt(0, 0, 0), pt(4, 0, 0), pt(4, 4, 0), pt(0, 4, 0), 1e-9));
+            doc.NewSolution(false);
+
+            Assert.True(Host.output(surfaces, 0).Single().CastTo(out GH_Surface surface) && surface.Value.Faces.Count == 1);
+            IGH_Goo pointGoo = new PointMemberGoo();
+            Assert.True(pointGoo.CastFrom(Host.values<GHPointMember>(points, 0).Single()));
+            Assert.True(pointGoo.CastTo(out GH_Point point));
+            Assert.Equal(pt(1, 2, 3), point.Value);
+            IGH_Goo lineGoo = new LineMemberGoo();
+            Assert.True(lineGoo.CastFrom(Host.values<GHLineMember>(lines, 0).Single()));
+            var copy = (LineMemberGoo)lineGoo.Duplicate();
+            Assert.Equal((line.PointAtStart, line.PointAtEnd), (copy.rhinoCurve.PointAtStart, copy.rhinoCurve.PointAtEnd));
+        }
+
         [Fact]
         public void volumeMemberGivesClosedBrepsAsLPIVolumes()
         {
@@ -186,12 +239,13 @@ namespace pelrora.Tests
             var circle = new ArcCurve(new Circle(pt(0, 0, 5), 2));
             var periodic = NurbsCurve.Create(true, 3, new[] { pt(0, 0, 1), pt(2, 0, 1), pt(2, 2, 2), pt(0, 2, 1) });
             var rational = new ArcCurve(new Arc(pt(0, 0, 0), pt(1, 1, 1), pt(0, 2, 0))).ToNurbsCurve();
-            Host.input<Param_Curve>(doc, component, 0, polycurve, circle, periodic, rational);
+            var kinked = NurbsCurve.Create(false, 1, new[] { pt(0, 0, 3), pt(2, 0, 3), pt(2, 2, 3) });
+            Host.input<Param_Curve>(doc, component, 0, polycurve, circle, periodic, rational, kinked);
             doc.NewSolution(false);
 
             var curves = Host.values<GHLineMember>(component, 0).Select(m => m.curve).ToList();
-            Assert.Equal(new[] { typeof(LPILine), typeof(LPIArc), typeof(LPICircle), typeof(LPISpline), typeof(LPISpline) }, curves.Select(c => c.GetType()));
-            Curve[] expected = { polycurve.SegmentCurve(0), polycurve.SegmentCurve(1), circle, periodic, rational };
+            Assert.Equal(new[] { typeof(LPILine), typeof(LPIArc), typeof(LPICircle), typeof(LPISpline), typeof(LPISpline), typeof(LPISpline) }, curves.Select(c => c.GetType()));
+            Curve[] expected = { polycurve.SegmentCurve(0), polycurve.SegmentCurve(1), circle, periodic, rational, kinked };
             Assert.All(curves.Zip(expected, (c, r) => (c, r)), x => Assert.True(matches(x.r, x.c)));
             var spline = (LPISpline)curves[4];
             Assert.True(spline.isRational && near(rational.PointAt(rational.Domain.ParameterAt(0.25)), spline.reverseCurve.pointAt(0.75)));

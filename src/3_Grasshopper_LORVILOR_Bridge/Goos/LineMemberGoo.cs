@@ -1,5 +1,6 @@
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
+using pelrora.Converter;
 using pelrora.DataModels;
 using Rhino.Geometry;
 using System;
@@ -116,6 +117,7 @@ namespace pelrora.Goos
             if (source is GHLineMember)
             {
                 Value = (GHLineMember)source;
+                m_rhinoCurve = GeometryConversions.lpiCurveToRhinoCurve(Value.curve, false);
                 return true;
             }
             return false;

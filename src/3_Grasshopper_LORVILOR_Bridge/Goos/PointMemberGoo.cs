@@ -1,5 +1,6 @@
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
+using pelrora.Converter;
 using pelrora.DataModels;
 using Rhino.Geometry;
 using System;
@@ -115,6 +116,7 @@ namespace pelrora.Goos
             if (source is GHPointMember)
             {
                 Value = (GHPointMember)source;
+                m_rhinoPoint = GeometryConversions.lpiPtToRhinoPt(Value.point, false);
                 return true;
             }
             return false;

@@ -105,7 +105,7 @@ namespace pelrora.Goos
                 else
                 {
                     // Convert the surface member to its Rhino BrepFace
-                    target = (Q)(object)new GH_Brep(Brep.CreateFromSurface(m_rhinoFace));
+                    target = typeof(Q).IsAssignableFrom(typeof(GH_Brep)) ? (Q)(object)new GH_Brep(Brep.CreateFromSurface(m_rhinoFace)) : (Q)(object)new GH_Surface(Brep.CreateFromSurface(m_rhinoFace));
                 }
                 return true;
             }

@@ -7,7 +7,7 @@ using System.Drawing;
 
 namespace pelrora.Parameters
 {
-    public class LineMemberParameter : GH_Param<LineMemberGoo>
+    public class LineMemberParameter : GH_Param<LineMemberGoo>, IGH_PreviewObject
     {
         private bool m_hidden;
 

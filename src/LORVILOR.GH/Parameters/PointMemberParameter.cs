@@ -8,7 +8,7 @@ using System.Drawing;
 
 namespace pelrora.Parameters
 {
-    public class PointMemberParameter : GH_Param<PointMemberGoo>
+    public class PointMemberParameter : GH_Param<PointMemberGoo>, IGH_PreviewObject
     {
         private bool m_hidden;
 

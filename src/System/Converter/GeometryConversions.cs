@@ -33,8 +33,8 @@ namespace pelrora.Converter
             if (forceSpline)
                 curve = curve.ToNurbsCurve();
 
-            if (curve.Degree == 1 && forceSpline == false)//Check for single degree first to temporarily fix issue with lines in LORVILOR
-                return rhinoLineToLPILine(curve);
+            if (curve.Degree == 1 && forceSpline == false && curve.IsLinear())//Check for single degree first to temporarily fix issue with lines in LORVILOR
+                return rhinoLineToLPILine(curve, convertUnits);
             else if (curve is NurbsCurve nurb)
             {
                 LPISpline spline = rhinoSplineToLPISpline(nurb,convertUnits);
@@ -46,25 +46,25 @@ namespace pelrora.Converter
             else if (curve.IsArc())
             {
                 if(!curve.TryGetArc(out Arc arc))
-                    return rhinoCurveToLPICurve(curve, forceSpline: true);
+                    return rhinoCurveToLPICurve(curve, convertUnits, true);
                 ArcCurve arcCurve = new(arc);
                 if (arcCurve.AngleDegrees == 360)
-                    return rhinoArcToLPICircle(arcCurve);
+                    return rhinoArcToLPICircle(arcCurve, convertUnits);
                 else
-                    return rhinoArcToLPIArc(arcCurve);
+                    return rhinoArcToLPIArc(arcCurve, convertUnits);
             }
             else if (curve.IsLinear())
-                return rhinoLineToLPILine(curve);
+                return rhinoLineToLPILine(curve, convertUnits);
 
             return rhinoCurveToLPICurve(curve, convertUnits, true);
         }
-        private static LPICircle rhinoArcToLPICircle(ArcCurve arcCurve)
+        private static LPICircle rhinoArcToLPICircle(ArcCurve arcCurve, bool convertUnits = true)
         {
-            if (arcCurve.AngleDegrees != 360 || arcCurve.PointAtStart != arcCurve.PointAtEnd)
+            if (arcCurve.AngleDegrees != 360 || !arcCurve.IsClosed)
                 throw new ArgumentException("Specified arc is not a circle.");
-            LPIPoint sp = rhinoPointToLPIPoint(arcCurve.PointAtStart);
-            LPIPoint centre = rhinoPointToLPIPoint(arcCurve.Arc.Center);
-            double r = m_unitsConverter.convertLength(arcCurve.Radius);
+            LPIPoint sp = rhinoPointToLPIPoint(arcCurve.PointAtStart, convertUnits);
+            LPIPoint centre = rhinoPointToLPIPoint(arcCurve.Arc.Center, convertUnits);
+            double r = convertUnits ? m_unitsConverter.convertLength(arcCurve.Radius) : arcCurve.Radius;
             if(!arcCurve.TryGetPlane(out Plane plane))
                 throw new InvalidOperationException("Arc is not planar!");
             return LPICircle.create(centre, r, BIMExport.Geometry.Vector3d.fromPoints(centre, sp), rhinoVectorToLPIVector(plane.Normal));
@@ -157,7 +157,9 @@ namespace pelrora.Converter
                         if(outerLPICurves[iTrim] is not null)
                         {
                             BrepTrim brepTrim = outerTrims[iTrim];
-                            LPICurve trimCurve = rhinoCurveToLPICurve(brepTrim.TrimCurve, forceSpline: true);
+                            Curve uvCurve = brepTrim.TrimCurve.DuplicateCurve();
+                            uvCurve.Transform(Transform.Translation(-nurb.KnotsU[0], -nurb.KnotsV[0], 0));//Shifted like the knots
+                            LPICurve trimCurve = rhinoCurveToLPICurve(uvCurve, false, true);
                             outerSurfaceLoop.Add(new LPINurbsSurfaceTrim(outerLPICurves[iTrim], trimCurve, brepTrim.Edge.EdgeCurveIndex));
                         }
                         
@@ -173,7 +175,9 @@ namespace pelrora.Converter
                         for (int iTrim = 0; iTrim < trimList.Count; iTrim++)
                         {
                             BrepTrim brepTrim = trimList[iTrim];
-                            LPICurve trimCurve = rhinoCurveToLPICurve(brepTrim.TrimCurve, forceSpline: true);
+                            Curve uvCurve = brepTrim.TrimCurve.DuplicateCurve();
+                            uvCurve.Transform(Transform.Translation(-nurb.KnotsU[0], -nurb.KnotsV[0], 0));//Shifted like the knots
+                            LPICurve trimCurve = rhinoCurveToLPICurve(uvCurve, false, true);
                             innerSurfaceLoop.Add(new LPINurbsSurfaceTrim(innerLPICurves[iLoop][iTrim], trimCurve, brepTrim.Edge.EdgeCurveIndex));
                         }
                         innerSurfaceLPILoops.Add(new LPINurbsSurfaceLoop(innerSurfaceLoop));
@@ -215,10 +219,10 @@ namespace pelrora.Converter
             }
             return controlPoints;
         }
-        private static LPICurve rhinoLineToLPILine(Curve curve)
+        private static LPICurve rhinoLineToLPILine(Curve curve, bool convertUnits = true)
         {
-            var sp = rhinoPointToLPIPoint(curve.PointAtStart);
-            var ep = rhinoPointToLPIPoint(curve.PointAtEnd);
+            var sp = rhinoPointToLPIPoint(curve.PointAtStart, convertUnits);
+            var ep = rhinoPointToLPIPoint(curve.PointAtEnd, convertUnits);
             return new LPILine(sp, ep);
         }
         private static LPISpline rhinoSplineToLPISpline(NurbsCurve nurb, bool convertUnits = true)
@@ -233,12 +237,12 @@ namespace pelrora.Converter
             List<double> knotValues = getConvertedKnots(nurb.Knots.ToList());
             return new LPISpline(sp, ep, nurb.Degree, knotValues, cts);
         }
-        private static LPIArc rhinoArcToLPIArc(ArcCurve arc)
+        private static LPIArc rhinoArcToLPIArc(ArcCurve arc, bool convertUnits = true)
         {
-            var sp = rhinoPointToLPIPoint(arc.PointAtStart);
-            var ep = rhinoPointToLPIPoint(arc.PointAtEnd);
-            var c = rhinoPointToLPIPoint(arc.Arc.Center);
-            double radius = m_unitsConverter.convertLength(arc.Radius);
+            var sp = rhinoPointToLPIPoint(arc.PointAtStart, convertUnits);
+            var ep = rhinoPointToLPIPoint(arc.PointAtEnd, convertUnits);
+            var c = rhinoPointToLPIPoint(arc.Arc.Center, convertUnits);
+            double radius = convertUnits ? m_unitsConverter.convertLength(arc.Radius) : arc.Radius;
 
             if (!arc.TryGetPlane(out Plane plane))
                 throw new InvalidOperationException("Arc is not planar!");
@@ -296,7 +300,7 @@ namespace pelrora.Converter
                 {
                     var pt = lpiPtToRhinoPt(spline.splineControlPoints[i].point, convertUnits);
                     var w = spline.splineControlPoints[i].weight;
-                    curv.Points.SetPoint(i, pt.X * w, pt.Y * w, pt.Z * w, w);
+                    curv.Points.SetPoint(i, pt.X, pt.Y, pt.Z, w);
                 }
 
                 for (int i = 1; i < spline.uKnotValues.Count - 1; i++)

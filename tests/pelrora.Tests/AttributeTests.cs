@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -259,6 +260,7 @@ namespace pelrora.Tests
             set(act);
             value = single<GHActivateDeactivate>(component);
             Assert.Equal((null, DeactivateMethod.Remove), (value.activate.activate, value.deactivate.deactivate.deactivateMethod));
+            Assert.Contains(value, new HashSet<GHActivateDeactivate> { value });
 
             set(act, "Stage 3");
             Assert.Equal("Activation and deactivation loadcases must be different.", error(component));

@@ -49,8 +49,7 @@ namespace pelrora.DataModels
 
         public override int GetHashCode()
         {
-            return 17 + factor.GetHashCode() * 31
-                      + (loadcase?.GetHashCode()??0) * 31;
+            return 17 + (loadcase?.GetHashCode()??0) * 31;
         }
     }
 }

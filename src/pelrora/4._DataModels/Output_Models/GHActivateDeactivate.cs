@@ -44,7 +44,7 @@ namespace pelrora.DataModels
             var (deactivateObj, loadcaseName2) = deactivate;
             if (deactivateObj != null || loadcaseName2 != null)
             {
-                list.Add("Deactivate (" + GlobalHelpers.getDescription(m_deactivate.Item1.deactivateMethod) + ") LC: " + m_deactivate.Item2);
+                list.Add("Deactivate (" + (deactivateObj == null ? "" : GlobalHelpers.getDescription(deactivateObj.deactivateMethod)) + ") LC: " + m_deactivate.Item2);
             }
 
             return string.Join("\r\n", list);
@@ -60,9 +60,9 @@ namespace pelrora.DataModels
 
         public override int GetHashCode()
         {
-            return 17 + activate.Item1.GetHashCode() * 31 +
+            return 17 + (activate.Item1?.GetHashCode() ?? 0) * 31 +
                         (activate.Item2?.GetHashCode() ?? 0) * 31 +
-                        deactivate.Item1.GetHashCode() * 31 +
+                        (deactivate.Item1?.GetHashCode() ?? 0) * 31 +
                         (deactivate.Item2?.GetHashCode() ?? 0) * 31;
         }
     }

@@ -345,10 +345,13 @@ namespace pelrora.Goos
             Brep getSurfaceMemberPreviewBrep()
             {
                 double tolerance = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
-                Brep newBrep = Brep.CreateFromOffsetFace(Brep.CreateFromOffsetFace(rhinoFace, -surfGeomAttribute.eccentricity, tolerance, false, false).Faces.First(),
+                Brep offsetBrep = Brep.CreateFromOffsetFace(rhinoFace, -surfGeomAttribute.eccentricity, tolerance, false, false);
+                if (offsetBrep == null)
+                    return null;
+                Brep newBrep = Brep.CreateFromOffsetFace(offsetBrep.Faces.First(),
                                                          surfGeomAttribute.thickness / 2, tolerance, true, true);
 
-                if (newBrep.isValid(out var errors))
+                if (newBrep != null && newBrep.isValid(out var errors))
                     return newBrep;
 
                 return null;
@@ -669,7 +672,7 @@ namespace pelrora.Goos
             {
                 scale += modelData.lineMembers[i].curve.length;
             }
-            var averageMemberLength = scale / modelData.lineMembers.Count;
+            var averageMemberLength = scale / Math.Max(1, modelData.lineMembers.Count);
             scale = 0;
             for (int i = 0; i < modelData.surfaceMembers.Count; i++)
             {
@@ -679,7 +682,7 @@ namespace pelrora.Goos
                     scale += curve.length;
                 }
             }
-            averageMemberLength = (scale / modelData.lineMembers.Count + averageMemberLength) / 2;
+            averageMemberLength = (scale / Math.Max(1, modelData.surfaceMembers.Count) + averageMemberLength) / Math.Max(1, Math.Sign(modelData.lineMembers.Count) + Math.Sign(modelData.surfaceMembers.Count));
 
             return averageMemberLength;
         }

@@ -682,7 +682,7 @@ namespace pelrora.Goos
                     scale += curve.length;
                 }
             }
-            averageMemberLength = (scale / Math.Max(1, modelData.surfaceMembers.Count) + averageMemberLength) / Math.Max(1, Math.Sign(modelData.lineMembers.Count) + Math.Sign(modelData.surfaceMembers.Count));
+            averageMemberLength = (scale / Math.Max(1, modelData.surfaceMembers.Count) + averageMemberLength) / 2;
 
             return averageMemberLength;
         }

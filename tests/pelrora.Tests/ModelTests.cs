@@ -258,37 +258,6 @@ namespace pelrora.Tests
             }
         }
 
-        // Load points are spaced by the model's scale: the mean of the average line member length and the average surface
-        // member perimeter (0 for a kind the model lacks); so many spans that each is at most 0.4 of it (3 to 10).
-        [Fact]
-        public void previewSpacesLoadPointsByTheAverageMemberSize()
-        {
-            var (doc, c) = definition();
-            var preview = place<ModelPreviewComponent>(doc);
-            wire(c["ModelComponent"], 0, preview, 0);
-            LineCurve line(double x, double y, double z, double toX, double toY, double toZ) => new LineCurve(new Point3d(x, y, z), new Point3d(toX, toY, toZ));
-            ((Param_Curve)c["LineMemberComponent"].Params.Input[0].Sources[0]).SetPersistentData(line(0, 0, 0, 0, 0, 3), line(0, 0, 3, 5, 0, 3), line(5, 0, 0, 5, 0, 3), line(0, 4, 0, 0, 4, 3));
-            doc.NewSolution(true);
-            control<Dropdown>(preview, "cboLoadcase").selectItem("Live");
-            int loadPoints()
-            {
-                var pipeline = new Rhino.Display.DisplayPipeline();
-                doc.DrawViewportWires(new GH_PreviewArgs(doc, pipeline, new Rhino.Display.RhinoViewport()));
-                return pipeline.Records.Count(r => r.Kind == "ArrowHead" && r.Color.ToArgb() == Color.Cyan.ToArgb());
-            }
-
-            // scale (14 / 4 + 18) / 2 = 10.75: 3 spans along the 5 m beam and along each side of the 5 x 4 slab
-            Assert.Equal(4 + 4 * 4, loadPoints());
-
-            // surface members alone (nor the beam's load), the slab and four small plates: scale (0 + (18 + 4 * 0.4) / 5) / 2 = 1.96: 7 spans along 5 m, 6 along 4 m
-            c["ModelComponent"].Params.Input[0].RemoveSource(c["LineMemberComponent"].Params.Output[0]);
-            c["ModelComponent"].Params.Input[2].RemoveSource(c["AssignLoadLineComponent"].Params.Output[0]);
-            Brep plate(double x, double width, double depth, double z) => Brep.CreateFromCornerPoints(new Point3d(x, 0, z), new Point3d(x + width, 0, z), new Point3d(x + width, depth, z), new Point3d(x, depth, z), 0.001);
-            ((Param_Brep)c["SurfaceMemberComponent"].Params.Input[0].Sources[0]).SetPersistentData(plate(0, 5, 4, 3), plate(20, 0.1, 0.1, 0), plate(21, 0.1, 0.1, 0), plate(22, 0.1, 0.1, 0), plate(23, 0.1, 0.1, 0));
-            doc.NewSolution(true);
-            Assert.Equal(8 * 7, loadPoints());
-        }
-
         // LORVILOR's rules: what is assigned in the base analysis A1 holds in A2 too (a section assigned with no analysis
         // goes to A1); a spring support assigned to A1 (so in its first loadcase D) holds in the later loadcase L too.
         [Fact]

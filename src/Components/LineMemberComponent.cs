@@ -200,8 +200,11 @@ namespace pelrora.Components
 
         private bool hasStateChanged(List<Curve> curves,  List<MaterialGoo> materials, List<SectionGoo> sections, LineMeshGoo lineMesh, List<IGH_Goo> otherAttributes, HashSet<string> filteredGroups)
         {
+            // has input geometry changed?
+            HashSet<uint> currentMeshCRCs = Utils.getGeometryCRCs(curves);
+
             // has inputs changed?
-            if (m_lastCurveCRCs.Count != Utils.getGeometryCRCs(curves).Count)
+            if (m_lastCurveCRCs.Count != currentMeshCRCs.Count)
             {
                 return true;
             }
@@ -254,9 +257,6 @@ namespace pelrora.Components
                     return true;
                 }
             }
-
-            // has input geometry changed?
-            HashSet<uint> currentMeshCRCs = Utils.getGeometryCRCs(curves);
 
             if (!currentMeshCRCs.SetEquals(m_lastCurveCRCs))
             {

@@ -51,8 +51,11 @@ namespace pelrora.Components
         {
             var newGeometryList = newGeometry.ToList();
 
+            // Order doesn't matter
+            var newCRCs = getGeometryCRCs(newGeometryList);
+
             // Check if different lengths
-            if (lastGeometryCRCs.Count != getGeometryCRCs(newGeometryList).Count)
+            if (lastGeometryCRCs.Count != newCRCs.Count)
             {
                 return true;
             }
@@ -67,9 +70,6 @@ namespace pelrora.Components
             {
                 return true;
             }
-
-            // Order doesn't matter
-            var newCRCs = getGeometryCRCs(newGeometry);
 
             // Same data, different order
             if (!newCRCs.SetEquals(lastGeometryCRCs))

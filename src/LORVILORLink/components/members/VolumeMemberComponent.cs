@@ -193,7 +193,8 @@ namespace pelrora.Components
 
             bool haveComponentInputsChanged()
             {
-                if (m_lastBrepCRCs.Count != Utils.getGeometryCRCs(breps).Count) { return true; }
+                var newBrepCRCs = Utils.getGeometryCRCs(breps);
+                if (m_lastBrepCRCs.Count != newBrepCRCs.Count) { return true; }
                 else if (!m_lastGroups.SetEquals(filteredGroups)) { return true; }
                 else if (m_lastMaterials.Count != materials.Count) { return true; }
                 foreach (MaterialGoo goo in m_lastMaterials)
@@ -208,7 +209,6 @@ namespace pelrora.Components
                     if (!otherAttributes.Contains(goo))
                         return true;
                 }
-                var newBrepCRCs = Utils.getGeometryCRCs(breps);
                 if (!newBrepCRCs.SetEquals(m_lastBrepCRCs))
                 {
                     return true;

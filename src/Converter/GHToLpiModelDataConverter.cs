@@ -444,7 +444,7 @@ namespace pelrora.Converter
                 LPIPointMember memberAtPoint = lpiModelData.getPointMemberAt(pointSuppAssignment.point);
                 if (memberAtPoint != null) {
                     memberAtPoint.assignSupport(new LPISupportAssignment(pointSuppAssignment.support,
-                                                                         getLoadanalysisName(lpiModelData, pointSuppAssignment.assignmentTarget, pointSuppAssignment.targetName),
+                                                                         getLoadcaseName(lpiModelData, pointSuppAssignment.assignmentTarget, pointSuppAssignment.targetName),
                                                                          LPISupportSpringDistribution.Distributed));
                     suppAssignmentsAssigned++;
                 }
@@ -453,7 +453,7 @@ namespace pelrora.Converter
                 LPILineMember memberAtCurve = lpiModelData.getLineMemberAt(lineSuppAssignment.curve);
                 if (memberAtCurve != null) {
                     memberAtCurve.assignSupport(new LPISupportAssignment(lineSuppAssignment.support,
-                                                                         getLoadanalysisName(lpiModelData, lineSuppAssignment.assignmentTarget, lineSuppAssignment.targetName),
+                                                                         getLoadcaseName(lpiModelData, lineSuppAssignment.assignmentTarget, lineSuppAssignment.targetName),
                                                                          LPISupportSpringDistribution.Row));
                     suppAssignmentsAssigned++;
                 }
@@ -462,7 +462,7 @@ namespace pelrora.Converter
                 LPISurfaceMember memberAtSurface = lpiModelData.getSurfaceMemberAt(surfaceSuppAssignment.surface);
                 if (memberAtSurface != null) {
                     memberAtSurface.assignSupport(new LPISupportAssignment(surfaceSuppAssignment.support,
-                                                                           getLoadanalysisName(lpiModelData, surfaceSuppAssignment.assignmentTarget, surfaceSuppAssignment.targetName),
+                                                                           getLoadcaseName(lpiModelData, surfaceSuppAssignment.assignmentTarget, surfaceSuppAssignment.targetName),
                                                                            LPISupportSpringDistribution.Grid));
                     suppAssignmentsAssigned++;
                 }
@@ -544,24 +544,22 @@ namespace pelrora.Converter
             foreach (ActivateDeactivateGoo actDeactGoo in otherAttributes.Where(c => c is ActivateDeactivateGoo).Cast<ActivateDeactivateGoo>()) {
                 (LPIActivate activate, string loadcaseName) = actDeactGoo.Value.activate;
                 if (activate != null || loadcaseName != null) {
-                    (LPIActivate _activate, string _loadcaseName) = actDeactGoo.Value.activate;
-                    member.assignActivateAttribute(_activate, _loadcaseName);
-                    if (!lpiModelData.existsLoadcase(_loadcaseName)) {
-                        conversionMessages.Add((GH_RuntimeMessageLevel.Error, $"Loadcase {_loadcaseName} referenced in an activate/deactivate attribute does not exist in the model."));
+                    member.assignActivateAttribute(activate, loadcaseName);
+                    if (!lpiModelData.existsLoadcase(loadcaseName)) {
+                        conversionMessages.Add((GH_RuntimeMessageLevel.Error, $"Loadcase {loadcaseName} referenced in an activate/deactivate attribute does not exist in the model."));
                     }
                 }
                 (LPIDeactivate deactivate, string deactivateLoadcaseName) = actDeactGoo.Value.deactivate;
                 if (deactivate != null || deactivateLoadcaseName != null) {
-                    (LPIDeactivate _deactivate, string _loadcaseName) = actDeactGoo.Value.deactivate;
-                    member.assignDeactivateAttribute(_deactivate, _loadcaseName);
-                    if (!lpiModelData.existsLoadcase(_loadcaseName)) {
-                        conversionMessages.Add((GH_RuntimeMessageLevel.Error, $"Loadcase {_loadcaseName} referenced in an activate/deactivate attribute does not exist in the model."));
+                    member.assignDeactivateAttribute(deactivate, deactivateLoadcaseName);
+                    if (!lpiModelData.existsLoadcase(deactivateLoadcaseName)) {
+                        conversionMessages.Add((GH_RuntimeMessageLevel.Error, $"Loadcase {deactivateLoadcaseName} referenced in an activate/deactivate attribute does not exist in the model."));
                     }
                 }
             }
         }
 
-        private string getLoadanalysisName(LPIModelData lpiModelData, SupportAssignmentTarget assignmentTarget, string targetName) {
+        private string getLoadcaseName(LPIModelData lpiModelData, SupportAssignmentTarget assignmentTarget, string targetName) {
             if (assignmentTarget == SupportAssignmentTarget.None) {
                 return null;
             }

@@ -13,8 +13,7 @@ namespace pelrora.Converter
 
         public static double convertLengthMToModelUnits(double lengthM)
         {
-            Rhino.UnitSystem ms = Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem;
-            return Rhino.RhinoMath.UnitScale(Rhino.UnitSystem.Meters, ms) * lengthM;
+            return Rhino.RhinoMath.UnitScale(Rhino.UnitSystem.Meters, Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem) * lengthM;
         }
 
         public GHUnitsConverter(LPIUnitSet unitSet) : base(unitSet, 1, 1, 1, (180 / Math.PI))

@@ -261,11 +261,11 @@ namespace pelrora.Converter
             else
                 return new LPIPoint(point.X, point.Y, point.Z);
         }
-        public static BIMExport.Geometry.Vector3d rhinoVectorToLPIVector(Rhino.Geometry.Vector3d point)
+        public static BIMExport.Geometry.Vector3d rhinoVectorToLPIVector(Rhino.Geometry.Vector3d vector)
         {
-            var x = m_unitsConverter.convertLength(point.X);
-            var y = m_unitsConverter.convertLength(point.Y);
-            var z = m_unitsConverter.convertLength(point.Z);
+            var x = m_unitsConverter.convertLength(vector.X);
+            var y = m_unitsConverter.convertLength(vector.Y);
+            var z = m_unitsConverter.convertLength(vector.Z);
             return new BIMExport.Geometry.Vector3d(x, y, z);
         }
         public static IEnumerable<Curve> lpiCurvesToRhinoCurves(IEnumerable<LPICurve> curves, bool convertUnits = true)
@@ -284,8 +284,8 @@ namespace pelrora.Converter
             {
                 if (arc is LPICircle cir)
                 {
-                    double r = convertUnits ? GHUnitsConverter.convertLengthMToModelUnits((cir).radius) : cir.radius;
-                    return new ArcCurve(new Circle(new Plane(lpiPtToRhinoPt((cir).center, convertUnits), lpiVecToRhinoVec(cir.planeNormal)), lpiPtToRhinoPt((cir).center, convertUnits), r));
+                    double r = convertUnits ? GHUnitsConverter.convertLengthMToModelUnits(cir.radius) : cir.radius;
+                    return new ArcCurve(new Circle(new Plane(lpiPtToRhinoPt(cir.center, convertUnits), lpiVecToRhinoVec(cir.planeNormal)), lpiPtToRhinoPt(cir.center, convertUnits), r));
                 }
                 else
                 {

@@ -76,8 +76,8 @@ namespace pelrora
               strip.Items.Remove(old);
             }
 
-            System.Windows.Forms.ToolStripMenuItem editMenu = new System.Windows.Forms.ToolStripMenuItem("LORVILOR");
-            strip.Items.Add(editMenu);
+            System.Windows.Forms.ToolStripMenuItem lorvilorMenu = new System.Windows.Forms.ToolStripMenuItem("LORVILOR");
+            strip.Items.Add(lorvilorMenu);
 
             // Settings 
             System.Windows.Forms.ToolStripMenuItem settingsMenu = new System.Windows.Forms.ToolStripMenuItem("Settings");
@@ -99,17 +99,17 @@ namespace pelrora
             m_loggingMenu.Click += loggingMenuClicked;
             settingsMenu.DropDownItems.Add(m_loggingMenu);
 
-            editMenu.DropDownItems.Add(settingsMenu);
+            lorvilorMenu.DropDownItems.Add(settingsMenu);
 
             // Separator
-            editMenu.DropDownItems.Add(new System.Windows.Forms.ToolStripSeparator());
+            lorvilorMenu.DropDownItems.Add(new System.Windows.Forms.ToolStripSeparator());
 
             // Manual
             m_manualMenu = new System.Windows.Forms.ToolStripMenuItem("Manual");
             m_manualMenu.Click += manualClicked;
-            editMenu.DropDownItems.Add(m_manualMenu);
+            lorvilorMenu.DropDownItems.Add(m_manualMenu);
 
-            editMenu.Tag = LORVILOR_MENU_GUID;
+            lorvilorMenu.Tag = LORVILOR_MENU_GUID;
             break;
           }
         }

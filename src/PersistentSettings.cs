@@ -55,8 +55,8 @@ namespace pelrora
 
     private static string getXmlFilename()
     {
-      string fileType = typeof(PersistentSettings).Assembly.GetName().Name + ".Settings.xml";
-      return Path.Combine(Helpers.tryGetPluginDirectory(), fileType);
+      string fileName = typeof(PersistentSettings).Assembly.GetName().Name + ".Settings.xml";
+      return Path.Combine(Helpers.tryGetPluginDirectory(), fileName);
     }
 
     public static PersistentSettings Current { get; }

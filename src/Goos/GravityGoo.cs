@@ -44,7 +44,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new GravityGoo((GHGravity)Value.getDeepCopy());
+            return new GravityGoo(Value.getDeepCopy());
         }
 
         public override string ToString()

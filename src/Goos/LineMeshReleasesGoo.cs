@@ -42,7 +42,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new LineMeshReleasesGoo((GHLineMeshReleases)Value.getDeepCopy());
+            return new LineMeshReleasesGoo(Value.getDeepCopy());
         }
 
         public override string ToString()

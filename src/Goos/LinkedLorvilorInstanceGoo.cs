@@ -42,7 +42,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new LinkedLorvilorInstanceGoo((ModellerInstance)Value.getDeepCopy());
+            return new LinkedLorvilorInstanceGoo(Value.getDeepCopy());
         }
 
         public override string ToString()

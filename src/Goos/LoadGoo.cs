@@ -42,7 +42,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new LoadGoo((GHLoad)Value.getDeepCopy());
+            return new LoadGoo(Value.getDeepCopy());
         }
 
         public override string ToString()

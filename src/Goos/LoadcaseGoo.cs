@@ -97,7 +97,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new LoadcaseGoo((LPILoadcase)Value.getDeepCopy(), m_loadcaseType, m_controlLPI, m_gravityFactor);
+            return new LoadcaseGoo(Value.getDeepCopy(), m_loadcaseType, m_controlLPI, m_gravityFactor);
         }
 
         public override string ToString()

@@ -52,7 +52,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new RigidLinkGoo((GHRigidLink)Value.getDeepCopy(), m_componentId, m_lastModified);
+            return new RigidLinkGoo(Value.getDeepCopy(), m_componentId, m_lastModified);
         }
 
         public override string ToString()

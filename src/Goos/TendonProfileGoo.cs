@@ -42,7 +42,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new TendonProfileGoo((LPITendonProfile)Value.getDeepCopy());
+            return new TendonProfileGoo(Value.getDeepCopy());
         }
 
         public override string ToString()

@@ -42,7 +42,7 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            return new VolumeMeshGoo((LPIVolumeMesh)Value.getDeepCopy());
+            return new VolumeMeshGoo(Value.getDeepCopy());
         }
 
         public override string ToString()

@@ -40,7 +40,7 @@ namespace pelrora.Parameters
                     branch[i] = null;
                 }
             }
-            m_data.Flatten((Grasshopper.Kernel.Data.GH_Path)null);
+            m_data.Flatten(null);
         }
     }
 }

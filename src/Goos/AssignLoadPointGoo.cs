@@ -29,7 +29,7 @@ namespace pelrora.Goos
 			m_points = points;
 			m_loadcaseAssignmentScope = loadcaseAssignmentScope;
 
-			m_componentId = instanceGuid; ;
+			m_componentId = instanceGuid;
 			m_lastModified = lastModified;
 		}
 

@@ -34,7 +34,7 @@ namespace pelrora.Goos
 			m_assignmentTarget = assignmentTarget;
 			m_targetName = targetName;
 
-			m_componentId = instanceGuid; ;
+			m_componentId = instanceGuid;
 			m_lastModified = lastModified;
 		}
 

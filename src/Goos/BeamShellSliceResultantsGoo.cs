@@ -43,7 +43,7 @@ namespace pelrora.Goos
 
         public override string ToString()
         {
-            return this.TypeName.ToString();
+            return this.TypeName;
         }
 
         public override bool CastTo<Q>(ref Q target)

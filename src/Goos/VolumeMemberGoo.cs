@@ -87,7 +87,7 @@ namespace pelrora.Goos
 
         public override string ToString()
         {
-            return TypeName.ToString();
+            return TypeName;
         }
 
         public override bool CastTo<Q>(ref Q target)

@@ -6,9 +6,9 @@ namespace pelrora.Goos
     {
         public InspectionLocationGoo() { this.Value = null; }
 
-        public InspectionLocationGoo(DataModels.GHInspectionLocation gravity)
+        public InspectionLocationGoo(DataModels.GHInspectionLocation inspectionLocation)
         {
-            this.Value = gravity;
+            this.Value = inspectionLocation;
         }
 
         public override bool IsValid { get { return Value != null; } }

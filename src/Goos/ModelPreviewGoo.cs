@@ -154,10 +154,10 @@ namespace pelrora.Goos
 
                 for (int i = 0; i < rigidLinks.Count; i++)
                 {
-                    var m_rigid = rigidLinks[i];
+                    var rigidLink = rigidLinks[i];
 
-                    var primaryPoint = GeometryConversions.lpiPtToRhinoPt(m_rigid.primary.point, false);
-                    var secondPoint = GeometryConversions.lpiPtToRhinoPt(m_rigid.secondary.point, false);
+                    var primaryPoint = GeometryConversions.lpiPtToRhinoPt(rigidLink.primary.point, false);
+                    var secondPoint = GeometryConversions.lpiPtToRhinoPt(rigidLink.secondary.point, false);
                     args.Pipeline.DrawLine(new Line(primaryPoint, secondPoint), Color.FromArgb(255, 80, 80, 80));
                     previewManager.draw2dText("Z", (primaryPoint + secondPoint) / 2, Color.FromArgb(255, 80, 80, 80));
                 }
@@ -467,11 +467,11 @@ namespace pelrora.Goos
                         if (rCurve == null)
                             rCurve = GeometryConversions.lpiCurveToRhinoCurve(lineMember.curve, false);
 
-                        var con = getCurvePreviewPoints(rCurve, modelScale);
+                        var curvePoints = getCurvePreviewPoints(rCurve, modelScale);
 
-                        for (int i = 0; i < con.Count; i++)
+                        for (int i = 0; i < curvePoints.Count; i++)
                         {
-                            var rPt = con[i];
+                            var rPt = curvePoints[i];
 
                             previewLoad(previewManager, rPt, udlLoad.loadValues);
                         }
@@ -499,15 +499,15 @@ namespace pelrora.Goos
 
         private void previewMemberSupports(PreviewPropsManager previewManager, double modelScale, LPIMember member)
         {
-            var supportAssigment = member.getSupportAssignmentActiveInLoadcase(m_activeLoadcase);
-            if (supportAssigment == null)
+            var supportAssignment = member.getSupportAssignmentActiveInLoadcase(m_activeLoadcase);
+            if (supportAssignment == null)
                 return;
 
             if (member is LPIPointMember pointMember)
             {
                 var rPt = GeometryConversions.lpiPtToRhinoPt(pointMember.point, false);
 
-                previewSupport(previewManager, rPt, supportAssigment.support);
+                previewSupport(previewManager, rPt, supportAssignment.support);
 
                 return;
             }
@@ -518,13 +518,13 @@ namespace pelrora.Goos
                 if (rCurve == null)
                     rCurve = GeometryConversions.lpiCurveToRhinoCurve(lineMember.curve, false);
 
-                var con = getCurvePreviewPoints(rCurve, modelScale);
+                var curvePoints = getCurvePreviewPoints(rCurve, modelScale);
 
-                for (int i = 0; i < con.Count; i++)
+                for (int i = 0; i < curvePoints.Count; i++)
                 {
-                    var rPt = con[i];
+                    var rPt = curvePoints[i];
 
-                    previewSupport(previewManager, rPt, supportAssigment.support);
+                    previewSupport(previewManager, rPt, supportAssignment.support);
                 }
 
                 return;
@@ -534,7 +534,7 @@ namespace pelrora.Goos
                 var rFace = m_modelGoo.Value.getRhinoFaceFor(surfaceMember.surface);
                 foreach (var x in getSurfacePreviewPoints(rFace, modelScale))
                 {
-                    previewSupport(previewManager, x, supportAssigment.support);
+                    previewSupport(previewManager, x, supportAssignment.support);
                 }
 
                 return;

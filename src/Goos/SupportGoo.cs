@@ -16,9 +16,9 @@ namespace pelrora.Goos
 		{
 			Value = null;
 		}
-		public SupportGoo(LPISupport load)
+		public SupportGoo(LPISupport support)
 		{
-			Value = load;
+			Value = support;
 		}
 
 		public override bool IsValid => Value != null;

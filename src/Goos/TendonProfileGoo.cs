@@ -4,16 +4,16 @@ using pelrora.Common;
 
 namespace pelrora.Goos
 {
-    public class VolumeMeshGoo : GH_Goo<LPIVolumeMesh>
+    public class TendonProfileGoo : GH_Goo<LPITendonProfile>
     {
-        public VolumeMeshGoo()
+        public TendonProfileGoo()
         {
             this.Value = null;
         }
 
-        public VolumeMeshGoo(LPIVolumeMesh volumeMesh)
+        public TendonProfileGoo(LPITendonProfile profile)
         {
-            this.Value = volumeMesh;
+            this.Value = profile;
         }
 
         public override bool IsValid
@@ -28,7 +28,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Volume mesh";
+                return "Tendon profile";
             }
         }
 
@@ -36,13 +36,13 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines a volume mesh.";
+                return "Defines a tendon profile.";
             }
         }
 
         public override IGH_Goo Duplicate()
         {
-            return new VolumeMeshGoo((LPIVolumeMesh)Value.getDeepCopy());
+            return new TendonProfileGoo(Value.getDeepCopy());
         }
 
         public override string ToString()
@@ -52,7 +52,7 @@ namespace pelrora.Goos
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(LPIVolumeMesh)))
+            if (typeof(Q).IsAssignableFrom(typeof(LPITendonProfile)))
             {
                 if (Value == null)
                 {

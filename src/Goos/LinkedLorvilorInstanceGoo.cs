@@ -1,19 +1,19 @@
-using BIMExport.LPIModelObjects;
+using BIMExport.ModellerLink;
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
 
 namespace pelrora.Goos
 {
-    public class TendonProfileGoo : GH_Goo<LPITendonProfile>
+    public class LinkedLorvilorInstanceGoo : GH_Goo<ModellerInstance>
     {
-        public TendonProfileGoo()
+        public LinkedLorvilorInstanceGoo()
         {
             this.Value = null;
         }
 
-        public TendonProfileGoo(LPITendonProfile profile)
+        public LinkedLorvilorInstanceGoo(ModellerInstance instance)
         {
-            this.Value = profile;
+            this.Value = instance;
         }
 
         public override bool IsValid
@@ -28,7 +28,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Tendon profile";
+                return "LORVILOR Instance";
             }
         }
 
@@ -36,23 +36,30 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines a tendon profile.";
+                return "Linked LORVILOR instance with an open model.";
             }
         }
 
         public override IGH_Goo Duplicate()
         {
-            return new TendonProfileGoo((LPITendonProfile)Value.getDeepCopy());
+            return new LinkedLorvilorInstanceGoo(Value.getDeepCopy());
         }
 
         public override string ToString()
         {
-            return Value.ToString();
+            return string.Format(
+                "{0} V{1}.{2} Model:{3} File:{4}",
+                TypeName,
+                Value.versionMajor,
+                Value.versionMinor,
+                Value.modelTitle,
+                Value.modelFilename
+                );
         }
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(LPITendonProfile)))
+            if (typeof(Q).IsAssignableFrom(typeof(ModellerInstance)))
             {
                 if (Value == null)
                 {

@@ -1,32 +1,41 @@
+using BIMExport.LPIGeometry;
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
 using pelrora.DataModels;
 using Rhino.Geometry;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace pelrora.Goos
 {
-    public class SurfaceMemberGoo : GH_Goo<GHSurfaceMember>, IModificationAwareGoo
+    public class VolumeMemberGoo : GH_Goo<GHVolumeMember>, IModificationAwareGoo
     {
-        private BrepFace m_rhinoFace;
+        private Brep m_rhinoBrep;
+        private List<(LPISurface, BrepFace)> m_rhinoBrepFaceMap;
         private Guid m_componentId;
         private long m_lastModified;
 
-        public SurfaceMemberGoo()
+        public VolumeMemberGoo()
         {
             this.Value = null;
         }
 
-        public SurfaceMemberGoo(GHSurfaceMember surfaceMember, BrepFace rhinoFace, Guid instanceGuid, long lastModified)
+        public VolumeMemberGoo(
+            GHVolumeMember volumeMember,
+            Brep rhinoBrep,
+            List<(LPISurface, BrepFace)> rhinoBrepFaceMap,
+            Guid instanceGuid,
+            long lastModified)
         {
-            this.Value = surfaceMember;
-            m_rhinoFace = rhinoFace;
+            this.Value = volumeMember;
+            m_rhinoBrepFaceMap = rhinoBrepFaceMap;
+            m_rhinoBrep = rhinoBrep;
             m_componentId = instanceGuid;
             m_lastModified = lastModified;
         }
 
-        public BrepFace rhinoFace => m_rhinoFace;
+        public List<(LPISurface, BrepFace)> rhinoBrepFaceMap => m_rhinoBrepFaceMap;
 
         public Guid componentId => m_componentId;
 
@@ -44,7 +53,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Surface member";
+                return "Volume member";
             }
         }
 
@@ -52,7 +61,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines a structural surface member with all of its attributes.";
+                return "Defines a structural volume member with all of its attributes.";
             }
         }
 
@@ -66,25 +75,24 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            var surfaceMemberCopy = new GHSurfaceMember(
-                Value.surface,
+            var volumeMemberCopy = new GHVolumeMember(
+                Value.volume,
                 Value.materials.ToList(),
-                Value.sections.ToList(),
-                Value.surfaceMesh,
+                Value.volumeMesh,
                 Value.otherAttributes,
                 Value.groupNames);
 
-            return new SurfaceMemberGoo(surfaceMemberCopy, m_rhinoFace, m_componentId, m_lastModified);
+            return new VolumeMemberGoo(volumeMemberCopy, m_rhinoBrep, m_rhinoBrepFaceMap, m_componentId, m_lastModified);
         }
 
         public override string ToString()
         {
-            return TypeName.ToString();
+            return TypeName;
         }
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(GHSurfaceMember)))
+            if (typeof(Q).IsAssignableFrom(typeof(GHVolumeMember)))
             {
                 if (Value == null)
                 {
@@ -96,7 +104,7 @@ namespace pelrora.Goos
                 }
                 return true;
             }
-            if (typeof(Q).IsAssignableFrom(typeof(GH_Brep)) || typeof(Q).IsAssignableFrom(typeof(GH_Surface)))
+            if (typeof(Q).IsAssignableFrom(typeof(GH_Brep)))
             {
                 if (Value == null)
                 {
@@ -104,8 +112,8 @@ namespace pelrora.Goos
                 }
                 else
                 {
-                    // Convert the surface member to its Rhino BrepFace
-                    target = typeof(Q).IsAssignableFrom(typeof(GH_Brep)) ? (Q)(object)new GH_Brep(Brep.CreateFromSurface(m_rhinoFace)) : (Q)(object)new GH_Surface(Brep.CreateFromSurface(m_rhinoFace));
+                    // Convert the volume member to its Rhino Brep
+                    target = (Q)(object)new GH_Brep(m_rhinoBrep);
                 }
                 return true;
             }
@@ -119,9 +127,9 @@ namespace pelrora.Goos
             {
                 return false;
             }
-            if (source is GHSurfaceMember)
+            if (source is GHVolumeMember)
             {
-                Value = (GHSurfaceMember)source;
+                Value = (GHVolumeMember)source;
                 return true;
             }
             return false;

@@ -1,21 +1,19 @@
-using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
 using pelrora.DataModels;
-using Rhino.Geometry;
 
 namespace pelrora.Goos
 {
-    public class GravityGoo : GH_Goo<GHGravity>
+    public class LineMeshReleasesGoo : GH_Goo<GHLineMeshReleases>
     {
-        public GravityGoo()
+        public LineMeshReleasesGoo()
         {
             this.Value = null;
         }
 
-        public GravityGoo(GHGravity gravity)
+        public LineMeshReleasesGoo(GHLineMeshReleases releases)
         {
-            this.Value = gravity;
+            this.Value = releases;
         }
 
         public override bool IsValid
@@ -30,7 +28,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Gravity";
+                return "Line mesh releases";
             }
         }
 
@@ -38,13 +36,13 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines a gravity load.";
+                return "Defines line mesh end releases.";
             }
         }
 
         public override IGH_Goo Duplicate()
         {
-            return new GravityGoo((GHGravity)Value.getDeepCopy());
+            return new LineMeshReleasesGoo(Value.getDeepCopy());
         }
 
         public override string ToString()
@@ -54,7 +52,7 @@ namespace pelrora.Goos
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(GHGravity)))
+            if (typeof(Q).IsAssignableFrom(typeof(GHLineMeshReleases)))
             {
                 if (Value == null)
                 {

@@ -1,41 +1,32 @@
-using BIMExport.LPIGeometry;
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
+using pelrora.Converter;
 using pelrora.DataModels;
 using Rhino.Geometry;
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace pelrora.Goos
 {
-    public class VolumeMemberGoo : GH_Goo<GHVolumeMember>, IModificationAwareGoo
+    public class PointMemberGoo : GH_Goo<GHPointMember>, IModificationAwareGoo
     {
-        private Brep m_rhinoBrep;
-        private List<(LPISurface, BrepFace)> m_rhinoBrepFaceMap;
+        private Point3d m_rhinoPoint;
         private Guid m_componentId;
         private long m_lastModified;
 
-        public VolumeMemberGoo()
+        public PointMemberGoo()
         {
             this.Value = null;
         }
 
-        public VolumeMemberGoo(
-            GHVolumeMember volumeMember,
-            Brep rhinoBrep,
-            List<(LPISurface, BrepFace)> rhinoBrepFaceMap,
-            Guid instanceGuid,
-            long lastModified)
+        public PointMemberGoo(GHPointMember pointMember, Point3d rhinoPoint, Guid instanceGuid, long lastModified)
         {
-            this.Value = volumeMember;
-            m_rhinoBrepFaceMap = rhinoBrepFaceMap;
-            m_rhinoBrep = rhinoBrep;
+            this.Value = pointMember;
+            m_rhinoPoint = rhinoPoint;
             m_componentId = instanceGuid;
             m_lastModified = lastModified;
         }
 
-        public List<(LPISurface, BrepFace)> rhinoBrepFaceMap => m_rhinoBrepFaceMap;
+        public Point3d rhinoPoint => m_rhinoPoint;
 
         public Guid componentId => m_componentId;
 
@@ -53,7 +44,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Volume member";
+                return "Point member";
             }
         }
 
@@ -61,7 +52,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines a structural volume member with all of its attributes.";
+                return "Defines a point member with all of its attributes.";
             }
         }
 
@@ -75,24 +66,19 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            var volumeMemberCopy = new GHVolumeMember(
-                Value.volume,
-                Value.materials.ToList(),
-                Value.volumeMesh,
-                Value.otherAttributes,
-                Value.groupNames);
+            var pointMemberCopy = new GHPointMember(Value.point, Value.otherAttributes, Value.groupNames);
 
-            return new VolumeMemberGoo(volumeMemberCopy, m_rhinoBrep, m_rhinoBrepFaceMap, m_componentId, m_lastModified);
+            return new PointMemberGoo(pointMemberCopy, m_rhinoPoint, m_componentId, m_lastModified);
         }
 
         public override string ToString()
         {
-            return TypeName.ToString();
+            return TypeName;
         }
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(GHVolumeMember)))
+            if (typeof(Q).IsAssignableFrom(typeof(GHPointMember)))
             {
                 if (Value == null)
                 {
@@ -104,7 +90,7 @@ namespace pelrora.Goos
                 }
                 return true;
             }
-            if (typeof(Q).IsAssignableFrom(typeof(GH_Brep)))
+            if (typeof(Q).IsAssignableFrom(typeof(GH_Point)))
             {
                 if (Value == null)
                 {
@@ -112,8 +98,8 @@ namespace pelrora.Goos
                 }
                 else
                 {
-                    // Convert the volume member to its Rhino Brep
-                    target = (Q)(object)new GH_Brep(m_rhinoBrep);
+                    // Convert the point member to its Rhino point
+                    target = (Q)(object)new GH_Point(m_rhinoPoint);
                 }
                 return true;
             }
@@ -127,9 +113,10 @@ namespace pelrora.Goos
             {
                 return false;
             }
-            if (source is GHVolumeMember)
+            if (source is GHPointMember)
             {
-                Value = (GHVolumeMember)source;
+                Value = (GHPointMember)source;
+                m_rhinoPoint = GeometryConversions.lpiPtToRhinoPt(Value.point, false);
                 return true;
             }
             return false;

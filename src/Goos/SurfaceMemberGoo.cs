@@ -1,32 +1,32 @@
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
-using pelrora.Converter;
 using pelrora.DataModels;
 using Rhino.Geometry;
 using System;
+using System.Linq;
 
 namespace pelrora.Goos
 {
-    public class PointMemberGoo : GH_Goo<GHPointMember>, IModificationAwareGoo
+    public class SurfaceMemberGoo : GH_Goo<GHSurfaceMember>, IModificationAwareGoo
     {
-        private Point3d m_rhinoPoint;
+        private BrepFace m_rhinoFace;
         private Guid m_componentId;
         private long m_lastModified;
 
-        public PointMemberGoo()
+        public SurfaceMemberGoo()
         {
             this.Value = null;
         }
 
-        public PointMemberGoo(GHPointMember pointMember, Point3d rhinoPoint, Guid instanceGuid, long lastModified)
+        public SurfaceMemberGoo(GHSurfaceMember surfaceMember, BrepFace rhinoFace, Guid instanceGuid, long lastModified)
         {
-            this.Value = pointMember;
-            m_rhinoPoint = rhinoPoint;
+            this.Value = surfaceMember;
+            m_rhinoFace = rhinoFace;
             m_componentId = instanceGuid;
             m_lastModified = lastModified;
         }
 
-        public Point3d rhinoPoint => m_rhinoPoint;
+        public BrepFace rhinoFace => m_rhinoFace;
 
         public Guid componentId => m_componentId;
 
@@ -44,7 +44,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Point member";
+                return "Surface member";
             }
         }
 
@@ -52,7 +52,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines a point member with all of its attributes.";
+                return "Defines a structural surface member with all of its attributes.";
             }
         }
 
@@ -66,19 +66,25 @@ namespace pelrora.Goos
 
         public override IGH_Goo Duplicate()
         {
-            var pointMemberCopy = new GHPointMember(Value.point, Value.otherAttributes, Value.groupNames);
+            var surfaceMemberCopy = new GHSurfaceMember(
+                Value.surface,
+                Value.materials.ToList(),
+                Value.sections.ToList(),
+                Value.surfaceMesh,
+                Value.otherAttributes,
+                Value.groupNames);
 
-            return new PointMemberGoo(pointMemberCopy, m_rhinoPoint, m_componentId, m_lastModified);
+            return new SurfaceMemberGoo(surfaceMemberCopy, m_rhinoFace, m_componentId, m_lastModified);
         }
 
         public override string ToString()
         {
-            return TypeName.ToString();
+            return TypeName;
         }
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(GHPointMember)))
+            if (typeof(Q).IsAssignableFrom(typeof(GHSurfaceMember)))
             {
                 if (Value == null)
                 {
@@ -90,7 +96,7 @@ namespace pelrora.Goos
                 }
                 return true;
             }
-            if (typeof(Q).IsAssignableFrom(typeof(GH_Point)))
+            if (typeof(Q).IsAssignableFrom(typeof(GH_Brep)) || typeof(Q).IsAssignableFrom(typeof(GH_Surface)))
             {
                 if (Value == null)
                 {
@@ -98,8 +104,8 @@ namespace pelrora.Goos
                 }
                 else
                 {
-                    // Convert the point member to its Rhino point
-                    target = (Q)(object)new GH_Point(m_rhinoPoint);
+                    // Convert the surface member to its Rhino BrepFace
+                    target = typeof(Q).IsAssignableFrom(typeof(GH_Brep)) ? (Q)(object)new GH_Brep(Brep.CreateFromSurface(m_rhinoFace)) : (Q)(object)new GH_Surface(Brep.CreateFromSurface(m_rhinoFace));
                 }
                 return true;
             }
@@ -113,10 +119,9 @@ namespace pelrora.Goos
             {
                 return false;
             }
-            if (source is GHPointMember)
+            if (source is GHSurfaceMember)
             {
-                Value = (GHPointMember)source;
-                m_rhinoPoint = GeometryConversions.lpiPtToRhinoPt(Value.point, false);
+                Value = (GHSurfaceMember)source;
                 return true;
             }
             return false;

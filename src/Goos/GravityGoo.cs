@@ -1,19 +1,21 @@
+using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
 using pelrora.DataModels;
+using Rhino.Geometry;
 
 namespace pelrora.Goos
 {
-    public class LoadGoo : GH_Goo<GHLoad>
+    public class GravityGoo : GH_Goo<GHGravity>
     {
-        public LoadGoo()
+        public GravityGoo()
         {
             this.Value = null;
         }
 
-        public LoadGoo(GHLoad load)
+        public GravityGoo(GHGravity gravity)
         {
-            this.Value = load;
+            this.Value = gravity;
         }
 
         public override bool IsValid
@@ -28,7 +30,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Load";
+                return "Gravity";
             }
         }
 
@@ -36,13 +38,13 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines a load.";
+                return "Defines a gravity load.";
             }
         }
 
         public override IGH_Goo Duplicate()
         {
-            return new LoadGoo((GHLoad)Value.getDeepCopy());
+            return new GravityGoo(Value.getDeepCopy());
         }
 
         public override string ToString()
@@ -52,7 +54,7 @@ namespace pelrora.Goos
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(GHLoad)))
+            if (typeof(Q).IsAssignableFrom(typeof(GHGravity)))
             {
                 if (Value == null)
                 {
@@ -71,20 +73,6 @@ namespace pelrora.Goos
         public override bool CastFrom(object source)
         {
             return false;
-        }
-
-        public override bool Equals(object obj)
-        {
-            LoadGoo other = obj as LoadGoo;
-            if (other is null)
-                return false;
-
-            return Equals(this.Value, other.Value);
-        }
-
-        public override int GetHashCode()
-        {
-            return Value == null ? 0 : Value.GetHashCode();
         }
     }
 }

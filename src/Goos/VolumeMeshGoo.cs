@@ -1,23 +1,19 @@
+using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
-using pelrora.DataModels;
-using Rhino.Geometry;
 
 namespace pelrora.Goos
 {
-    public class ModelGoo : GH_Goo<LPIModelDataEx>
+    public class VolumeMeshGoo : GH_Goo<LPIVolumeMesh>
     {
-        private GHModelData m_rawModelData;
-
-        public ModelGoo()
+        public VolumeMeshGoo()
         {
             this.Value = null;
         }
 
-        public ModelGoo(LPIModelDataEx model, GHModelData rawModelData)
+        public VolumeMeshGoo(LPIVolumeMesh volumeMesh)
         {
-            this.Value = model;
-            m_rawModelData = rawModelData;
+            this.Value = volumeMesh;
         }
 
         public override bool IsValid
@@ -32,7 +28,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "LORVILOR Model";
+                return "Volume mesh";
             }
         }
 
@@ -40,35 +36,23 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines a LORVILOR model.";
+                return "Defines a volume mesh.";
             }
         }
-
-        public BoundingBox ClippingBox
-        {
-            get
-            {
-                return BoundingBox.Empty;
-            }
-        }
-
-        internal GHModelData rawModelData => m_rawModelData;
 
         public override IGH_Goo Duplicate()
         {
-            // ModelGoos are created only from component outputs
-            // so they don't need a duplicator
-            return new ModelGoo();
+            return new VolumeMeshGoo(Value.getDeepCopy());
         }
 
         public override string ToString()
         {
-            return TypeName.ToString();
+            return Value.ToString();
         }
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(LPIModelDataEx)))
+            if (typeof(Q).IsAssignableFrom(typeof(LPIVolumeMesh)))
             {
                 if (Value == null)
                 {

@@ -4,16 +4,16 @@ using pelrora.DataModels;
 
 namespace pelrora.Goos
 {
-    public class LineMeshReleasesGoo : GH_Goo<GHLineMeshReleases>
+    public class LoadGoo : GH_Goo<GHLoad>
     {
-        public LineMeshReleasesGoo()
+        public LoadGoo()
         {
             this.Value = null;
         }
 
-        public LineMeshReleasesGoo(GHLineMeshReleases releases)
+        public LoadGoo(GHLoad load)
         {
-            this.Value = releases;
+            this.Value = load;
         }
 
         public override bool IsValid
@@ -28,7 +28,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Line mesh releases";
+                return "Load";
             }
         }
 
@@ -36,13 +36,13 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Defines line mesh end releases.";
+                return "Defines a load.";
             }
         }
 
         public override IGH_Goo Duplicate()
         {
-            return new LineMeshReleasesGoo((GHLineMeshReleases)Value.getDeepCopy());
+            return new LoadGoo(Value.getDeepCopy());
         }
 
         public override string ToString()
@@ -52,7 +52,7 @@ namespace pelrora.Goos
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(GHLineMeshReleases)))
+            if (typeof(Q).IsAssignableFrom(typeof(GHLoad)))
             {
                 if (Value == null)
                 {
@@ -71,6 +71,20 @@ namespace pelrora.Goos
         public override bool CastFrom(object source)
         {
             return false;
+        }
+
+        public override bool Equals(object obj)
+        {
+            LoadGoo other = obj as LoadGoo;
+            if (other is null)
+                return false;
+
+            return Equals(this.Value, other.Value);
+        }
+
+        public override int GetHashCode()
+        {
+            return Value == null ? 0 : Value.GetHashCode();
         }
     }
 }

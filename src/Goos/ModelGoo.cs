@@ -1,19 +1,23 @@
-using BIMExport.ModellerLink;
 using Grasshopper.Kernel.Types;
 using pelrora.Common;
+using pelrora.DataModels;
+using Rhino.Geometry;
 
 namespace pelrora.Goos
 {
-    public class LinkedLorvilorInstanceGoo : GH_Goo<ModellerInstance>
+    public class ModelGoo : GH_Goo<LPIModelDataEx>
     {
-        public LinkedLorvilorInstanceGoo()
+        private GHModelData m_rawModelData;
+
+        public ModelGoo()
         {
             this.Value = null;
         }
 
-        public LinkedLorvilorInstanceGoo(ModellerInstance instance)
+        public ModelGoo(LPIModelDataEx model, GHModelData rawModelData)
         {
-            this.Value = instance;
+            this.Value = model;
+            m_rawModelData = rawModelData;
         }
 
         public override bool IsValid
@@ -28,7 +32,7 @@ namespace pelrora.Goos
         {
             get
             {
-                return "LORVILOR Instance";
+                return "LORVILOR Model";
             }
         }
 
@@ -36,30 +40,35 @@ namespace pelrora.Goos
         {
             get
             {
-                return "Linked LORVILOR instance with an open model.";
+                return "Defines a LORVILOR model.";
             }
         }
 
+        public BoundingBox ClippingBox
+        {
+            get
+            {
+                return BoundingBox.Empty;
+            }
+        }
+
+        internal GHModelData rawModelData => m_rawModelData;
+
         public override IGH_Goo Duplicate()
         {
-            return new LinkedLorvilorInstanceGoo((ModellerInstance)Value.getDeepCopy());
+            // ModelGoos are created only from component outputs
+            // so they don't need a duplicator
+            return new ModelGoo();
         }
 
         public override string ToString()
         {
-            return string.Format(
-                "{0} V{1}.{2} Model:{3} File:{4}",
-                TypeName,
-                Value.versionMajor,
-                Value.versionMinor,
-                Value.modelTitle,
-                Value.modelFilename
-                );
+            return TypeName;
         }
 
         public override bool CastTo<Q>(ref Q target)
         {
-            if (typeof(Q).IsAssignableFrom(typeof(ModellerInstance)))
+            if (typeof(Q).IsAssignableFrom(typeof(LPIModelDataEx)))
             {
                 if (Value == null)
                 {

@@ -37,8 +37,8 @@ namespace pelrora.Components
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            string lineMeshTippDescription = ComponentTooltips.buildInputParameterTooltipDescription("Line mesh to assign.", false, LineMeshComponent.COMPONENT_LONG_NAME);
-            pManager.AddParameter(new Parameters.LineMeshParameter(), "Line mesh", "LnMsh", lineMeshTippDescription, GH_ParamAccess.item);
+            string lineMeshDescription = ComponentTooltips.buildInputParameterTooltipDescription("Line mesh to assign.", false, LineMeshComponent.COMPONENT_LONG_NAME);
+            pManager.AddParameter(new Parameters.LineMeshParameter(), "Line mesh", "LnMsh", lineMeshDescription, GH_ParamAccess.item);
             pManager.AddNumberParameter("Beta angle", "Beta", "Beta angle for the line mesh assignment in degrees (rotates the element axes with respect to the line axes in LORVILOR).", GH_ParamAccess.item);
         }
 

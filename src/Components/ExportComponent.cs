@@ -116,7 +116,7 @@ namespace pelrora.Components
                 else
                 {
                     ExportMode exportMode = m_radioModel.value ? ExportMode.Model : ExportMode.Script;
-                    string scriptOutput = Help.getTrimmedComponentTextualOutput(getLpiSciptForPreview(modelGoo.Value.lpiModelData), "Output was trimmed due to its large size. Use the LVB output option to save the file directly to the disk.", 60000);
+                    string scriptOutput = Help.getTrimmedComponentTextualOutput(getLpiScriptForPreview(modelGoo.Value.lpiModelData), "Output was trimmed due to its large size. Use the LVB output option to save the file directly to the disk.", 60000);
                     DA.SetData(0, scriptOutput);
 
                     bool run = false;
@@ -356,7 +356,7 @@ namespace pelrora.Components
             canvas.Cursor = Cursors.Default;
         }
 
-        private string getLpiSciptForPreview(LPIModelData lpiModelData)
+        private string getLpiScriptForPreview(LPIModelData lpiModelData)
         {
             LPIWriter writer = new LPIWriter(LPIWriterSettings.getDefaultOnlyLvbSettings(null));
             return writer.getLPIForModel(lpiModelData, null, null);

@@ -34,7 +34,7 @@ namespace pelrora.Components
         private CustomDropdownListControl m_targetList;
 
         private CustomLabelControl m_lblExcludeRigid;
-        private CustomCheckboxControl m_chkExludeRigid;
+        private CustomCheckboxControl m_chkExcludeRigid;
 
         private CustomDropdownListControl m_distanceTypeList;
 
@@ -130,7 +130,7 @@ namespace pelrora.Components
             else
                 distanceTypeSurfaceVolumes = (InspectionDistanceTypeSurfaceVolumes)m_distanceTypeList.selectedIndex;
 
-            bool excludeRigid = m_chkExludeRigid.value;
+            bool excludeRigid = m_chkExcludeRigid.value;
 
             var setEndpoints_u = new List<double>();
             var setEndpoints_v = new List<double>();
@@ -246,18 +246,18 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(2, 6d, 1d);
 
             m_lblExcludeRigid = new CustomLabelControl("lblExcludeRigid", 100, 16, "Exclude rigid zones");
-            m_chkExludeRigid = new CustomCheckboxControl("chkExcludeRigid");
+            m_chkExcludeRigid = new CustomCheckboxControl("chkExcludeRigid");
 
             var toolTip = new CustomControlToolip("Exclude rigid zones checkbox", "Exludes rigid end zones from the specified distances.");
             m_lblExcludeRigid.tooltip = toolTip;
-            m_chkExludeRigid.tooltip = toolTip;
+            m_chkExcludeRigid.tooltip = toolTip;
 
             attributes.layoutControl.addControl(2, 0, m_lblExcludeRigid, TableLayoutJustify.Left);
-            attributes.layoutControl.addControl(2, 1, m_chkExludeRigid, TableLayoutJustify.Right);
+            attributes.layoutControl.addControl(2, 1, m_chkExcludeRigid, TableLayoutJustify.Right);
 
-            m_chkExludeRigid.value = true;
+            m_chkExcludeRigid.value = true;
 
-            m_chkExludeRigid.ValueChanged += excludeRigidChanged;
+            m_chkExcludeRigid.ValueChanged += excludeRigidChanged;
 
 
             //Finalise UI setup
@@ -288,7 +288,7 @@ namespace pelrora.Components
                     foreach (InspectionDistanceTypeLines type in Enum.GetValues(typeof(InspectionDistanceTypeLines)))
                         m_distanceTypeList.addItem(GlobalHelpers.getDescription(type));
 
-                    m_chkExludeRigid.enabled = true;
+                    m_chkExcludeRigid.enabled = true;
                     m_lblExcludeRigid.enabled = true;
                 }
                 else if (e.selectedIndex > 0)
@@ -296,7 +296,7 @@ namespace pelrora.Components
                     foreach (InspectionDistanceTypeSurfaceVolumes type in Enum.GetValues(typeof(InspectionDistanceTypeSurfaceVolumes)))
                         m_distanceTypeList.addItem(GlobalHelpers.getDescription(type));
 
-                    m_chkExludeRigid.enabled = false;
+                    m_chkExcludeRigid.enabled = false;
                     m_lblExcludeRigid.enabled = false;
                 }
 
@@ -317,7 +317,7 @@ namespace pelrora.Components
         {
             writer.SetInt32(STORED_TARGET, m_targetList.selectedIndex);
             writer.SetInt32(STORED_DISTANCE_TYPE, m_distanceTypeList.selectedIndex);
-            writer.SetBoolean(STORED_EXCLUDE_RIGID, m_chkExludeRigid.value);
+            writer.SetBoolean(STORED_EXCLUDE_RIGID, m_chkExcludeRigid.value);
 
             return base.Write(writer);
         }
@@ -351,11 +351,11 @@ namespace pelrora.Components
                 if (reader.ItemExists(STORED_EXCLUDE_RIGID))
                 {
                     bool excludeRigid = reader.GetBoolean(STORED_EXCLUDE_RIGID);
-                    m_chkExludeRigid.value = excludeRigid;
+                    m_chkExcludeRigid.value = excludeRigid;
                 }
                 else
                 {
-                    m_chkExludeRigid.value = true;
+                    m_chkExcludeRigid.value = true;
                 }
             }
             catch

@@ -22,7 +22,7 @@ namespace pelrora.Components
         private HashSet<uint> m_lastCurveCRCs = new HashSet<uint>();
         private List<MaterialGoo> m_lastMaterials = new List<MaterialGoo>();
         private List<SectionGoo> m_lastSections = new List<SectionGoo>();
-        private List<IGH_Goo> m_lastotherAttributes = new List<IGH_Goo>();
+        private List<IGH_Goo> m_lastOtherAttributes = new List<IGH_Goo>();
         private HashSet<string> m_lastGroups = new HashSet<string>();
         private long m_lastModified = -1;
 
@@ -194,7 +194,7 @@ namespace pelrora.Components
             m_lastMaterials = materials;
             m_lastSections = sections;
             m_lastLineMesh = lineMesh;
-            m_lastotherAttributes = otherAttributes;
+            m_lastOtherAttributes = otherAttributes;
             m_lastGroups = filteredGroups;
         }
 
@@ -245,12 +245,12 @@ namespace pelrora.Components
                 return true;
             }
 
-            if (m_lastotherAttributes.Count != otherAttributes.Count)
+            if (m_lastOtherAttributes.Count != otherAttributes.Count)
             {
                 return true;
             }
 
-            foreach (IGH_Goo a in m_lastotherAttributes)
+            foreach (IGH_Goo a in m_lastOtherAttributes)
             {
                 if (!otherAttributes.Contains(a))
                 {

@@ -20,7 +20,7 @@ namespace pelrora.Components
 		HashSet<uint> m_lastCurveCRCs = new HashSet<uint>();
 		List<MaterialGoo> m_lastMaterials = new List<MaterialGoo>();
 		List<SectionGoo> m_lastSections = new List<SectionGoo>();
-		List<IGH_Goo> m_lastotherAttributes = new List<IGH_Goo>();
+		List<IGH_Goo> m_lastOtherAttributes = new List<IGH_Goo>();
 		HashSet<string> m_lastGroups = new HashSet<string>();
 		long m_lastModified = -1;
 
@@ -178,7 +178,7 @@ namespace pelrora.Components
 			m_lastMaterials = materials;
 			m_lastSections = sections;
 			m_lastLineMesh = lineMesh;
-			m_lastotherAttributes = otherAttributes;
+			m_lastOtherAttributes = otherAttributes;
 			m_lastGroups = filteredGroups;
 
 			bool hasChanged()
@@ -204,9 +204,9 @@ namespace pelrora.Components
 				if (!EqualityComparer<LineMeshGoo>.Default.Equals(m_lastLineMesh, lineMesh))
 					return true;
 
-				if (m_lastotherAttributes.Count != otherAttributes.Count)
+				if (m_lastOtherAttributes.Count != otherAttributes.Count)
 					return true;
-				foreach (IGH_Goo g in m_lastotherAttributes)
+				foreach (IGH_Goo g in m_lastOtherAttributes)
 					if (!otherAttributes.Contains(g))
 						return true;
 

@@ -432,9 +432,9 @@ namespace pelrora.Components
         private LineMeshElementOrder getSelectedElementOrder()
         {
             var orders = (LineMeshElementOrder[])m_orderList.tag!;
-            var selectedLineMeshelementOrder = orders[m_orderList.selectedIndex];
+            var selectedLineMeshElementOrder = orders[m_orderList.selectedIndex];
 
-            return selectedLineMeshelementOrder;
+            return selectedLineMeshElementOrder;
         }
         #endregion
     }

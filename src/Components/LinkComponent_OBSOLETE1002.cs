@@ -116,7 +116,7 @@ namespace pelrora.Components
 
             this.m_lpiModelData = model.Value.lpiModelData;
 
-            var lpiScriptForPreview = getLpiSciptForPreview(model.Value.lpiModelData);
+            var lpiScriptForPreview = getLpiScriptForPreview(model.Value.lpiModelData);
 
             var previewOutputTrimWarning = "...\r\nOutput was trimmed due to its large size. Use the LVB output option to save the file directly to the disk.";
 
@@ -314,7 +314,7 @@ namespace pelrora.Components
             else AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Could not write script file.");
         }
 
-        private string getLpiSciptForPreview(LPIModelData lpiModelData)
+        private string getLpiScriptForPreview(LPIModelData lpiModelData)
         {
             LPIWriterSettings lpiWriterSettings = LPIWriterSettings.getDefaultOnlyLvbSettings(null);
             lpiWriterSettings.createNewDatabase = false;                                            //these settings will be 

@@ -270,13 +270,13 @@ namespace pelrora.Components
             m_analysisCategoryList = new CustomDropdownListControl("cboAnalysis");
             m_analysisCategoryList.fillParent = true;
             m_analysisCategoryList.tooltip = new CustomControlToolip("Analysis category droplist", "Select from the list of available analysis categories. The analysis category must be compatible with other LORVILOR attributes e.g. meshes.");
-            List<LPIAnalysisCategory> analysisCatogories = new List<LPIAnalysisCategory>();
+            List<LPIAnalysisCategory> analysisCategories = new List<LPIAnalysisCategory>();
             foreach (LPIAnalysisCategory category in Enum.GetValues(typeof(LPIAnalysisCategory)))
             {
                 m_analysisCategoryList.addItem(GlobalHelpers.getDescription(category));
-                analysisCatogories.Add(category);
+                analysisCategories.Add(category);
             }
-            m_analysisCategoryList.tag = analysisCatogories;
+            m_analysisCategoryList.tag = analysisCategories;
             m_analysisCategoryList.SelectedIndexChanged += analysisCategorySelectionChanged;
 
             attributes.layoutControl.addControl(3, 0, m_analysisCategoryList, TableLayoutJustify.Center);

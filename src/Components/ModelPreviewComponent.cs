@@ -224,7 +224,7 @@ namespace pelrora.Components
                     m_chkPreviewSections.value = reader.GetBoolean(STORED_PREVIEW_SECTIONS);
                 }
 
-                m_valueSlider.value = (double)reader.GetDouble(STORED_SCALE);
+                m_valueSlider.value = reader.GetDouble(STORED_SCALE);
             }
             catch { }
 

@@ -29,7 +29,7 @@ namespace pelrora.Components
         private HashSet<uint> m_lastBrepCRCs = new();
         private List<MaterialGoo> m_lastMaterials = new();
         private List<SurfaceSectionGoo> m_lastSections = new();
-        private List<IGH_Goo> m_lastotherAttributes = new();
+        private List<IGH_Goo> m_lastOtherAttributes = new();
         private HashSet<string> m_lastGroups = new();
         private long m_lastModified = -1;
 
@@ -210,7 +210,7 @@ namespace pelrora.Components
             m_lastMaterials = materials;
             m_lastSections = sections;
             m_lastMesh = surfaceMesh;
-            m_lastotherAttributes = otherAttributes;
+            m_lastOtherAttributes = otherAttributes;
             m_lastGroups = filteredGroups;
         }
 
@@ -252,10 +252,10 @@ namespace pelrora.Components
                 return true;
 
             // Check number of attributes
-            if (m_lastotherAttributes.Count != otherAttributes.Count) return true;
+            if (m_lastOtherAttributes.Count != otherAttributes.Count) return true;
 
             // Check attribute types
-            foreach (var a in m_lastotherAttributes)
+            foreach (var a in m_lastOtherAttributes)
             {
                 if (!otherAttributes.Contains(a))
                     return true;

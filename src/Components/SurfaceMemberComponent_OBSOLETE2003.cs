@@ -216,11 +216,11 @@ namespace pelrora.Components
             }
             if (!EqualityComparer<LPISurfaceMesh>.Default.Equals(m_lastMesh, surfaceMesh))
                 m_lastModified = DateTime.Now.Ticks;
-            else if (m_lastotherAttributes.Count != otherAttributes.Count)
+            else if (m_lastOtherAttributes.Count != otherAttributes.Count)
                 m_lastModified = DateTime.Now.Ticks;
             else
             {
-                foreach (var a in m_lastotherAttributes)
+                foreach (var a in m_lastOtherAttributes)
                 {
                     // Assume "Contains" works because of some implicit object comparison, which means the attribute goos must implement this.
                     if (!otherAttributes.Contains(a))
@@ -271,7 +271,7 @@ namespace pelrora.Components
             m_lastMaterials = materials;
             m_lastSections = sections;
             m_lastMesh = surfaceMesh;
-            m_lastotherAttributes = otherAttributes;
+            m_lastOtherAttributes = otherAttributes;
             m_lastGroups = filteredGroups;
         }
 
@@ -280,7 +280,7 @@ namespace pelrora.Components
         private HashSet<uint> m_lastBrepCRCs = new HashSet<uint>();
         private List<MaterialGoo> m_lastMaterials = new List<MaterialGoo>();
         private List<SurfaceSectionGoo> m_lastSections = new List<SurfaceSectionGoo>();
-        private List<IGH_Goo> m_lastotherAttributes = new List<IGH_Goo>();
+        private List<IGH_Goo> m_lastOtherAttributes = new List<IGH_Goo>();
         private HashSet<string> m_lastGroups = new HashSet<string>();
         private long m_lastModified = -1;
     }

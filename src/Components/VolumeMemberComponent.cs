@@ -25,7 +25,7 @@ namespace pelrora.Components
         private BIMExport.LPIModelObjects.LPIVolumeMesh m_lastMesh;
         private HashSet<uint> m_lastBrepCRCs = new HashSet<uint>();
         private List<MaterialGoo> m_lastMaterials = new List<MaterialGoo>();
-        private List<Grasshopper.Kernel.Types.IGH_Goo> m_lastotherAttributes = new List<Grasshopper.Kernel.Types.IGH_Goo>();
+        private List<Grasshopper.Kernel.Types.IGH_Goo> m_lastOtherAttributes = new List<Grasshopper.Kernel.Types.IGH_Goo>();
         private HashSet<string> m_lastGroups = new HashSet<string>();
         private long m_lastModified = -1;
 
@@ -188,7 +188,7 @@ namespace pelrora.Components
             m_lastBrepCRCs = Utils.getGeometryCRCs(breps);
             m_lastMaterials = materials;
             m_lastMesh = volumeMesh;
-            m_lastotherAttributes = otherAttributes;
+            m_lastOtherAttributes = otherAttributes;
             m_lastGroups = filteredGroups;
 
             bool haveComponentInputsChanged()
@@ -203,8 +203,8 @@ namespace pelrora.Components
                         return true;
                 }
                 if (!EqualityComparer<BIMExport.LPIModelObjects.LPIVolumeMesh>.Default.Equals(m_lastMesh, volumeMesh)) { return true; }
-                else if (m_lastotherAttributes.Count != otherAttributes.Count) { return true; }
-                foreach (var goo in m_lastotherAttributes)
+                else if (m_lastOtherAttributes.Count != otherAttributes.Count) { return true; }
+                foreach (var goo in m_lastOtherAttributes)
                 {
                     if (!otherAttributes.Contains(goo))
                         return true;

@@ -316,9 +316,9 @@ namespace pelrora.Components
                 fillParent = true
             };
             m_regularityList.tooltip = new CustomControlToolip("Regularity droplist", "Volume mesh regularity (inferred from the shape).");
-            foreach (string regulartiy in m_regularityOptions)
+            foreach (string regularity in m_regularityOptions)
             {
-                m_regularityList.addItem(regulartiy);
+                m_regularityList.addItem(regularity);
             }
             m_regularityList.enabled = false;
             attributes.layoutControl.addControl(4, 0, m_regularityList, TableLayoutJustify.Center);

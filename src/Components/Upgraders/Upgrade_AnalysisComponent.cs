@@ -23,16 +23,16 @@ namespace pelrora.Components.Upgraders
                 copyParamStrings(source.Params.Output[i], target.Params.Output[i]);
             }
 
-            (target as IGH_InstanceDescription).Name = (source as IGH_InstanceDescription).Name;
-            (target as IGH_InstanceDescription).Description = (source as IGH_InstanceDescription).Description;
-            (target as IGH_InstanceDescription).NickName = (source as IGH_InstanceDescription).NickName;
+            target.Name = source.Name;
+            target.Description = source.Description;
+            target.NickName = source.NickName;
         }
 
         private static void copyParamStrings(IGH_Param source, IGH_Param target)
         {
-            (target as IGH_InstanceDescription).Name = (source as IGH_InstanceDescription).Name;
-            (target as IGH_InstanceDescription).Description = (source as IGH_InstanceDescription).Description;
-            (target as IGH_InstanceDescription).NickName = (source as IGH_InstanceDescription).NickName;
+            target.Name = source.Name;
+            target.Description = source.Description;
+            target.NickName = source.NickName;
             target.Optional = source.Optional;
         }
     }

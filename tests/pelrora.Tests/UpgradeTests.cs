@@ -19,7 +19,7 @@ namespace pelrora.Tests
         // Every upgrader of the plug-in but the second one for the Link 1002 (see linkUpgradersOfTheSameOldComponent).
         public static IEnumerable<object[]> upgraders()
         {
-            return typeof(pelroraInfo).Assembly.GetTypes().Where(t => typeof(IGH_UpgradeObject).IsAssignableFrom(t) && t != typeof(Upgrade_LinkComponent))
+            return typeof(pelroraInfo).Assembly.GetTypes().Where(t => typeof(IGH_UpgradeObject).IsAssignableFrom(t) && t != typeof(Upgrade_LinkComponent_1002To2210))
                 .Select(t => new object[] { t.Name });
         }
 
@@ -71,7 +71,7 @@ namespace pelrora.Tests
         {
             Host.load();
             var both = Instances.ComponentServer.Upgraders.Where(u => u.UpgradeFrom == m_link1002).ToList();
-            Assert.Equal(new[] { typeof(Upgrade_LinkComponent_1002), typeof(Upgrade_LinkComponent) }, both.Select(u => u.GetType()));
+            Assert.Equal(new[] { typeof(Upgrade_LinkComponent_1002), typeof(Upgrade_LinkComponent_1002To2210) }, both.Select(u => u.GetType()));
             Assert.Equal(both[0].Version, both[1].Version);
             Assert.IsType<Upgrade_LinkComponent_1002>(Instances.ComponentServer.FindUpgrader(m_link1002));
 

@@ -5,7 +5,7 @@ using System;
 
 namespace pelrora.Components.Upgraders
 {
-    public class Upgrade_LinkComponent : IGH_UpgradeObject
+    public class Upgrade_LinkComponent_1002To2210 : IGH_UpgradeObject
     {
         public DateTime Version => new DateTime(2025, 2, 27, 13, 49, 00);
         public Guid UpgradeFrom => new Guid("1942adfd-e0de-4fbc-9d8f-c7b602102579");

@@ -28,14 +28,4 @@ namespace pelrora.LiveUpdate
         public bool mergeAfterLink { set; get; }
         public bool newModel { set; get; }
     }
-
-    public class ModelUpdaterOperationEventArgs : EventArgs
-    {
-        public string description { set; get; }
-    }
-
-    public partial class ModelUpdater
-    {
-
-    }
 }

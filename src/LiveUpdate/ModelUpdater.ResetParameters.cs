@@ -12,11 +12,11 @@ namespace pelrora.LiveUpdate
     {
         private bool resetParameters(int suppressionState, bool meshLockState)
         {
-            suppressionObject a = new suppressionObject { suppressionState = suppressionState, meshLockState = meshLockState };
+            SuppressionObject a = new SuppressionObject { suppressionState = suppressionState, meshLockState = meshLockState };
             return updateModellerAPI(ref a);
         }
 
-        private bool updateModellerAPI(ref suppressionObject a)
+        private bool updateModellerAPI(ref SuppressionObject a)
         {
             if (GlobalHelpers.isQArun())
             {

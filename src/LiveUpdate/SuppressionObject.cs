@@ -3,7 +3,7 @@ namespace pelrora.LiveUpdate
     /// <summary>
     /// Modeller state saved before a live update (message suppression level and mesh lock), restored afterwards.
     /// </summary>
-    struct suppressionObject
+    struct SuppressionObject
     {
         public int suppressionState;
         public bool meshLockState;

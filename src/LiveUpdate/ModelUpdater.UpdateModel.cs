@@ -34,11 +34,11 @@ namespace pelrora.LiveUpdate
             HashSet<AutomatedMemberGroup> projectGroups = m_rawModelData.getMemberGroups();
             HashSet<AutomatedMemberGroup> liveStoredGroups = getLiveStoredGroups();
 
-            Dictionary<Guid, HashSet<Guid>> groupsAssignedByWholeItemEntity;
-            Dictionary<Guid, HashSet<Guid>> itemEntityToStoreValuesFor;
-            HashSet<AutomatedMemberGroup> unassignGroups;
-            HashSet<AutomatedMemberGroup> liveGroups;
-            getGroupsToOperateOn(updateAllGroups, projectGroups, liveStoredGroups, out liveGroups, out unassignGroups, out itemEntityToStoreValuesFor, out groupsAssignedByWholeItemEntity);
+            Dictionary<Guid, HashSet<Guid>> assignmentToMemberGroupDependencyGraph;
+            Dictionary<Guid, HashSet<Guid>> groupDependencyGraph;
+            HashSet<AutomatedMemberGroup> groupsToClean;
+            HashSet<AutomatedMemberGroup> groupsToConvert;
+            getGroupsToOperateOn(updateAllGroups, projectGroups, liveStoredGroups, out groupsToConvert, out groupsToClean, out groupDependencyGraph, out assignmentToMemberGroupDependencyGraph);
 
             int prevSuppressionState = 0;
             bool prevMeshLockState = false;
@@ -63,7 +63,7 @@ namespace pelrora.LiveUpdate
 
                 object[] liveModelGroups = m_db.getObjects("Group");
                 dynamic liveModelGroupCollection = m_modeller.newObjectSet();
-                HashSet<AutomatedMemberGroup> nodeGroups = unassignGroups.Where((AutomatedMemberGroup g) => g.memberType == MemberType.RigidLink).ToHashSet();
+                HashSet<AutomatedMemberGroup> nodeGroups = groupsToClean.Where((AutomatedMemberGroup g) => g.memberType == MemberType.RigidLink).ToHashSet();
                 foreach (dynamic group in liveModelGroups)
                 {
                     if (group.existsValue(GROUP_INTERNAL_ID))
@@ -77,10 +77,10 @@ namespace pelrora.LiveUpdate
                 }
 
                 //Remove and reset ghost link meshes
-                string[] intementitiesToClear = new string[] { "Point mesh" , "Joint" , "Joint material"};
+                string[] entitiesToClear = new string[] { "Point mesh" , "Joint" , "Joint material"};
                 m_modeller.assignment.setAllDefaults();
                 m_modeller.assignment.setDeassignMatch("Attribute only");
-                foreach (string entityToClear in intementitiesToClear)
+                foreach (string entityToClear in entitiesToClear)
                 {
                     if (m_db.existsAttribute(entityToClear, BIMExport.LPIWrite.AttributeNames.rigidLinkMeshAttributeName()))
                     {
@@ -92,7 +92,7 @@ namespace pelrora.LiveUpdate
 
                 m_modeller.textWin.writeLine("Cleaning up old features...", "information");
                 setOperation("Cleaning up old features");
-                if (unassignGroups.Any())
+                if (groupsToClean.Any())
                 {
                     object[] liveModelGroupsToRemove = liveModelGroups.Where(g => ((dynamic)g).existsValue(GROUP_INTERNAL_ID)).ToArray();
 
@@ -100,7 +100,7 @@ namespace pelrora.LiveUpdate
                     foreach (dynamic group in liveModelGroupsToRemove)
                     {
                         string groupId = group.getValue(GROUP_INTERNAL_ID);
-                        if (unassignGroups.Any(g => g.groupId.ToString().Equals(groupId)))
+                        if (groupsToClean.Any(g => g.groupId.ToString().Equals(groupId)))
                         {
                             liveModelGroupCollection2.add("Group", group.getName());
                             group.ungroup(); //remove the model groups from the static member groups that we are going to remove
@@ -126,7 +126,7 @@ namespace pelrora.LiveUpdate
 
                 //Write contents of LPIModelData to LORVILOR to create/update features and attributes
                 GHToLpiModelDataConverter ghToLpiConverter = new GHToLpiModelDataConverter();
-                LPIModelDataEx lpiModelDataEx = ghToLpiConverter.convertLPIModelData(m_rawModelData, liveGroups);
+                LPIModelDataEx lpiModelDataEx = ghToLpiConverter.convertLPIModelData(m_rawModelData, groupsToConvert);
                 if (ghToLpiConverter.hasErrors)
                 {
                     resetParameters(prevSuppressionState, prevMeshLockState);
@@ -163,16 +163,16 @@ namespace pelrora.LiveUpdate
                 foreach (dynamic group in (object[])m_db.getObjects("Group"))
                 {
                     string groupName = group.getName();
-                    AutomatedMemberGroup automatedMemberGroup = liveGroups.FirstOrDefault(g =>
+                    AutomatedMemberGroup automatedMemberGroup = groupsToConvert.FirstOrDefault(g =>
                         GHToLpiModelDataConverter.getAutoGroupName(g.groupId).Equals(groupName));
                     if (automatedMemberGroup != null)
                     {
-                        storeGroupValues(group, automatedMemberGroup, itemEntityToStoreValuesFor);
+                        storeGroupValues(group, automatedMemberGroup, groupDependencyGraph);
                     }
                 }
 
                 // Update stored assignments of faces
-                updateStoredAssignmentInfo(groupsAssignedByWholeItemEntity);
+                updateStoredAssignmentInfo(assignmentToMemberGroupDependencyGraph);
                 // Update stored cards
                 updateNonAutomatedGroups();
                 m_modeller.textWin.writeLine("Finished updating model from Grasshopper script", "information");

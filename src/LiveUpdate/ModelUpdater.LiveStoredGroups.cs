@@ -11,7 +11,7 @@ namespace pelrora.LiveUpdate
 {
     public partial class ModelUpdater
     {
-        HashSet<AutomatedMemberGroup>? getLiveStoredGroups()
+        HashSet<AutomatedMemberGroup> getLiveStoredGroups()
         {
             var groupObjs = m_db.getObjects("Group");
 

@@ -33,7 +33,7 @@ namespace pelrora.LiveUpdate
                 {
                     m_modeller.setVisible(false);
 
-                    if (((dynamic)m_modeller).view().existsAttributesLayer())
+                    if (m_modeller.view().existsAttributesLayer())
                     {
                         // set back for now, but could update with changed graphics option if supported
                         m_modeller.view().attributes().setVisible(false);

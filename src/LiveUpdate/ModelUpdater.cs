@@ -45,7 +45,7 @@ namespace pelrora.LiveUpdate
         {
             m_modellerInstance = modellerInstance;
             m_modeller = modellerInstance.modeller;
-            m_db = ((dynamic)m_modeller).db();
+            m_db = m_modeller.db();
             m_rawModelData = rawModelData;
             m_lpiModelData = convertedModelData;
             m_writerSettings = writerSettings;

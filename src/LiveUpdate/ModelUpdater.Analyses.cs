@@ -209,21 +209,21 @@ namespace pelrora.LiveUpdate
                 string firstLoadcaseName = analysis.Value.loadcases[iOffset].Value.name;
 
                 dynamic firstLoadcase = m_db.getLoadsets("loadcase", "all", analysis.Value.name)[0];
-                dynamic firstInSapModel = m_db.getLoadset(firstLoadcaseName);
+                dynamic firstInLiveModel = m_db.getLoadset(firstLoadcaseName);
                 if (!string.Equals(firstLoadcase.getName(), firstLoadcaseName))
                 {
-                    firstLoadcase.moveAfter(firstInSapModel, false);
+                    firstLoadcase.moveAfter(firstInLiveModel, false);
                 }
 
                 for (int i = iOffset + 1; i < analysis.Value.loadcases.Count; i++)
                 {
                     if (!loadcasesInExistingAnalysis.Contains(analysis.Value.loadcases[i].Value.name)) continue;
                     {
-                        string previousAnalysisName = analysis.Value.loadcases[iOffset].Value.name;
-                        string analysisName = analysis.Value.loadcases[i].Value.name;
+                        string previousLoadcaseName = analysis.Value.loadcases[iOffset].Value.name;
+                        string loadcaseName = analysis.Value.loadcases[i].Value.name;
 
-                        dynamic predecessorLoadcase = m_db.getLoadset(previousAnalysisName);
-                        dynamic loadcase = m_db.getLoadset(analysisName);
+                        dynamic predecessorLoadcase = m_db.getLoadset(previousLoadcaseName);
+                        dynamic loadcase = m_db.getLoadset(loadcaseName);
                         loadcase.moveAfter(predecessorLoadcase, false);
                         iOffset = i;
                     }

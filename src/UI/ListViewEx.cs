@@ -136,7 +136,7 @@ namespace pelrora.UI
     {
       // paint the insertion lines after the ListView has drawn itself
       base.WndProc(ref m);
-      if (m.Msg == (int)WM_PAINT)
+      if (m.Msg == WM_PAINT)
       {
         if (m_lineBefore >= 0 && m_lineBefore < Items.Count)
         {

@@ -138,7 +138,7 @@ namespace pelrora.UI
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Reorder loadcases";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ReorderLoadcases_FormClosing);
-            this.Load += new System.EventHandler(this.ReferAttributeHelper_Load);
+            this.Load += new System.EventHandler(this.ReorderLoadcases_Load);
             this.contextStrip1.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();

@@ -22,7 +22,6 @@ namespace pelrora.UI
 
             m_newLoadcases = newLoadcases;
             m_customOrderEnabled = isCustom;
-            m_newLoadcases = newLoadcases;
             m_initialOrdering = previousOrdering;
             m_lastActiveOrdering = previousOrdering;
 
@@ -70,7 +69,7 @@ namespace pelrora.UI
             lstLoadcases.Enabled = isCustom;
         }
 
-        private void ReferAttributeHelper_Load(object sender, EventArgs e)
+        private void ReorderLoadcases_Load(object sender, EventArgs e)
         {
         }
 

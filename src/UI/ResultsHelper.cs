@@ -233,7 +233,7 @@ namespace pelrora.UI
             }
         }
 
-        private void ReferAttributeHelper_FormClosed(object sender, FormClosedEventArgs e)
+        private void ResultsHelper_FormClosed(object sender, FormClosedEventArgs e)
         {
             instance = null;
         }
@@ -607,7 +607,7 @@ namespace pelrora.UI
             this.Name = "ResultsHelper";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Entities/components in live model";
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.ReferAttributeHelper_FormClosed);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.ResultsHelper_FormClosed);
             this.contextStrip1.ResumeLayout(false);
             this.statusStrip1.ResumeLayout(false);
             this.statusStrip1.PerformLayout();

@@ -33,41 +33,41 @@ namespace pelrora.Results
 
             object[] orderedResults = results.OrderBy(l => ((dynamic)l).getEigenValueID()).ToArray();
 
-            int rows = orderedResults.Length;
-            List<double> modeNumbers = new List<double>();
-            List<double> eigenValue = new List<double>();
-            List<List<double>> totalMassFractionX = new List<List<double>>();
-            List<List<double>> totalMassFractionY = new List<List<double>>();
-            List<List<double>> totalMassFractionZ = new List<List<double>>();
+            int modes = orderedResults.Length;
+            List<double> eigenvalues = new List<double>();
+            List<double> naturalFrequencies = new List<double>();
+            List<List<double>> participationFactors = new List<List<double>>();
+            List<List<double>> massParticipationFactors = new List<List<double>>();
+            List<List<double>> sumMassParticipationFactors = new List<List<double>>();
 
             foreach (dynamic l in orderedResults)
             {
-                modeNumbers.Add(l.getValue("EIGVL"));
-                eigenValue.Add(l.getValue("NATFRQ"));
+                eigenvalues.Add(l.getValue("EIGVL"));
+                naturalFrequencies.Add(l.getValue("NATFRQ"));
 
-                List<double> effectiveMassFractions = new List<double>();
-                effectiveMassFractions.Add(l.getValue("PRTFCX"));
-                effectiveMassFractions.Add(l.getValue("PRTFCY"));
-                effectiveMassFractions.Add(l.getValue("PRTFCZ"));
+                List<double> modeParticipationFactors = new List<double>();
+                modeParticipationFactors.Add(l.getValue("PRTFCX"));
+                modeParticipationFactors.Add(l.getValue("PRTFCY"));
+                modeParticipationFactors.Add(l.getValue("PRTFCZ"));
 
-                totalMassFractionX.Add(effectiveMassFractions);
+                participationFactors.Add(modeParticipationFactors);
 
-                List<double> effectiveMassFractionsY = new List<double>();
-                effectiveMassFractionsY.Add(l.getValue("PMASSX"));
-                effectiveMassFractionsY.Add(l.getValue("PMASSY"));
-                effectiveMassFractionsY.Add(l.getValue("PMASSZ"));
+                List<double> modeMassParticipationFactors = new List<double>();
+                modeMassParticipationFactors.Add(l.getValue("PMASSX"));
+                modeMassParticipationFactors.Add(l.getValue("PMASSY"));
+                modeMassParticipationFactors.Add(l.getValue("PMASSZ"));
 
-                totalMassFractionY.Add(effectiveMassFractionsY);
+                massParticipationFactors.Add(modeMassParticipationFactors);
 
-                List<double> effectiveMassFractionsZ = new List<double>();
-                effectiveMassFractionsZ.Add(l.getValue("SUMPMX"));
-                effectiveMassFractionsZ.Add(l.getValue("SUMPMY"));
-                effectiveMassFractionsZ.Add(l.getValue("SUMPMZ"));
+                List<double> modeSumMassParticipationFactors = new List<double>();
+                modeSumMassParticipationFactors.Add(l.getValue("SUMPMX"));
+                modeSumMassParticipationFactors.Add(l.getValue("SUMPMY"));
+                modeSumMassParticipationFactors.Add(l.getValue("SUMPMZ"));
 
-                totalMassFractionZ.Add(effectiveMassFractionsZ);
+                sumMassParticipationFactors.Add(modeSumMassParticipationFactors);
             }
 
-            return new EigenvalueResults(rows, modeNumbers, eigenValue, totalMassFractionX, totalMassFractionY, totalMassFractionZ);
+            return new EigenvalueResults(modes, eigenvalues, naturalFrequencies, participationFactors, massParticipationFactors, sumMassParticipationFactors);
         }
     }
 }

@@ -51,8 +51,7 @@ namespace pelrora.Results
         /// <returns></returns>
         protected override InternalResultsStorage getResultsInternal()
         {
-            dynamic scriptedModeller = modeller;
-            dynamic browser = scriptedModeller.db;
+            dynamic db = modeller.db;
 
             if (!verifyLoadcase())
             {
@@ -62,29 +61,29 @@ namespace pelrora.Results
             // Get Elements and live in "Using Scripted Results" context.
             reportOperation("Gathering nodes/elements");
 
-            browser.startUsingScriptedResults();
+            db.startUsingScriptedResults();
             try
             {
-                using (var contextDisp = new DisposableCom(scriptedModeller.newResultsContext(null)))
+                using (var contextDisp = new DisposableCom(modeller.newResultsContext(null)))
                 {
                     dynamic context = contextDisp.comObject;
                     using (var resultsSetDisp = new DisposableCom(context.getShowResultsSet()))
                     {
                         dynamic resultsSet = resultsSetDisp.comObject;
                         List<object> elements = new List<object>();
-                        List<int> missingElements = new List<int>();
+                        List<int> foundElementIds = new List<int>();
                         for (int i = 0; i < m_elementIds.Length; i++)
                         {
                             try
                             {
-                                if (missingElements.Contains(m_elementIds[i]))
+                                if (foundElementIds.Contains(m_elementIds[i]))
                                 {
                                     continue;
                                 }
-                                dynamic element = browser.getObject("Element", m_elementIds[i]);
+                                dynamic element = db.getObject("Element", m_elementIds[i]);
                                 resultsSet.add(element);
                                 elements.Add(element);
-                                missingElements.Add(m_elementIds[i]);
+                                foundElementIds.Add(m_elementIds[i]);
                             }
                             catch
                             {
@@ -114,7 +113,7 @@ namespace pelrora.Results
                         Dictionary<string, DisposableCom> results;
                         try
                         {
-                            results = Common.getResultsComponentSets(browser, m_entity, m_components, resultsType, context);
+                            results = Common.getResultsComponentSets(db, m_entity, m_components, resultsType, context);
                         }
                         catch (COMException)
                         {
@@ -156,16 +155,16 @@ namespace pelrora.Results
                                 // Check there are any results
                                 if (resultObjects.Any())
                                 {
-                                    if (!elementIdsWithResults.Contains(missingElements[i])) elementIdsWithResults.Add(missingElements[i]); // once per element, not per component
+                                    if (!elementIdsWithResults.Contains(foundElementIds[i])) elementIdsWithResults.Add(foundElementIds[i]); // once per element, not per component
 
                                     // Add results to the results
-                                    InternalResultsKey key = new InternalResultsKey(missingElements[i], result);
+                                    InternalResultsKey key = new InternalResultsKey(foundElementIds[i], result);
 
                                     resultsDictionary.Add(key, resultObjects.Cast<double>().ToArray());
                                 }
                                 else
                                 {
-                                    if (!elementIdsWithoutResults.Contains(missingElements[i])) elementIdsWithoutResults.Add(missingElements[i]);
+                                    if (!elementIdsWithoutResults.Contains(foundElementIds[i])) elementIdsWithoutResults.Add(foundElementIds[i]);
                                 }
 
                                 if (cancelOperations)
@@ -208,7 +207,7 @@ namespace pelrora.Results
             }
             finally
             {
-                browser.stopUsingScriptedResults();
+                db.stopUsingScriptedResults();
             }
         }
     }

@@ -54,10 +54,10 @@ namespace pelrora.Results {
                     using (var showResults = new DisposableCom(resultsContextObj.getShowResultsSet())) {
                         dynamic showResultsSet = showResults.comObject;
                         var nodes = new List<object>();
-                        var models = new List<object>();
+                        var elements = new List<object>();
                         var realElementIds = new List<long>();
                         var realNodeIds = new List<long>();
-                        var continuousComponentIndices = new List<int>();
+                        var elementNodeIndices = new List<int>();
                         for (int i = 0; i < m_nodeIds.Length; i++) {
                             dynamic elementObj = new DispatchWrapper(null);
                             dynamic nodeObj = new DispatchWrapper(null);
@@ -101,10 +101,10 @@ namespace pelrora.Results {
                                     continue;
                                 }
 
-                                continuousComponentIndices.Add(nodeIndex);
+                                elementNodeIndices.Add(nodeIndex);
 
                                 showResultsSet.add(elementObj);
-                                models.Add(elementObj);
+                                elements.Add(elementObj);
                                 realElementIds.Add(m_elementIds[i]);
                             }
 
@@ -144,10 +144,10 @@ namespace pelrora.Results {
                                     res = ResultSet.getContinuousResults(componentNumber, nodes[j], new DispatchWrapper(null), new DispatchWrapper(null));
                                 }
                                 else if (m_resultsType == NodalResultsType.Averaged) {
-                                    res = ResultSet.getAveragedResults(componentNumber, models[j], continuousComponentIndices[j], new DispatchWrapper(null), new DispatchWrapper(null));
+                                    res = ResultSet.getAveragedResults(componentNumber, elements[j], elementNodeIndices[j], new DispatchWrapper(null), new DispatchWrapper(null));
                                 }
                                 else {
-                                    res = ResultSet.getElementNodalResults(componentNumber, models[j], continuousComponentIndices[j], new DispatchWrapper(null), new DispatchWrapper(null));
+                                    res = ResultSet.getElementNodalResults(componentNumber, elements[j], elementNodeIndices[j], new DispatchWrapper(null), new DispatchWrapper(null));
                                 }
                                 results[j, componentIndex] = res;
                                 if (cancelOperations)

@@ -132,8 +132,8 @@ namespace pelrora.Results
         protected bool verifyLoadcase()
         {
             dynamic db = m_modeller.db;
-            dynamic loadset = db.existsLoadset(m_loadcase);
-            if (!loadset)
+            dynamic loadsetExists = db.existsLoadset(m_loadcase);
+            if (!loadsetExists)
             {
                 addMessage(MessageSeverity.error, "Loadcase " + m_loadcase + " was not found in the model.");
                 return false;
@@ -143,16 +143,16 @@ namespace pelrora.Results
 
             // Get the full name of the loadcase
             string idAndNameAndDescription = lc.getIDAndNameAndDescription();
-            string[] t = idAndNameAndDescription.Split(':');
+            string[] nameParts = idAndNameAndDescription.Split(':');
 
-            if (t.Length < 2)
+            if (nameParts.Length < 2)
             {
                 addMessage(MessageSeverity.error, "Unsupported loadcase name in LORVILOR. Please contact support.");
                 GhLogger.appendLineWithTimestamp(GetType().Name + $": Loadcase name {idAndNameAndDescription} could not be split at ':'");
                 return false;
             }
 
-            string trimmedLoadcaseName = t[1].Trim();
+            string trimmedLoadcaseName = nameParts[1].Trim();
 
             // If the user input and full name doesn't match, then ask the user for the full loadcase name
             if (!string.Equals(trimmedLoadcaseName, m_loadcase.Trim(), StringComparison.InvariantCultureIgnoreCase))

@@ -30,14 +30,14 @@ namespace pelrora.Results
 
         public override bool Equals(Object obj)
         {
-            FeatureKey objAsPoint = obj as FeatureKey;
-            if (objAsPoint == null)
+            FeatureKey other = obj as FeatureKey;
+            if (other == null)
             {
                 return false;
             }
             else
             {
-                return m_featureId == objAsPoint.m_featureId && m_featureTypeCode == objAsPoint.m_featureTypeCode;
+                return m_featureId == other.m_featureId && m_featureTypeCode == other.m_featureTypeCode;
             }
         }
 

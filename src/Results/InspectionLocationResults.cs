@@ -218,7 +218,7 @@ namespace pelrora.Results
 
     class InspectionLocationResultsKey
     {
-        FeatureKey m_featureId;
+        FeatureKey m_feature;
         string m_component;
 
 
@@ -233,15 +233,15 @@ namespace pelrora.Results
 
         }
 
-        public InspectionLocationResultsKey(FeatureKey featureId, string component)
+        public InspectionLocationResultsKey(FeatureKey feature, string component)
         {
-            m_featureId = featureId;
+            m_feature = feature;
             m_component = component;
         }
 
-        public FeatureKey featureId
+        public FeatureKey feature
         {
-            get { return m_featureId; }
+            get { return m_feature; }
         }
         public string component
         {
@@ -250,21 +250,21 @@ namespace pelrora.Results
 
         public override bool Equals(Object obj)
         {
-            InspectionLocationResultsKey objAsPoint = obj as InspectionLocationResultsKey;
-            if (objAsPoint == null)
+            InspectionLocationResultsKey other = obj as InspectionLocationResultsKey;
+            if (other == null)
             {
                 return false;
             }
             else
             {
-                return Equals(m_featureId, objAsPoint.m_featureId) && string.Equals(m_component, objAsPoint.m_component);
+                return Equals(m_feature, other.m_feature) && string.Equals(m_component, other.m_component);
             }
         }
 
         public override int GetHashCode()
         {
             int hash = 17;
-            hash = hash * 31 + this.m_featureId.GetHashCode();
+            hash = hash * 31 + this.m_feature.GetHashCode();
             hash = hash * 31 + this.m_component.GetHashCode();
             return hash;
         }

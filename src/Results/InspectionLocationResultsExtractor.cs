@@ -13,7 +13,7 @@ namespace pelrora.Results
     {
         #region Constants
 
-        private const int DEFAULT_INTERNAL_POINT_DIVISIONS = 1;
+        private const int SUPPRESS_MESSAGES = 1;
 
         #endregion
         #region Fields
@@ -77,7 +77,7 @@ namespace pelrora.Results
                         }
 
                         int suppressedMessages = modeller.getMessageSuppression();
-                        modeller.suppressMessages( DEFAULT_INTERNAL_POINT_DIVISIONS );
+                        modeller.suppressMessages( SUPPRESS_MESSAGES );
 
                         dynamic inspLocnAttribute = createInspectionLocationAttribute( m_inspectionLocation );
                         if( inspLocnAttribute == null )
@@ -120,7 +120,7 @@ namespace pelrora.Results
                                     {
                                         successfulFeatureLoopOutcomes.Add(geomLabelAsKey);
                                         InspectionLocationResultsKey resultKeyObj = InspectionLocationResultsKey.fromFeature( geometryLabel, resultkey );
-                                        resultValues.Add( resultKeyObj, maximaValues.Cast<double>().ToArray() );
+                                        resultValues.Add( resultKeyObj, maximaValues );
                                     }
                                     else
                                     {

@@ -166,13 +166,13 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
             CustomLabelControl lblDeactMethod = new CustomLabelControl("lblDeactMethod", 20, 20, "Deactivation method") { fillParent = true, title = true };
             lblDeactMethod.font = Grasshopper.Kernel.GH_FontServer.StandardBold;
-            lblDeactMethod.tooltip = new CustomControlToolip("Deactivation method", "Deactivation method settings.");
+            lblDeactMethod.tooltip = new CustomControlTooltip("Deactivation method", "Deactivation method settings.");
             attributes.layoutControl.addControl(0, 0, lblDeactMethod, TableLayoutJustify.Center);
 
 
             attributes.layoutControl.addRow(1);
             m_deactMethodList = new CustomDropdownListControl("cboDeactMethod") { fillParent = true };
-            m_deactMethodList.tooltip = new CustomControlToolip("Deactivation method droplist", "Select a deactivation method. Only valid when a deactivation loadcase is defined on the component.");
+            m_deactMethodList.tooltip = new CustomControlTooltip("Deactivation method droplist", "Select a deactivation method. Only valid when a deactivation loadcase is defined on the component.");
             var deactMethodSelectionIndices = new List<DeactivateMethod>();
             var methods = Enum.GetValues(typeof(DeactivateMethod));
             foreach (var method in methods)

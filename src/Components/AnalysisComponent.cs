@@ -366,7 +366,7 @@ namespace pelrora.Components
             this.attributes.layoutControl.addRow(2, 4, 1); // Row 0
             CustomLabelControl lblBaseAnalysis = new CustomLabelControl("lblBase", 70, 20, "Base analysis");
             m_chkBaseAnalysis = new CustomCheckboxControl("chkBaseAnalysis");
-            var toolTip = new CustomControlToolip("Base analysis checkbox", "Enable to set this as the base analysis. Attributes assigned to the base analysis (e.g. materials, sections, etc.) are automatically assigned to all analyses. Only one analysis can be set as base analysis.");
+            var toolTip = new CustomControlTooltip("Base analysis checkbox", "Enable to set this as the base analysis. Attributes assigned to the base analysis (e.g. materials, sections, etc.) are automatically assigned to all analyses. Only one analysis can be set as base analysis.");
             lblBaseAnalysis.tooltip = toolTip;
             m_chkBaseAnalysis.tooltip = toolTip;
             this.attributes.layoutControl.addControl(0, 0, lblBaseAnalysis, TableLayoutJustify.Left);
@@ -378,7 +378,7 @@ namespace pelrora.Components
             this.attributes.layoutControl.addRow(2, 4, 1); // Row 1
             CustomLabelControl lblGravity = new CustomLabelControl("lblGravity", 70, 20, "Add gravity");
             m_chkGravity = new CustomCheckboxControl("chkGravity");
-            toolTip = new CustomControlToolip("Add gravity checkbox", "Add gravity to the entire analysis.");
+            toolTip = new CustomControlTooltip("Add gravity checkbox", "Add gravity to the entire analysis.");
             lblGravity.tooltip = toolTip;
             m_chkGravity.tooltip = toolTip;
             this.attributes.layoutControl.addControl(1, 0, lblGravity, TableLayoutJustify.Left);
@@ -391,7 +391,7 @@ namespace pelrora.Components
             m_btnReorder = new CustomButtonControl("btnReorder", 60, 22);
             m_btnReorder.text = "Reorder loadcases";
             m_btnReorder.fillParent = true;
-            m_btnReorder.tooltip = new CustomControlToolip("Reorder loadcases button", "Set the order of loadcases within the analysis.");
+            m_btnReorder.tooltip = new CustomControlTooltip("Reorder loadcases button", "Set the order of loadcases within the analysis.");
             this.attributes.layoutControl.addControl(2, 0, m_btnReorder, TableLayoutJustify.Center);
             m_btnReorder.Clicked += reorderClicked;
 

@@ -171,28 +171,28 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
             m_materialTypeList = new CustomDropdownListControl("cboMaterialType") { fillParent = true };
             m_materialTypeList.tooltip =
-                new CustomControlToolip("Material type droplist", "Select a material type.");
+                new CustomControlTooltip("Material type droplist", "Select a material type.");
             m_materialTypeList.SelectedIndexChanged += new EventHandler<DropdownListSelectedIndexChangedEventArgs>(typeSelectionChanged);
             attributes.layoutControl.addControl(0, 0, m_materialTypeList, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(1);
             m_regionList = new CustomDropdownListControl("cboRegion") { fillParent = true };
             m_regionList.tooltip =
-                new CustomControlToolip("Region droplist", "Select a region.");
+                new CustomControlTooltip("Region droplist", "Select a region.");
             m_regionList.SelectedIndexChanged += new EventHandler<DropdownListSelectedIndexChangedEventArgs>(regionSelectionChanged);
             attributes.layoutControl.addControl(1, 0, m_regionList, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(1);
             m_standardList = new CustomDropdownListControl("cboStandard") { fillParent = true };
             m_standardList.tooltip =
-                new CustomControlToolip("Standard droplist", "Select a standard.");
+                new CustomControlTooltip("Standard droplist", "Select a standard.");
             m_standardList.SelectedIndexChanged += new EventHandler<DropdownListSelectedIndexChangedEventArgs>(standardSelectionChanged);
             attributes.layoutControl.addControl(2, 0, m_standardList, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(1);
             m_gradeList = new CustomDropdownListControl("cboGrade") { fillParent = true };
             m_gradeList.tooltip =
-                new CustomControlToolip("Grade droplist", "Select a material grade.");
+                new CustomControlTooltip("Grade droplist", "Select a material grade.");
             m_gradeList.SelectedIndexChanged += new EventHandler<DropdownListSelectedIndexChangedEventArgs>(gradeSelectionChanged);
             attributes.layoutControl.addControl(3, 0, m_gradeList, TableLayoutJustify.Center);
 

@@ -124,7 +124,7 @@ namespace pelrora.Components
                 fillParent = true,
                 font = STANDARD_BOLD_UNDERLINE
             };
-            lblStart.tooltip = new CustomControlToolip("Start releases", "Release any number of degrees of freedom for the start of the line mesh.");
+            lblStart.tooltip = new CustomControlTooltip("Start releases", "Release any number of degrees of freedom for the start of the line mesh.");
             attributes.layoutControl.addControl(0, 1, lblStart, TableLayoutJustify.Center);
 
             CustomLabelControl lblEnd = new CustomLabelControl("lblEnd", 30, 20, "End")
@@ -132,7 +132,7 @@ namespace pelrora.Components
                 fillParent = true,
                 font = STANDARD_BOLD_UNDERLINE
             };
-            lblEnd.tooltip = new CustomControlToolip("End releases", "Release any number of degrees of freedom for the end of the line mesh.");
+            lblEnd.tooltip = new CustomControlTooltip("End releases", "Release any number of degrees of freedom for the end of the line mesh.");
             attributes.layoutControl.addControl(0, 2, lblEnd, TableLayoutJustify.Center);
 
             List<string> dofNames = new List<string>() { "ux", "uy", "uz", "thx", "thy", "thz" };
@@ -143,16 +143,16 @@ namespace pelrora.Components
 
                 CustomLabelControl lblRow = new CustomLabelControl("lbl" + dofNames[i], 26, 16, dofNames[i]);
                 lblRow.horizontalAlign = StringAlignment.Near;
-                lblRow.tooltip = new CustomControlToolip(dofNames[i] + " checkbox", "Set a release in the " + dofNames[i] + " degree of freedom.");
+                lblRow.tooltip = new CustomControlTooltip(dofNames[i] + " checkbox", "Set a release in the " + dofNames[i] + " degree of freedom.");
                 attributes.layoutControl.addControl(i + 1, 0, lblRow, TableLayoutJustify.Left);
 
                 m_startCheckboxes[i] = new CustomCheckboxControl("chkStart" + dofNames[i]);
-                m_startCheckboxes[i].tooltip = new CustomControlToolip(dofNames[i] + " checkbox", "Set a release in the " + dofNames[i] + " degree of freedom.");
+                m_startCheckboxes[i].tooltip = new CustomControlTooltip(dofNames[i] + " checkbox", "Set a release in the " + dofNames[i] + " degree of freedom.");
                 m_startCheckboxes[i].ValueChanged += releaseValueChanged;
                 attributes.layoutControl.addControl(i + 1, 1, m_startCheckboxes[i], TableLayoutJustify.Center);
 
                 m_endCheckboxes[i] = new CustomCheckboxControl("chkEnd" + dofNames[i]);
-                m_endCheckboxes[i].tooltip = new CustomControlToolip(dofNames[i] + " checkbox", "Set a release in the " + dofNames[i] + " degree of freedom.");
+                m_endCheckboxes[i].tooltip = new CustomControlTooltip(dofNames[i] + " checkbox", "Set a release in the " + dofNames[i] + " degree of freedom.");
                 m_endCheckboxes[i].ValueChanged += releaseValueChanged;
                 attributes.layoutControl.addControl(i + 1, 2, m_endCheckboxes[i], TableLayoutJustify.Center);
             }

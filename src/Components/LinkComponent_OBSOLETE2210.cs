@@ -583,13 +583,13 @@ namespace pelrora.Components
 
             attributes.layoutControl.addRow(1);
             var linkModeLabel = CustomLabelControl.getStandardTitleLabel("lblMode", "Link mode");
-            linkModeLabel.tooltip = new CustomControlToolip("Mode menu", "Link mode settings.");
+            linkModeLabel.tooltip = new CustomControlTooltip("Mode menu", "Link mode settings.");
             attributes.layoutControl.addControl(0, 0, linkModeLabel, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(2, new[] { 3.0, 1.0 });
             var labelModels = new CustomLabelControl("lblModel", 140, 20, "Whole model") { fillParent = true };
             labelModels.horizontalAlign = StringAlignment.Near;
-            var wholeModelTooltip = new CustomControlToolip("Whole model radio button", "Use this mode if you want the script to update the whole model in LORVILOR.");
+            var wholeModelTooltip = new CustomControlTooltip("Whole model radio button", "Use this mode if you want the script to update the whole model in LORVILOR.");
             labelModels.tooltip = wholeModelTooltip;
             m_updateWholeModel = new CustomRadioControl("optWholeModel");
             m_updateWholeModel.tooltip = wholeModelTooltip;
@@ -599,7 +599,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(2, new[] { 3.0, 1.0 });
             var labelModifications = new CustomLabelControl("lblModifications", 120, 20, "Modifications only") { fillParent = true };
             labelModifications.horizontalAlign = StringAlignment.Near;
-            var modificationsTooltip = new CustomControlToolip("Modifications only radio button", "Use this mode if you want the script to update only the objects that were modified since the last link to LORVILOR. This may considerably speed up the linking process for large models.");
+            var modificationsTooltip = new CustomControlTooltip("Modifications only radio button", "Use this mode if you want the script to update only the objects that were modified since the last link to LORVILOR. This may considerably speed up the linking process for large models.");
             labelModifications.tooltip = modificationsTooltip;
             m_updateOnlyModifiedGroups = new CustomRadioControl("optModificationsOnly");
             m_updateOnlyModifiedGroups.tooltip = modificationsTooltip;

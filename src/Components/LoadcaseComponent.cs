@@ -121,13 +121,13 @@ namespace pelrora.Components
 
             attributes.layoutControl.addRow(1);
             var label = CustomLabelControl.getStandardTitleLabel("lblControls", "Loadcase controls");
-            label.tooltip = new CustomControlToolip("Controls menu", "Loadcase controls menu.");
+            label.tooltip = new CustomControlTooltip("Controls menu", "Loadcase controls menu.");
             attributes.layoutControl.addControl(0, 0, label, TableLayoutJustify.Center);
 
 
             attributes.layoutControl.addRow(1);
             m_controlList = new CustomDropdownListControl("cboControls") { fillParent = true };
-            m_controlList.tooltip = new CustomControlToolip("Controls droplist", "Select the type of loadcase. Linear loadcases are the default type. Nonlinear or eigenvalue loadcases will add the respective default loadcase controls in LORVILOR.");
+            m_controlList.tooltip = new CustomControlTooltip("Controls droplist", "Select the type of loadcase. Linear loadcases are the default type. Nonlinear or eigenvalue loadcases will add the respective default loadcase controls in LORVILOR.");
 
             // populate loadcase types droplist
             foreach (var type in Enum.GetValues(typeof(LoadcaseType)))

@@ -473,7 +473,7 @@ namespace pelrora.Components
             m_attributes = new CustomControlsAttributes(this);
             attributes.layoutControl.addRow(1);
             var titleLabelLocation = CustomLabelControl.getStandardTitleLabel("lblLocation", "Results location");
-            titleLabelLocation.tooltip = new CustomControlToolip("Location menu", "Settings for the results location.");
+            titleLabelLocation.tooltip = new CustomControlTooltip("Location menu", "Settings for the results location.");
             attributes.layoutControl.addControl(0, 0, titleLabelLocation, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(1);
@@ -481,7 +481,7 @@ namespace pelrora.Components
             {
                 fillParent = true
             };
-            m_locationList.tooltip = new CustomControlToolip("Location droplist", "Select from the list of available results locations.");
+            m_locationList.tooltip = new CustomControlTooltip("Location droplist", "Select from the list of available results locations.");
             foreach (ResultsLocation location in Enum.GetValues(typeof(ResultsLocation)))
             {
                 if (location == ResultsLocation.InspectionLocation) continue; 
@@ -499,7 +499,7 @@ namespace pelrora.Components
             var helperButton = new CustomButtonControl("btnHelper", 80, 22);
             helperButton.text = HELPER_BUTTON_TITLE;
             helperButton.fillParent = true;
-            helperButton.tooltip = new CustomControlToolip(HELPER_BUTTON_TITLE +  " button", "Shows a dialog with all entities/components in an open LORVILOR model. Requires a running instance of LORVILOR.");
+            helperButton.tooltip = new CustomControlTooltip(HELPER_BUTTON_TITLE +  " button", "Shows a dialog with all entities/components in an open LORVILOR model. Requires a running instance of LORVILOR.");
             attributes.layoutControl.addControl(2, 0, helperButton, TableLayoutJustify.Center);
             helperButton.Clicked += helperClicked;
 

@@ -47,7 +47,7 @@ namespace pelrora.CustomControls
         public CustomControl parent { get; set; } = null;
         public bool fillParent { get; set; } = false;
         public object tag { get; set; } = null;
-        public CustomControlToolip tooltip { get; set; }
+        public CustomControlTooltip tooltip { get; set; }
         public bool enabled
         {
             get { return this.m_enabled; }
@@ -157,9 +157,9 @@ namespace pelrora.CustomControls
         private string m_name;
         #endregion
     }
-    public class CustomControlToolip
+    public class CustomControlTooltip
     {
-        public CustomControlToolip(string title, string description)
+        public CustomControlTooltip(string title, string description)
         {
             this.title = title;
             this.description = description;

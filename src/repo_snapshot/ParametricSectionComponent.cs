@@ -358,7 +358,7 @@ namespace pelrora.Components
 			CustomLabelControl lblType = new CustomLabelControl("lblType", 20, 20, "Type") { fillParent = true, title = true };
 			lblType.font = GH_FontServer.StandardBold;
 			lblType.horizontalAlign = StringAlignment.Center;
-			lblType.tooltip = new CustomControlToolip("Type menu", "Type selection for parametric sections.");
+			lblType.tooltip = new CustomControlTooltip("Type menu", "Type selection for parametric sections.");
 			attributes.layoutControl.addControl(0, 0, lblType, TableLayoutJustify.Center);
 
 			//Add section type
@@ -370,14 +370,14 @@ namespace pelrora.Components
 			{
 				m_typeList.addItem(type.Key);
 			}
-			m_typeList.tooltip = new CustomControlToolip("Type droplist", "Select a parametric section type.");
+			m_typeList.tooltip = new CustomControlTooltip("Type droplist", "Select a parametric section type.");
 			m_typeList.SelectedIndexChanged += typeSelectionChanged;
 			attributes.layoutControl.addControl(1, 0, m_typeList, TableLayoutJustify.Center);
 
 			attributes.layoutControl.addRow(1);
 			//Add section subtype
 			m_subtypeList = new CustomDropdownListControl("cboSubtype") { fillParent = true };
-			m_subtypeList.tooltip = new CustomControlToolip("Subtype droplist", "Select a parametric section subtype.");
+			m_subtypeList.tooltip = new CustomControlTooltip("Subtype droplist", "Select a parametric section subtype.");
 			attributes.layoutControl.addControl(2, 0, m_subtypeList, TableLayoutJustify.Center);
 
 			//Set defaults

@@ -280,7 +280,7 @@ namespace pelrora.Components
 
             var lblTitle = CustomLabelControl.getStandardTitleLabel("lblMeshType", "Mesh type");
 
-            lblTitle.tooltip = new CustomControlToolip(
+            lblTitle.tooltip = new CustomControlTooltip(
                 "Type menu",
                 "Settings for the line mesh type.");
 
@@ -304,7 +304,7 @@ namespace pelrora.Components
 
             m_categoryList.tag = descriptions;
 
-            m_categoryList.tooltip = new CustomControlToolip(
+            m_categoryList.tooltip = new CustomControlTooltip(
                 "Analysis category droplist",
                 "Select an analysis category. Must match with the category on the LORVILOR model component.");
 
@@ -320,7 +320,7 @@ namespace pelrora.Components
                 fillParent = true
             };
 
-            m_typeList.tooltip = new CustomControlToolip(
+            m_typeList.tooltip = new CustomControlTooltip(
                 "Type droplist",
                 "Select a line mesh type.");
 
@@ -336,7 +336,7 @@ namespace pelrora.Components
                 fillParent = true
             };
 
-            m_orderList.tooltip = new CustomControlToolip(
+            m_orderList.tooltip = new CustomControlTooltip(
                 "Order droplist",
                 "Select the line mesh element order.");
 

@@ -300,7 +300,7 @@ namespace pelrora.Components
 
             m_chkSolveAll = new CustomCheckboxControl("chkSolveAll");
 
-            CustomControlToolip solveAllTooltip = new CustomControlToolip(
+            CustomControlTooltip solveAllTooltip = new CustomControlTooltip(
                 "Solve all checkbox",
                 "Enable to solve all analyses in the live model every time this component runs. When checked, the component will run a solution."
             );

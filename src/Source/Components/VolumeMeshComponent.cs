@@ -269,7 +269,7 @@ namespace pelrora.Components
                 title = true
             };
             lblType.font = GH_FontServer.StandardBold;
-            lblType.tooltip = new CustomControlToolip("Type menu", "Settings for the volume mesh type.");
+            lblType.tooltip = new CustomControlTooltip("Type menu", "Settings for the volume mesh type.");
             attributes.layoutControl.addControl(0, 0, lblType, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(1);
@@ -277,7 +277,7 @@ namespace pelrora.Components
             {
                 fillParent = true
             };
-            m_typeList.tooltip = new CustomControlToolip("Type droplist", "Select a volume mesh type.");
+            m_typeList.tooltip = new CustomControlTooltip("Type droplist", "Select a volume mesh type.");
 
             var allowedTypes = new List<VolumeMeshType>();
             foreach (VolumeMeshType type in Enum.GetValues(typeof(VolumeMeshType)))
@@ -295,7 +295,7 @@ namespace pelrora.Components
             {
                 fillParent = true
             };
-            m_shapeList.tooltip = new CustomControlToolip("Shape droplist", "Select a volume mesh shape.");
+            m_shapeList.tooltip = new CustomControlTooltip("Shape droplist", "Select a volume mesh shape.");
             m_shapeList.SelectedIndexChanged += shapeSelectionChanged;
             attributes.layoutControl.addControl(2, 0, m_shapeList, TableLayoutJustify.Center);
 
@@ -305,7 +305,7 @@ namespace pelrora.Components
             {
                 fillParent = true
             };
-            m_orderList.tooltip = new CustomControlToolip("Order droplist", "Select the volume mesh element order.");
+            m_orderList.tooltip = new CustomControlTooltip("Order droplist", "Select the volume mesh element order.");
             m_orderList.SelectedIndexChanged += orderSelectionChanged;
             attributes.layoutControl.addControl(3, 0, m_orderList, TableLayoutJustify.Center);
 
@@ -315,7 +315,7 @@ namespace pelrora.Components
             {
                 fillParent = true
             };
-            m_regularityList.tooltip = new CustomControlToolip("Regularity droplist", "Volume mesh regularity (inferred from the shape).");
+            m_regularityList.tooltip = new CustomControlTooltip("Regularity droplist", "Volume mesh regularity (inferred from the shape).");
             foreach (string regulartiy in m_regularityOptions)
             {
                 m_regularityList.addItem(regulartiy);
@@ -329,7 +329,7 @@ namespace pelrora.Components
                 fillParent = true
             };
             m_lblAllowTransPattern.horizontalAlign = StringAlignment.Near;
-            var transitionalTooltip = new CustomControlToolip("Allow transition pattern checkbox", "Enables/disables allowance for transitional pattern. Specifying mesh divisions disables this option.");
+            var transitionalTooltip = new CustomControlTooltip("Allow transition pattern checkbox", "Enables/disables allowance for transitional pattern. Specifying mesh divisions disables this option.");
             m_lblAllowTransPattern.tooltip = transitionalTooltip;
             m_chkAllowTransPattern = new CustomCheckboxControl("chkAllowTransPattern");
             m_chkAllowTransPattern.tooltip = transitionalTooltip;

@@ -210,7 +210,7 @@ namespace pelrora.Components
                 fillParent = true
             };
 
-            m_countryList.tooltip = new CustomControlToolip(
+            m_countryList.tooltip = new CustomControlTooltip(
                 "Country droplist",
                 "Select a country to filter sections for.");
 
@@ -226,7 +226,7 @@ namespace pelrora.Components
                 fillParent = true
             };
 
-            m_categoryList.tooltip = new CustomControlToolip(
+            m_categoryList.tooltip = new CustomControlTooltip(
                 "Category droplist",
                 "Select a section category.");
 
@@ -242,7 +242,7 @@ namespace pelrora.Components
                 fillParent = true
             };
 
-            m_typeList.tooltip = new CustomControlToolip(
+            m_typeList.tooltip = new CustomControlTooltip(
                 "Type droplist",
                 "Select a section type for the specified category.");
 

@@ -211,7 +211,7 @@ namespace pelrora.Components
             var lblBase = new CustomLabelControl("lblBase", 70, 20, "Base analysis");
 
             m_chkBaseAnalysis = new CustomCheckboxControl("chkBaseAnalysis");
-            var baseCheckboxTip = new CustomControlToolip("Base analysis checkbox", "Enable to set this as the base analysis for the model. Attributes assigned to the base analysis (e.g. materials, sections etc) are automatically assigned to all analyses. Only one analysis can be base in a model.");
+            var baseCheckboxTip = new CustomControlTooltip("Base analysis checkbox", "Enable to set this as the base analysis for the model. Attributes assigned to the base analysis (e.g. materials, sections etc) are automatically assigned to all analyses. Only one analysis can be base in a model.");
 
             lblBase.tooltip = baseCheckboxTip;
             m_chkBaseAnalysis.tooltip = baseCheckboxTip;

@@ -296,12 +296,12 @@ namespace pelrora.Components
             // Slice spacing
             attributes.layoutControl.addRow(1);
             CustomLabelControl lblSliceSpacing = CustomLabelControl.getStandardTitleLabel("lblSliceSpacing", "Slice spacing");
-            lblSliceSpacing.tooltip = new CustomControlToolip("Slice spacing", "Select the slice spacing type.");
+            lblSliceSpacing.tooltip = new CustomControlTooltip("Slice spacing", "Select the slice spacing type.");
             attributes.layoutControl.addControl(0, 0, lblSliceSpacing, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(1);
             m_cboSliceSpacing = new CustomDropdownListControl("cboSliceSpacing") { fillParent = true };
-            m_cboSliceSpacing.tooltip = new CustomControlToolip("Slice spacing droplist", "Select the type of slice spacing.");
+            m_cboSliceSpacing.tooltip = new CustomControlTooltip("Slice spacing droplist", "Select the type of slice spacing.");
             foreach (LPIBeamShellSliceSpacing spacing in Enum.GetValues(typeof(LPIBeamShellSliceSpacing)))
             {
                 m_cboSliceSpacing.addItem(spacing.getDescription());
@@ -314,7 +314,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(2, new double[] { 4, 1 });
             CustomLabelControl lblIncludeAtPoints = new CustomLabelControl("lblIncludeAtPoints", 120, 20, "Include slices at points");
             m_chkIncludeAtPoints = new CustomCheckboxControl("chkIncludeAtPoints");
-            CustomControlToolip includeAtPointsToolTip = new CustomControlToolip("Include slices checkbox", "Include slices at points along the slice path.");
+            CustomControlTooltip includeAtPointsToolTip = new CustomControlTooltip("Include slices checkbox", "Include slices at points along the slice path.");
             lblIncludeAtPoints.tooltip = includeAtPointsToolTip;
             m_chkIncludeAtPoints.tooltip = includeAtPointsToolTip;
             attributes.layoutControl.addControl(2, 0, lblIncludeAtPoints, TableLayoutJustify.Left);
@@ -326,7 +326,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(2, new double[] { 4, 1 });
             CustomLabelControl lblSmoothCorners = new CustomLabelControl("lblSmoothCorners", 140, 20, "Smooth corners on path");
             m_chkSmoothCorners = new CustomCheckboxControl("chkSmoothCorners");
-            CustomControlToolip smoothCornersToolTip = new CustomControlToolip("Smooth corners checkbox",
+            CustomControlTooltip smoothCornersToolTip = new CustomControlTooltip("Smooth corners checkbox",
                 "Smooth corners on path at connections between two lines/arcs. "
                 + "If enabled, the average tangent of the path will be used, otherwise two slices will be taken using each tangent.");
             lblSmoothCorners.tooltip = smoothCornersToolTip;
@@ -340,7 +340,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(2, new double[] { 4, 1 });
             m_lblIncludeOnlyWholeElements = new CustomLabelControl("lblIncludeWhole", 150, 20, "Include whole elements only");
             m_chkIncludeOnlyWholeElements = new CustomCheckboxControl("chkIncludeWhole");
-            CustomControlToolip includeOnlyWholeElementsToolTip = new CustomControlToolip("Include whole checkbox",
+            CustomControlTooltip includeOnlyWholeElementsToolTip = new CustomControlTooltip("Include whole checkbox",
                 "When using a custom slice width, include elements that are wholly within the slice width.");
             m_lblIncludeOnlyWholeElements.tooltip = includeOnlyWholeElementsToolTip;
             m_chkIncludeOnlyWholeElements.tooltip = includeOnlyWholeElementsToolTip;
@@ -353,13 +353,13 @@ namespace pelrora.Components
             // Moments about
             attributes.layoutControl.addRow(1);
             CustomLabelControl lblMomentsAbout = CustomLabelControl.getStandardTitleLabel("lblMomentsAbout", "Moments about");
-            lblMomentsAbout.tooltip = new CustomControlToolip("Moments about menu", "Moments about settings.");
+            lblMomentsAbout.tooltip = new CustomControlTooltip("Moments about menu", "Moments about settings.");
             attributes.layoutControl.addControl(5, 0, lblMomentsAbout, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(2, new double[] { 3, 1 });
             CustomLabelControl lblNeutralAxis = new CustomLabelControl("lblNeutralAxis", 100, 20, "Neutral axis") { fillParent = true };
             lblNeutralAxis.horizontalAlign = StringAlignment.Near;
-            CustomControlToolip neutralAxisToolTip = new CustomControlToolip("Neutral axis radio button", "Moments will be calculated about the neutral axis.");
+            CustomControlTooltip neutralAxisToolTip = new CustomControlTooltip("Neutral axis radio button", "Moments will be calculated about the neutral axis.");
             lblNeutralAxis.tooltip = neutralAxisToolTip;
             m_optNeutralAxis = new CustomRadioControl("optNeutralAxis");
             m_optNeutralAxis.tooltip = neutralAxisToolTip;
@@ -370,7 +370,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(2, new double[] { 3, 1 });
             CustomLabelControl lblSlicePath = new CustomLabelControl("lblSlicePath", 100, 20, "Slice path") { fillParent = true };
             lblSlicePath.horizontalAlign = StringAlignment.Near;
-            CustomControlToolip slicePathToolTip = new CustomControlToolip("Slice path radio button", "Moments will be calculated about the slice path.");
+            CustomControlTooltip slicePathToolTip = new CustomControlTooltip("Slice path radio button", "Moments will be calculated about the slice path.");
             lblSlicePath.tooltip = slicePathToolTip;
             m_optSlicePath = new CustomRadioControl("optSlicePath");
             m_optSlicePath.tooltip = slicePathToolTip;

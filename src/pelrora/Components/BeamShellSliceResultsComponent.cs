@@ -260,7 +260,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             var lblFixedDOFs = CustomLabelControl.getStandardTitleLabel("lblComponents", "Components");
-            lblFixedDOFs.tooltip = new CustomControlToolip("Components menu", "Select the components to get results for.");
+            lblFixedDOFs.tooltip = new CustomControlTooltip("Components menu", "Select the components to get results for.");
             attributes.layoutControl.addControl(0, 0, lblFixedDOFs);
 
             attributes.layoutControl.addRow(6);
@@ -270,7 +270,7 @@ namespace pelrora.Components
             {
                 var lblHeader = new CustomLabelControl("lbl" + headers[i], 24, 20, headers[i]);
                 lblHeader.horizontalAlign = System.Drawing.StringAlignment.Center;
-                lblHeader.tooltip = new CustomControlToolip(headers[i] + " checkbox", headers[i] + " component.");
+                lblHeader.tooltip = new CustomControlTooltip(headers[i] + " checkbox", headers[i] + " component.");
                 attributes.layoutControl.addControl(1, i, lblHeader, TableLayoutJustify.Center);
             }
 
@@ -278,7 +278,7 @@ namespace pelrora.Components
             for (int i = 0; i < 6; ++i)
             {
                 var chkDOF = new CustomCheckboxControl("chk" + headers[i]);
-                chkDOF.tooltip = new CustomControlToolip(headers[i] + " checkbox", headers[i] + " component.");
+                chkDOF.tooltip = new CustomControlTooltip(headers[i] + " checkbox", headers[i] + " component.");
                 chkDOF.ValueChanged += this.supportConditionsValueChanged;
                 attributes.layoutControl.addControl(2, i, chkDOF, TableLayoutJustify.Center);
                 m_checkboxes[i] = chkDOF;

@@ -224,7 +224,7 @@ namespace pelrora.Components
             //Geometry
             attributes.layoutControl.addRow(1);
             m_targetList = new CustomDropdownListControl("cboType") { fillParent = true };
-            m_targetList.tooltip = new CustomControlToolip("Type droplist", "Select type of geometry.");
+            m_targetList.tooltip = new CustomControlTooltip("Type droplist", "Select type of geometry.");
 
             foreach (Results.Common.GeometryType target in Enum.GetValues(typeof(Results.Common.GeometryType)))
                 m_targetList.addItem(target.ToString());
@@ -237,7 +237,7 @@ namespace pelrora.Components
             //Distance type
             attributes.layoutControl.addRow(1);
             m_distanceTypeList = new CustomDropdownListControl("cboDistanceType") { fillParent = true };
-            m_distanceTypeList.tooltip = new CustomControlToolip("Distrance type droplist", "Choose how the specified distances will be measured on the members.");
+            m_distanceTypeList.tooltip = new CustomControlTooltip("Distrance type droplist", "Choose how the specified distances will be measured on the members.");
 
             attributes.layoutControl.addControl(1, 0, m_distanceTypeList, TableLayoutJustify.Center);
 
@@ -248,7 +248,7 @@ namespace pelrora.Components
             m_lblExcludeRigid = new CustomLabelControl("lblExcludeRigid", 100, 16, "Exclude rigid zones");
             m_chkExludeRigid = new CustomCheckboxControl("chkExcludeRigid");
 
-            var toolTip = new CustomControlToolip("Exclude rigid zones checkbox", "Exludes rigid end zones from the specified distances.");
+            var toolTip = new CustomControlTooltip("Exclude rigid zones checkbox", "Exludes rigid end zones from the specified distances.");
             m_lblExcludeRigid.tooltip = toolTip;
             m_chkExludeRigid.tooltip = toolTip;
 

@@ -186,7 +186,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             var lblMode = CustomLabelControl.getStandardTitleLabel("lblMode", "Link mode");
-            lblMode.tooltip = new CustomControlToolip("Mode menu", "Link mode settings.");
+            lblMode.tooltip = new CustomControlTooltip("Mode menu", "Link mode settings.");
 
             attributes.layoutControl.addControl(0, 0, lblMode, TableLayoutJustify.Center);
 
@@ -198,10 +198,10 @@ namespace pelrora.Components
             };
 
             lblModel.horizontalAlign = StringAlignment.Near;
-            lblModel.tooltip = new CustomControlToolip("Model radio button", "Select to launch LORVILOR and automatically create the model.");
+            lblModel.tooltip = new CustomControlTooltip("Model radio button", "Select to launch LORVILOR and automatically create the model.");
 
             m_radioModel = new CustomRadioControl("optModel");
-            m_radioModel.tooltip = new CustomControlToolip("Model radio button", "Select to launch LORVILOR and automatically create the model.");
+            m_radioModel.tooltip = new CustomControlTooltip("Model radio button", "Select to launch LORVILOR and automatically create the model.");
 
             attributes.layoutControl.addControl(1, 0, lblModel, TableLayoutJustify.Left);
             attributes.layoutControl.addControl(1, 1, m_radioModel, TableLayoutJustify.Right);
@@ -216,10 +216,10 @@ namespace pelrora.Components
             };
 
             lblLVB.horizontalAlign = StringAlignment.Near;
-            lblLVB.tooltip = new CustomControlToolip("Lvb radio button", "Select to create a LORVILOR script which can be run to create the model.");
+            lblLVB.tooltip = new CustomControlTooltip("Lvb radio button", "Select to create a LORVILOR script which can be run to create the model.");
 
             m_radioLvb = new CustomRadioControl("optLvb");
-            m_radioLvb.tooltip = new CustomControlToolip("Lvb radio button", "Select to create a LORVILOR script which can be run to create the model.");
+            m_radioLvb.tooltip = new CustomControlTooltip("Lvb radio button", "Select to create a LORVILOR script which can be run to create the model.");
 
             attributes.layoutControl.addControl(2, 0, lblLVB, TableLayoutJustify.Left);
             attributes.layoutControl.addControl(2, 1, m_radioLvb, TableLayoutJustify.Right);
@@ -232,7 +232,7 @@ namespace pelrora.Components
             };
 
             m_linkButton.text = "Link";
-            m_linkButton.tooltip = new CustomControlToolip("Link button", "Click to select a file location to initiate the link with LORVILOR.");
+            m_linkButton.tooltip = new CustomControlTooltip("Link button", "Click to select a file location to initiate the link with LORVILOR.");
             m_linkButton.Clicked += linkButtonClicked;
 
             attributes.layoutControl.addControl(3, 0, m_linkButton, TableLayoutJustify.Center);

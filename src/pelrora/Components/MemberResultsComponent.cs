@@ -536,7 +536,7 @@ namespace pelrora.Components
 			attributes.layoutControl.addRow(1);
 			CustomLabelControl labelLocn = CustomLabelControl.getStandardTitleLabel("lblLocation",
 				"Results location");
-			labelLocn.tooltip = new CustomControlToolip("Location menu",
+			labelLocn.tooltip = new CustomControlTooltip("Location menu",
 				"Settings for the results location.");
 			attributes.layoutControl.addControl(0, 0, labelLocn, TableLayoutJustify.Center);
 
@@ -544,7 +544,7 @@ namespace pelrora.Components
 			attributes.layoutControl.addRow(1);
 			m_locationList =
 				new CustomDropdownListControl("cboLocation") { fillParent = true };
-			m_locationList.tooltip = new CustomControlToolip("Location droplist",
+			m_locationList.tooltip = new CustomControlTooltip("Location droplist",
 				"Select from the list of available results locations.");
 
 			foreach (var value in Enum.GetValues(typeof(ResultsLocation)))
@@ -563,7 +563,7 @@ namespace pelrora.Components
 				new CustomButtonControl("btnHelper", 80, 22);
 			btnHelper.text = HELPER_BUTTON_TITLE;
 			btnHelper.fillParent = true;
-			btnHelper.tooltip = new CustomControlToolip($"{HELPER_BUTTON_TITLE} button",
+			btnHelper.tooltip = new CustomControlTooltip($"{HELPER_BUTTON_TITLE} button",
 				"Shows a dialog with all entities/components in an open LORVILOR model. Requires a running instance of LORVILOR.");
 			attributes.layoutControl.addControl(2, 0, btnHelper, TableLayoutJustify.Center);
 			btnHelper.Clicked += helperClicked;

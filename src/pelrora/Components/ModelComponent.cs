@@ -220,12 +220,12 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             var lblUnits = CustomLabelControl.getStandardTitleLabel("lblUnits", "Units");
-            lblUnits.tooltip = new CustomControlToolip("Units menu", "Settings for the model units.");
+            lblUnits.tooltip = new CustomControlTooltip("Units menu", "Settings for the model units.");
             attributes.layoutControl.addControl(0, 0, lblUnits);
 
             attributes.layoutControl.addRow(1);
             m_unitsList = new CustomDropdownListControl("cboUnits") { fillParent = true };
-            m_unitsList.tooltip = new CustomControlToolip("Units droplist", "Select from the list of available unit sets. The length units must match the current units of the Rhino model");
+            m_unitsList.tooltip = new CustomControlTooltip("Units droplist", "Select from the list of available unit sets. The length units must match the current units of the Rhino model");
             foreach (string unitSetName in LPIUnitSet.supportedUnitSets)
             {
                 m_unitsList.addItem(unitSetName);
@@ -237,12 +237,12 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             var lblAnalysis = CustomLabelControl.getStandardTitleLabel("lblAnalysis", "Analysis category");
-            lblAnalysis.tooltip = new CustomControlToolip("Analysis category menu", "Settings an analysis category for the model.");
+            lblAnalysis.tooltip = new CustomControlTooltip("Analysis category menu", "Settings an analysis category for the model.");
             attributes.layoutControl.addControl(2, 0, lblAnalysis);
 
             attributes.layoutControl.addRow(1);
             m_analysisCategoryList = new CustomDropdownListControl("cboAnalysis") { fillParent = true };
-            m_analysisCategoryList.tooltip = new CustomControlToolip("Analysis category droplist", "Select from the list of available analysis categories. The analysis category must be compatible with other LORVILOR attributes e.g. meshes.");
+            m_analysisCategoryList.tooltip = new CustomControlTooltip("Analysis category droplist", "Select from the list of available analysis categories. The analysis category must be compatible with other LORVILOR attributes e.g. meshes.");
             List<LPIAnalysisCategory> analysisCategoryVals = new List<LPIAnalysisCategory>();
             foreach (LPIAnalysisCategory catEnum in Enum.GetValues(typeof(LPIAnalysisCategory)))
             {

@@ -237,7 +237,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             CustomLabelControl optionsTitle = CustomLabelControl.getStandardTitleLabel("lblUnits", "Units");
-            optionsTitle.tooltip = new CustomControlToolip("Units menu", "Settings for the model units.");
+            optionsTitle.tooltip = new CustomControlTooltip("Units menu", "Settings for the model units.");
             attributes.layoutControl.addControl(0, 0, optionsTitle, TableLayoutJustify.Center);
 
 
@@ -245,7 +245,7 @@ namespace pelrora.Components
 
             m_unitsList = new CustomDropdownListControl("cboUnits");
             m_unitsList.fillParent = true;
-            m_unitsList.tooltip = new CustomControlToolip("Units droplist", "Select from the list of available unit sets. The length units must match the current units of the Rhino model");
+            m_unitsList.tooltip = new CustomControlTooltip("Units droplist", "Select from the list of available unit sets. The length units must match the current units of the Rhino model");
             foreach (string unitSet in LPIUnitSet.supportedUnitSets)
             {
                 m_unitsList.addItem(unitSet);
@@ -261,7 +261,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             CustomLabelControl analysisCategoryTitle = CustomLabelControl.getStandardTitleLabel("lblAnalysis", "Analysis category");
-            analysisCategoryTitle.tooltip = new CustomControlToolip("Analysis category menu", "Settings an analysis category for the model.");
+            analysisCategoryTitle.tooltip = new CustomControlTooltip("Analysis category menu", "Settings an analysis category for the model.");
             attributes.layoutControl.addControl(2, 0, analysisCategoryTitle, TableLayoutJustify.Center);
 
 
@@ -269,7 +269,7 @@ namespace pelrora.Components
 
             m_analysisCategoryList = new CustomDropdownListControl("cboAnalysis");
             m_analysisCategoryList.fillParent = true;
-            m_analysisCategoryList.tooltip = new CustomControlToolip("Analysis category droplist", "Select from the list of available analysis categories. The analysis category must be compatible with other LORVILOR attributes e.g. meshes.");
+            m_analysisCategoryList.tooltip = new CustomControlTooltip("Analysis category droplist", "Select from the list of available analysis categories. The analysis category must be compatible with other LORVILOR attributes e.g. meshes.");
             List<LPIAnalysisCategory> analysisCatogories = new List<LPIAnalysisCategory>();
             foreach (LPIAnalysisCategory category in Enum.GetValues(typeof(LPIAnalysisCategory)))
             {

@@ -113,7 +113,7 @@ namespace pelrora.Components
             CustomButtonControl btnHelper = new CustomButtonControl("btnHelper", 60, 22);
             btnHelper.text = HELPER_BUTTON_TITLE;
             btnHelper.fillParent = true;
-            btnHelper.tooltip = new CustomControlToolip(HELPER_BUTTON_TITLE + " button", "Shows a dialog with all attributes in an open LORVILOR model. Requires a running instance of LORVILOR.");
+            btnHelper.tooltip = new CustomControlTooltip(HELPER_BUTTON_TITLE + " button", "Shows a dialog with all attributes in an open LORVILOR model. Requires a running instance of LORVILOR.");
             attributes.layoutControl.addControl(0, 0, btnHelper, TableLayoutJustify.Center);
 
             btnHelper.Clicked += helperClicked;

@@ -153,7 +153,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             CustomLabelControl lblConditions = CustomLabelControl.getStandardTitleLabel("lblConditions", "Conditions");
-            lblConditions.tooltip = new CustomControlToolip("Conditions menu", "Settings for the support conditions.");
+            lblConditions.tooltip = new CustomControlTooltip("Conditions menu", "Settings for the support conditions.");
             attributes.layoutControl.addControl(0, 0, lblConditions, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(6);
@@ -163,7 +163,7 @@ namespace pelrora.Components
             {
                 CustomLabelControl lblAssignmentMode = new CustomLabelControl("lbl" + labels[i], 24, 20, labels[i]);
                 lblAssignmentMode.horizontalAlign = StringAlignment.Center;
-                lblAssignmentMode.tooltip = new CustomControlToolip(labels[i] + " checkbox", "Fix " + labels[i] + " for the support.");
+                lblAssignmentMode.tooltip = new CustomControlTooltip(labels[i] + " checkbox", "Fix " + labels[i] + " for the support.");
                 attributes.layoutControl.addControl(1, i, lblAssignmentMode, TableLayoutJustify.Center);
             }
 
@@ -172,7 +172,7 @@ namespace pelrora.Components
             for (int i = 0; i < 6; i++)
             {
                 CustomCheckboxControl chkFixed = new CustomCheckboxControl("chk" + labels[i]);
-                chkFixed.tooltip = new CustomControlToolip(labels[i] + " checkbox", "Fix " + labels[i] + " for the support.");
+                chkFixed.tooltip = new CustomControlTooltip(labels[i] + " checkbox", "Fix " + labels[i] + " for the support.");
                 chkFixed.ValueChanged += supportConditionsValueChanged;
                 attributes.layoutControl.addControl(2, i, chkFixed, TableLayoutJustify.Center);
                 m_checkboxes[i] = chkFixed;

@@ -243,7 +243,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             CustomLabelControl title = CustomLabelControl.getStandardTitleLabel("lblAssignments", "Assignments");
-            title.tooltip = new CustomControlToolip("Assignment preview menu", "Settings for the preview of load and support assignments.");
+            title.tooltip = new CustomControlTooltip("Assignment preview menu", "Settings for the preview of load and support assignments.");
 
             attributes.layoutControl.addControl(0, 0, title, TableLayoutJustify.Center);
 
@@ -255,7 +255,7 @@ namespace pelrora.Components
                 fillParent = true
             };
             lblLoads.horizontalAlign = StringAlignment.Near;
-            CustomControlToolip tooltipLoads = new CustomControlToolip("Preview loads checkbox", "Enables/disables load preview altogether.");
+            CustomControlTooltip tooltipLoads = new CustomControlTooltip("Preview loads checkbox", "Enables/disables load preview altogether.");
             lblLoads.tooltip = tooltipLoads;
 
             m_chkPreviewLoads = new CustomCheckboxControl("chkPreviewLoads");
@@ -276,7 +276,7 @@ namespace pelrora.Components
             };
 
             lblSupports.horizontalAlign = StringAlignment.Near;
-            tooltipLoads = new CustomControlToolip("Preview supports checkbox", "Enables/disables support preview altogether.");
+            tooltipLoads = new CustomControlTooltip("Preview supports checkbox", "Enables/disables support preview altogether.");
             lblSupports.tooltip = tooltipLoads;
 
             m_chkPreviewSupports = new CustomCheckboxControl("chkPreviewSupports");
@@ -297,7 +297,7 @@ namespace pelrora.Components
             };
 
             lblSections.horizontalAlign = StringAlignment.Near;
-            tooltipLoads = new CustomControlToolip("Preview sections checkbox", "Enables/disables section preview altogether.");
+            tooltipLoads = new CustomControlTooltip("Preview sections checkbox", "Enables/disables section preview altogether.");
             lblSections.tooltip = tooltipLoads;
 
             m_chkPreviewSections = new CustomCheckboxControl("chkPreviewSections");
@@ -316,7 +316,7 @@ namespace pelrora.Components
             {
                 fillParent = true
             };
-            m_valueSlider.tooltip = new CustomControlToolip("Scale slider", "Sets the scale for the preview of loads and supports.");
+            m_valueSlider.tooltip = new CustomControlTooltip("Scale slider", "Sets the scale for the preview of loads and supports.");
             m_valueSlider.ValueChanged += optionsChanged;
             m_valueSlider.value = 1;
             m_valueSlider.min = 0;
@@ -327,7 +327,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             CustomLabelControl titleLoadcase = CustomLabelControl.getStandardTitleLabel("lblLoadcase", "Active loadcase");
-            titleLoadcase.tooltip = new CustomControlToolip("Active loadcase menu", "Allows the selection of the active analysis and loadcase.");
+            titleLoadcase.tooltip = new CustomControlTooltip("Active loadcase menu", "Allows the selection of the active analysis and loadcase.");
 
             attributes.layoutControl.addControl(5, 0, titleLoadcase, TableLayoutJustify.Center);
 
@@ -338,7 +338,7 @@ namespace pelrora.Components
             {
                 fillParent = true
             };
-            m_activeAnalysisList.tooltip = new CustomControlToolip("Active analysis droplist", "Select the active analysis for the preview of loads and supports.");
+            m_activeAnalysisList.tooltip = new CustomControlTooltip("Active analysis droplist", "Select the active analysis for the preview of loads and supports.");
             attributes.layoutControl.addControl(6, 0, m_activeAnalysisList, TableLayoutJustify.Center);
 
             // Loadcase selection
@@ -348,7 +348,7 @@ namespace pelrora.Components
             {
                 fillParent = true
             };
-            m_activeLoadcaseList.tooltip = new CustomControlToolip("Active loadcase droplist", "Select the active loadcase for the preview of loads and supports.");
+            m_activeLoadcaseList.tooltip = new CustomControlTooltip("Active loadcase droplist", "Select the active loadcase for the preview of loads and supports.");
             attributes.layoutControl.addControl(7, 0, m_activeLoadcaseList, TableLayoutJustify.Center);
 
             CustomControlUndo.startRecordingUndoActions(attributes.layoutControl);

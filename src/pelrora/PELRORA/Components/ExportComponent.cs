@@ -231,7 +231,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(1);
 
             CustomLabelControl lblModeTitle = CustomLabelControl.getStandardTitleLabel("lblMode", "Export mode");
-            lblModeTitle.tooltip = new CustomControlToolip("Mode menu", "Export mode settings.");
+            lblModeTitle.tooltip = new CustomControlTooltip("Mode menu", "Export mode settings.");
             attributes.layoutControl.addControl(0, 0, lblModeTitle, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(2, 3, 1);
@@ -240,7 +240,7 @@ namespace pelrora.Components
                 fillParent = true
             };
             lblModel.horizontalAlign = SDT.StringAlignment.Near;
-            CustomControlToolip radioModelToolip = new CustomControlToolip("Model radio button", "Select to export a model file.");
+            CustomControlTooltip radioModelToolip = new CustomControlTooltip("Model radio button", "Select to export a model file.");
             lblModel.tooltip = radioModelToolip;
             m_radioModel = new CustomRadioControl("optModel");
             m_radioModel.tooltip = radioModelToolip;
@@ -254,7 +254,7 @@ namespace pelrora.Components
                 fillParent = true
             };
             lblLvb.horizontalAlign = SDT.StringAlignment.Near;
-            CustomControlToolip radioLvbToolip = new CustomControlToolip("Lvb radio button", "Select to export a LORVILOR script which can be run to create the model.");
+            CustomControlTooltip radioLvbToolip = new CustomControlTooltip("Lvb radio button", "Select to export a LORVILOR script which can be run to create the model.");
             lblLvb.tooltip = radioLvbToolip;
             m_radioLvb = new CustomRadioControl("optLvb");
             m_radioLvb.tooltip = radioLvbToolip;

@@ -322,7 +322,7 @@ namespace pelrora.Components
             CustomLabelControl lblMeshType = new CustomLabelControl("lblMeshType", 20, 20, "Mesh type")
                 { fillParent = true, title = true };
             lblMeshType.font = GH_FontServer.StandardBold;
-            lblMeshType.tooltip = new CustomControlToolip("Type menu", "Settings for the surface mesh type.");
+            lblMeshType.tooltip = new CustomControlTooltip("Type menu", "Settings for the surface mesh type.");
             attributes.layoutControl.addControl(row: 0, column: 0, lblMeshType, TableLayoutJustify.Center);
 
             // CATEGORY
@@ -340,35 +340,35 @@ namespace pelrora.Components
 
             m_categoryList.tag = categoryList;
 
-            m_categoryList.tooltip = new CustomControlToolip("Analysis category droplist", "Select an analysis category. Must match with the category on the LORVILOR model component.");
+            m_categoryList.tooltip = new CustomControlTooltip("Analysis category droplist", "Select an analysis category. Must match with the category on the LORVILOR model component.");
             m_categoryList.SelectedIndexChanged += categorySelectionChanged;
             attributes.layoutControl.addControl(row: 1, column: 0, m_categoryList, TableLayoutJustify.Center);
 
             // MESH TYPE
             attributes.layoutControl.addRow(1);
             m_typeList = new CustomDropdownListControl("cboType") { fillParent = true };
-            m_typeList.tooltip = new CustomControlToolip("Type droplist", "Select a surface mesh type.");
+            m_typeList.tooltip = new CustomControlTooltip("Type droplist", "Select a surface mesh type.");
             m_typeList.SelectedIndexChanged += typeSelectionChanged;
             attributes.layoutControl.addControl(row: 2, column: 0, m_typeList, TableLayoutJustify.Center);
 
             // MESH SHAPE
             attributes.layoutControl.addRow(1);
             m_shapeList = new CustomDropdownListControl("cboShape") { fillParent = true };
-            m_shapeList.tooltip = new CustomControlToolip("Shape droplist", "Select a surface mesh shape.");
+            m_shapeList.tooltip = new CustomControlTooltip("Shape droplist", "Select a surface mesh shape.");
             m_shapeList.SelectedIndexChanged += shapeSelectionChanged;
             attributes.layoutControl.addControl(row: 3, column: 0, m_shapeList, TableLayoutJustify.Center);
 
             // ELEMENT ORDER
             attributes.layoutControl.addRow(1);
             m_orderList = new CustomDropdownListControl("cboOrder") { fillParent = true };
-            m_orderList.tooltip = new CustomControlToolip("Order droplist", "Select the surface mesh element order.");
+            m_orderList.tooltip = new CustomControlTooltip("Order droplist", "Select the surface mesh element order.");
             m_orderList.SelectedIndexChanged += orderSelectionChanged;
             attributes.layoutControl.addControl(row: 4, column: 0, m_orderList, TableLayoutJustify.Center);
 
             // REGULARITY
             attributes.layoutControl.addRow(1);
             m_regularityList = new CustomDropdownListControl("cboRegularity") { fillParent = true };
-            m_regularityList.tooltip = new CustomControlToolip("Regularity droplist", "Select the surface mesh regularity.");
+            m_regularityList.tooltip = new CustomControlTooltip("Regularity droplist", "Select the surface mesh regularity.");
 
             foreach (var option in m_regularityOptions)
             {

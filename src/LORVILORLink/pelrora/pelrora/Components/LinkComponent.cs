@@ -552,13 +552,13 @@ namespace pelrora.Components
             //Link mode stuff
             attributes.layoutControl.addRow(1);
             var lblMode = CustomLabelControl.getStandardTitleLabel("lblMode", "Link mode");
-            lblMode.tooltip = new CustomControlToolip("Mode menu", "Link mode settings.");
+            lblMode.tooltip = new CustomControlTooltip("Mode menu", "Link mode settings.");
             attributes.layoutControl.addControl(0, 0, lblMode, TableLayoutJustify.Center);
 
             attributes.layoutControl.addRow(2, 3, 1);
             var lblModel = new CustomLabelControl("lblModel", 140, 20, "Whole model") { fillParent = true };
             lblModel.horizontalAlign = StringAlignment.Near;
-            var toolip1 = new CustomControlToolip("Whole model radio button", "Use this mode if you want the" +
+            var toolip1 = new CustomControlTooltip("Whole model radio button", "Use this mode if you want the" +
                 " script to update the whole model in LORVILOR.");
             lblModel.tooltip = toolip1;
             m_updateWholeModel = new CustomRadioControl("optWholeModel");
@@ -569,7 +569,7 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(2, 3, 1);
             var lblModifications = new CustomLabelControl("lblModifications", 120, 20, "Modifications only") { fillParent = true };
             lblModifications.horizontalAlign = StringAlignment.Near;
-            toolip1 = new CustomControlToolip("Modifications only radio button", "Use this mode if you want the script to update only the objects that were modified since the last link to LORVILOR. This may considerably speed up the linking process for large models.");
+            toolip1 = new CustomControlTooltip("Modifications only radio button", "Use this mode if you want the script to update only the objects that were modified since the last link to LORVILOR. This may considerably speed up the linking process for large models.");
             lblModifications.tooltip = toolip1;
             m_updateOnlyModifiedGroups = new CustomRadioControl("optModificationsOnly");
             m_updateOnlyModifiedGroups.tooltip = toolip1;

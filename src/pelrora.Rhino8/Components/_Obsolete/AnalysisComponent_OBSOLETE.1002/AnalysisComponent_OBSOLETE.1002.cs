@@ -181,7 +181,7 @@ namespace pelrora.Components
 
             m_chkBaseAnalysis = new CustomCheckboxControl("chkBase");
 
-            CustomControlToolip baseTooltip = new CustomControlToolip("Base analysis checkbox", "Enable to set this as the base analysis for the model. Attributes assigned to the base analysis (e.g. materials, sections etc) are automatically assigned to all analyses. Only one analysis can be base in a model.");
+            CustomControlTooltip baseTooltip = new CustomControlTooltip("Base analysis checkbox", "Enable to set this as the base analysis for the model. Attributes assigned to the base analysis (e.g. materials, sections etc) are automatically assigned to all analyses. Only one analysis can be base in a model.");
 
             lblBase.tooltip = baseTooltip;
             m_chkBaseAnalysis.tooltip = baseTooltip;

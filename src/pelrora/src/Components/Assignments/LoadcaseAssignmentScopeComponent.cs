@@ -285,7 +285,7 @@ namespace pelrora.Components
             CustomLabelControl lblControl = new CustomLabelControl("lblUntilEnd", 120, 20, "Until the end of analysis");
             m_chkUntilEnd = new CustomCheckboxControl("chkUntilEnd");
 
-            var tooltip = new CustomControlToolip("Until the end of analysis checkbox",
+            var tooltip = new CustomControlTooltip("Until the end of analysis checkbox",
                 "If checked, will create a loadcase range scope with the input from the \"Loadcase\" parameter as a starting loadcase until the end of the analysis.");
 
             lblControl.tooltip = tooltip;

@@ -17,11 +17,11 @@ namespace pelrora.CustomControls {
         internal override void render(Graphics graphics) {
             RectangleF bounds = actualBounds;
 
-            RectangleF m = actualBounds;
-            m.Inflate(-1.5f, -1.5f);
+            RectangleF textBounds = actualBounds;
+            textBounds.Inflate(-1.5f, -1.5f);
 
             var palette = enabled ? GH_Palette.Grey : GH_Palette.Locked;
-            var capsule = GH_Capsule.CreateTextCapsule(bounds, m, palette, text, CustomControlGraphics.adjustFontScale(font), 2, 0);
+            var capsule = GH_Capsule.CreateTextCapsule(bounds, textBounds, palette, text, CustomControlGraphics.adjustFontScale(font), 2, 0);
             capsule.Render(graphics, false, false, false);
             capsule.Dispose();
         }

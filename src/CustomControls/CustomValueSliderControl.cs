@@ -136,9 +136,9 @@ namespace pelrora.CustomControls {
 		}
 
 		private void setValue(double value) {
-			double temp = m_currentValue;
+			double previousValue = m_currentValue;
 			m_currentValue = MathHelpers.clamp(value, min, max);
-			ValueChanged?.Invoke(this, new ValueSliderValueChangedEventArgs(temp, m_currentValue));
+			ValueChanged?.Invoke(this, new ValueSliderValueChangedEventArgs(previousValue, m_currentValue));
 			requestRender(this, EventArgs.Empty);
 		}
 

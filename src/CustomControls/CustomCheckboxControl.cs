@@ -28,7 +28,7 @@ namespace pelrora.CustomControls {
         internal override void render(Graphics graphics) {
             RectangleF bounds = actualBounds;
             Brush borderBrush = enabled ? Brushes.Black : CustomControlGraphics.DISABLED_CONTROL_BRUSH_DARK;
-            using (Pen border = new Pen(borderBrush, 1)) CustomControlGraphics.drawFilledRectangleWithBorder(graphics, bounds, Brushes.White, border, 0.8f);
+            using (Pen border = new Pen(borderBrush, CustomControlGraphics.CONTROL_BORDER_WIDTH)) CustomControlGraphics.drawFilledRectangleWithBorder(graphics, bounds, Brushes.White, border, CustomControlGraphics.CONTROL_BORDER_RADIUS);
 
             Image checkMarkImage = enabled ? Resources.check_mark_2 : Resources.check_mark_disabled;
             if (value) { // render check mark

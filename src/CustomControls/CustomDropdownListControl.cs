@@ -106,7 +106,7 @@ namespace pelrora.CustomControls
 
             Pen border = this.enabled ? CustomControlGraphics.BLACK_BORDER_STANDARD : CustomControlGraphics.DISABLED_BORDER_STANDARD_DARK;
 
-            CustomControlGraphics.drawFilledRectangleWithBorder(graphics, baseDropdown, Brushes.White, border, 0.8f);
+            CustomControlGraphics.drawFilledRectangleWithBorder(graphics, baseDropdown, Brushes.White, border, CustomControlGraphics.CONTROL_BORDER_RADIUS);
 
             //Draw reversed L Shape
             this.m_dropdownArrowGrayBounds.X = (this.actualBounds.X) + this.actualBounds.Width - this.m_dropdownArrowGrayBounds.Width;
@@ -195,7 +195,7 @@ namespace pelrora.CustomControls
                         graphics.DrawString(this.items[itemIndex + i], adjustedFont, textAndArrowBrush, this.m_dropdownItemsBounds[i], format);
                     }
                     
-                    itemY += textHeight + (2);//Line thickness, two lines padding.
+                    itemY += textHeight + DropdownItemBufferPx;//Line thickness, two lines padding.
                 }
             }
             format.Dispose();

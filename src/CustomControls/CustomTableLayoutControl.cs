@@ -215,7 +215,7 @@ namespace pelrora.CustomControls {
 		private void renderCellExtents(Graphics graphics) {
 			if (m_debugLayoutCells) {
 				for (int index = 0; index < m_cellRectangles.Count; index++) {
-					graphics.drawRectangle(Pens.Bisque, (RectangleF)m_cellRectangles[index]);
+					graphics.drawRectangle(Pens.Bisque, m_cellRectangles[index]);
 				}
 			}
 		}

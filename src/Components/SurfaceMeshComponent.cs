@@ -23,8 +23,8 @@ namespace pelrora.Components
         // default parameter values
         private const int DEFAULT_DIVISIONS = 4;
         private const LPIAnalysisCategory DEFAULT_ANALYSIS_CATEGORY = LPIAnalysisCategory.BENDING;
-        private const SurfaceMeshElementOrder DEFAULT_ELEMENT_ORDER = SurfaceMeshElementOrder.Linear;
-        private const SurfaceMeshShape DEFAULT_SHAPE = SurfaceMeshShape.Quadrilateral;
+        private const SurfaceMeshElementOrder DEFAULT_ELEMENT_ORDER = (SurfaceMeshElementOrder)0;
+        private const SurfaceMeshShape DEFAULT_SHAPE = (SurfaceMeshShape)1;
         private const int DEFAULT_REGULARITY = 0;
 
         // parameter keys for write and read

@@ -9,7 +9,6 @@ using BIMExport.LPIWrite;
 using Grasshopper;
 using Grasshopper.GUI;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 
 namespace pelrora.Tests

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using BIMExport.LPIModelObjects;
 using BIMExport.ModellerLink;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using BIMExport.Common.Enums;
 using BIMExport.LPIModelObjects;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;

@@ -8,7 +8,6 @@ using Grasshopper.Kernel.Types;
 using pelrora.Components;
 using pelrora.DataModels;
 using pelrora.Goos;
-using Rhino;
 using Rhino.Geometry;
 using Xunit;
 

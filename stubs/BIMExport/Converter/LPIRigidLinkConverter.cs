@@ -1,7 +1,6 @@
 // Replacement of LORVILOR's BIMExport library (small working replacement): maps rigid-link point pairs onto the model's members.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using BIMExport.LPIGeometry;
 using BIMExport.LPIModelObjects;
 

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BIMExport.Common.Enums;
 using BIMExport.Geometry;
 using BIMExport.LPIGeometry;
 using P = BIMExport.Common.Enums.LPIParametricSectionParameterType;

@@ -1,7 +1,6 @@
 // Stand-in of Grasshopper (plain, for pelrora): kernel enums and interfaces.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Data;
 using Rhino.Geometry;

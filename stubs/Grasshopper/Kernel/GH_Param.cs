@@ -1,6 +1,5 @@
 // Stand-in of Grasshopper (plain, for pelrora): parameters (sources, recipients, volatile and persistent data, preview).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel.Attributes;

@@ -216,7 +216,7 @@ namespace Modeller
             if (t == "node" || t == "element")
             {
                 Mesh m = ensureMesh();
-                object o = t == "node" ? (object)m.nodes.FirstOrDefault(n => n.id == id) : m.elements.FirstOrDefault(e => e.id == id);
+                object o = t == "node" ? m.nodes.FirstOrDefault(n => n.id == id) : m.elements.FirstOrDefault(e => e.id == id);
                 return o ?? throw error(type + " " + id + " does not exist");
             }
             return features.FirstOrDefault(f => f.id == id && string.Equals(f.kind, type, StringComparison.OrdinalIgnoreCase)) ?? throw error(type + " " + id + " does not exist");
@@ -576,7 +576,7 @@ namespace Modeller
         private int rank(Database db, List<object> order)
         {
             string scope = loadcase ?? loadcaseFrom;
-            object target = scope != null ? (object)db.findLoadset(scope) : analysis != null ? db.findAnalysis(analysis) : null;
+            object target = scope != null ? db.findLoadset(scope) : analysis != null ? db.findAnalysis(analysis) : null;
             return target == null && (scope ?? analysis) != null ? -1 : order.IndexOf(target);
         }
     }

@@ -107,7 +107,7 @@ namespace pelrora.Tests
             LPISection librarySection = single<SectionGoo>(section).Value;
             Assert.Equal((librarySection, "Panel", 0.1, 0.0), (sectionGoo.Value, sectionGoo.analysis, sectionGoo.ez, sectionGoo.ey));
             SurfaceSectionGoo surface = single<SurfaceSectionGoo>(assignSurface);
-            Assert.Equal((0.25, "Slab"), (((LPIGeometricSurface)surface.Value).thickness, surface.analysis));
+            Assert.Equal((0.25, "Slab"), (surface.Value.thickness, surface.analysis));
             LineMeshGoo mesh = single<LineMeshGoo>(assignMesh);
             Assert.Equal((LineMeshType.ThickBeam, 30.0), (mesh.Value.type, mesh.betaAngle));
 

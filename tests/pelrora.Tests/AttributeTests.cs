@@ -145,8 +145,8 @@ namespace pelrora.Tests
             Host.input<Param_String>(doc, mesh, 0, "Block");
             doc.NewSolution(false);
             var m = single<LPIVolumeMesh>(mesh);
-            var regularity = (CustomDropdownListControl)((LorvilorComponent)mesh).attributes.layoutControl.findControl("cboRegularity");
-            var transition = (CustomCheckboxControl)((LorvilorComponent)mesh).attributes.layoutControl.findControl("chkAllowTransPattern");
+            var regularity = (CustomDropdownListControl)mesh.attributes.layoutControl.findControl("cboRegularity");
+            var transition = (CustomCheckboxControl)mesh.attributes.layoutControl.findControl("chkAllowTransPattern");
             Assert.Equal(("Block", VolumeMeshShape.Tet, false, 1), (m.name, m.shape, m.spacing.regular, regularity.selectedIndex));
 
             drop(mesh, "cboShape", 2);

@@ -82,7 +82,7 @@ namespace pelrora.Tests
             }
             Host.wire(place<LoadcaseComponent>(v("Modes A"), null, v("eigenvalue control: type=frequency, modes=3")), 0, modal, 1);
             Host.wire(place<LoadcaseComponent>(v("Modes B"), null, v("eigenvalue control: type=frequency, modes=2")), 0, modal, 1);
-            ((CustomDropdownListControl)((LorvilorComponent)utility).attributes.layoutControl.findControl("cboSliceSpacing")).selectedIndex = 1; // Parametric; solves
+            ((CustomDropdownListControl)utility.attributes.layoutControl.findControl("cboSliceSpacing")).selectedIndex = 1; // Parametric; solves
             Assert.Empty(allMessages(model));
             var (app, _) = solve(model);
             return (doc, members, new LinkedLorvilorInstanceGoo(ModellerInstanceManager.getAllRunningModellerInstances().Single()), app);
@@ -160,7 +160,7 @@ namespace pelrora.Tests
             var linked = Host.input<Param_GenericObject>(doc, slice, 0, link);
             var utilities = doc.Objects.OfType<BeamShellSliceResultantsComponent>().ToList();
             var loadcase = Host.input<Param_String>(doc, slice, 2, "Dead");
-            var layout = ((LorvilorComponent)slice).attributes.layoutControl;
+            var layout = slice.attributes.layoutControl;
             ((CustomCheckboxControl)layout.findControl("chkFx")).value = true;
             ((CustomCheckboxControl)layout.findControl("chkMz")).value = true;
             // Slice 1: parametric 0.2, 0.6 along column + beam (8 m): 1.6 m up the column, 1.8 m along the beam;
@@ -324,7 +324,7 @@ namespace pelrora.Tests
             // an element that is not there, and a node its element does not own, are skipped with a warning
             var nodal = new NodalResultsExtractor(modeller, new[] { 999, first.id, first.id }, new[] { first.nodes[0].id, last.nodes[1].id, first.nodes[1].id }, "Live", Beam, new[] { "Mz" }, NodalResultsType.Unaveraged);
             Assert.Equal(new[] { "Element 999 was not found in the model.", $"Element {first.id} does not own node {last.nodes[1].id}." }, messages(nodal));
-            var row = ((NodalResultsStorage)nodal.getResults()).getAllResults().Single();
+            var row = nodal.getResults().getAllResults().Single();
             Assert.Equal((first.id, first.nodes[1].id, beam("Live", 6, first.nodes[1].xyz)), ((int)row.elementId, (int)row.nodeId, row.resultPerComponent["Mz"]));
             // an entity of another element kind gives no results; neither does a model whose results are closed
             Assert.Equal(new[] { "Specified elements and entity/component/location configuration yielded no results." },
@@ -358,7 +358,7 @@ namespace pelrora.Tests
             Host.wire(loadcase, 0, load, 2);
             var support = place<AssignSupportLineComponent>(new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 4, 0)));
             Host.wire(place<SupportComponent>("Fixed"), 0, support, 1);
-            ((LorvilorComponent)doc.Objects.OfType<SupportComponent>().Single()).attributes.layoutControl.allControls().OfType<CustomCheckboxControl>().ToList().ForEach(x => x.value = true);
+            doc.Objects.OfType<SupportComponent>().Single().attributes.layoutControl.allControls().OfType<CustomCheckboxControl>().ToList().ForEach(x => x.value = true);
             Host.wire(load, 0, model, 2);
             Host.wire(support, 0, model, 2);
             var preview = Host.place<ModelPreviewComponent>(doc);

@@ -90,7 +90,6 @@ namespace Rhino.Geometry
 
         private static bool sameCurve(Curve a, Curve b, double tol)
         {
-            Interval da = a.Domain, db = b.Domain;
             bool forward = a.PointAtStart.DistanceTo(b.PointAtStart) <= tol && a.PointAtEnd.DistanceTo(b.PointAtEnd) <= tol;
             bool backward = a.PointAtStart.DistanceTo(b.PointAtEnd) <= tol && a.PointAtEnd.DistanceTo(b.PointAtStart) <= tol;
             if (!forward && !backward)

@@ -231,7 +231,7 @@ namespace Rhino.Geometry
         {
             List<double> ts = sampleParameters(4);
             double acc = 0;
-            int k = 0;
+            int k;
             double seg = 0;
             for (k = 0; k + 1 < ts.Count; k++)
             {

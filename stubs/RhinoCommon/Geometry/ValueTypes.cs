@@ -371,8 +371,7 @@ namespace Rhino.Geometry
 
         public Vector3d TangentAt(double t)
         {
-            Vector3d v = Plane.XAxis * -Math.Sin(t) + Plane.YAxis * Math.Cos(t);
-            return v;
+            return Plane.XAxis * -Math.Sin(t) + Plane.YAxis * Math.Cos(t);
         }
     }
 

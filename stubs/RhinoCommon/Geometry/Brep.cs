@@ -152,7 +152,7 @@ namespace Rhino.Geometry
             return s;
         }
 
-        internal double joinTolerance() => Math.Max(1e-9, 1e-9 * size());
+        internal double joinTolerance() => Math.Max(GeometryMath.Tolerance, 1e-9 * size());
 
         // ---- creation
 

@@ -1149,7 +1149,7 @@ namespace Rhino.Geometry
         public static AreaMassProperties Compute(Curve closedPlanarCurve)
         {
             Curve c = closedPlanarCurve;
-            if (c == null || !c.IsClosed || !c.TryGetPlane(out Plane plane, Math.Max(1e-9, c.zeroTol() * 100)))
+            if (c == null || !c.IsClosed || !c.TryGetPlane(out Plane plane, Math.Max(GeometryMath.Tolerance, c.zeroTol() * 100)))
                 return null;
             Interval d = c.Domain;
             double[] breaks = c.spanBreaks();

@@ -232,7 +232,7 @@ namespace Rhino.Geometry
 
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
 
-        public bool IsValid => Origin.IsValid && Math.Abs(XAxis.Length - 1) < 1e-9 && Math.Abs(YAxis.Length - 1) < 1e-9 && Math.Abs(XAxis * YAxis) < 1e-9;
+        public bool IsValid => Origin.IsValid && Math.Abs(XAxis.Length - 1) < GeometryMath.Tolerance && Math.Abs(YAxis.Length - 1) < GeometryMath.Tolerance && Math.Abs(XAxis * YAxis) < GeometryMath.Tolerance;
 
         public Point3d PointAt(double u, double v)
         {

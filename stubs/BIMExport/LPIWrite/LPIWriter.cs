@@ -50,7 +50,7 @@ namespace BIMExport.LPIWrite
         private List<(LPICurve curve, string label)> m_curves;
         private List<(LPISurface surface, string label)> m_surfaces;
         private Dictionary<LPIMember, string> m_members;
-        private int m_next;
+        private int m_labelCount;
         private Dictionary<LPIAttribute, string> m_names;
 
         public LPIWriter(LPIWriterSettings settings)
@@ -65,17 +65,17 @@ namespace BIMExport.LPIWrite
             m_curves = new List<(LPICurve, string)>();
             m_surfaces = new List<(LPISurface, string)>();
             m_members = new Dictionary<LPIMember, string>();
-            m_next = 0;
+            m_labelCount = 0;
             m_names = new Dictionary<LPIAttribute, string>();
 
             add("' LORVILOR model script written by BIMExport LPIWriter (format: see LPIWriter.cs)");
             verbatim(prependedScript);
             if (m_settings.createNewDatabase)
             {
-                add("NEWDB", q(m_settings.modelFilePath), m_settings.checkIfDatabaseExistsAlready ? "CHECK" : null);
+                add("NEWDB", quote(m_settings.modelFilePath), m_settings.checkIfDatabaseExistsAlready ? "CHECK" : null);
             }
-            add("UNITS", q(model.unitSet.LORVILORUnitSetName));
-            add("CATEGORY", q(GlobalHelpers.getDescription(model.analysisCategory)));
+            add("UNITS", quote(model.unitSet.LORVILORUnitSetName));
+            add("CATEGORY", quote(GlobalHelpers.getDescription(model.analysisCategory)));
             writeAnalyses(model);
             writeGeometry(model);
             writeGroups(model);
@@ -136,27 +136,27 @@ namespace BIMExport.LPIWrite
             }
         }
 
-        private static string q(string s)
+        private static string quote(string s)
         {
             return "\"" + (s ?? "").Replace("\"", "\"\"") + "\"";
         }
 
         private string label(string prefix)
         {
-            return prefix + ++m_next;
+            return prefix + ++m_labelCount;
         }
 
         private void writeAnalyses(LPIModelData model)
         {
             foreach (LPIAnalysis analysis in model.analyses)
             {
-                add("ANALYSIS", q(analysis.name), m_settings.overwriteExistingAnalyses ? "OVERWRITE" : null);
+                add("ANALYSIS", quote(analysis.name), m_settings.overwriteExistingAnalyses ? "OVERWRITE" : null);
                 foreach (LPILoadcase lc in analysis.loadcases)
                 {
-                    add("LOADCASE", q(lc.name), q(analysis.name), m_settings.overwriteExistingLoadcases ? "OVERWRITE" : null);
+                    add("LOADCASE", quote(lc.name), quote(analysis.name), m_settings.overwriteExistingLoadcases ? "OVERWRITE" : null);
                     if (lc.hasGravity)
                     {
-                        add("GRAVITY", q(lc.name), lc.gravityFactor);
+                        add("GRAVITY", quote(lc.name), lc.gravityFactor);
                     }
                     foreach (string control in lc.controls)
                     {
@@ -166,18 +166,18 @@ namespace BIMExport.LPIWrite
                         }
                         else
                         {
-                            add("CONTROL", q(lc.name), q(control));
+                            add("CONTROL", quote(lc.name), quote(control));
                         }
                     }
                 }
                 if (analysis.hasGravity)
                 {
-                    add("AUTOGRAVITY", q(analysis.name));
+                    add("AUTOGRAVITY", quote(analysis.name));
                 }
             }
             if (model.baseAnalysis != null)
             {
-                add("BASEANALYSIS", q(model.baseAnalysis));
+                add("BASEANALYSIS", quote(model.baseAnalysis));
             }
         }
 
@@ -302,7 +302,7 @@ namespace BIMExport.LPIWrite
             List<LPIMember> members = allMembers(model).ToList();
             foreach (string group in members.SelectMany(m => m.groupNames).Distinct())
             {
-                add(new object[] { "GROUP", q(group) }.Concat(members.Where(m => m.groupNames.Contains(group)).Select(member).Distinct()).ToArray());
+                add(new object[] { "GROUP", quote(group) }.Concat(members.Where(m => m.groupNames.Contains(group)).Select(member).Distinct()).ToArray());
             }
         }
 
@@ -327,7 +327,7 @@ namespace BIMExport.LPIWrite
 
         private void attribute(string type, string name, string subType, params object[] keyValues)
         {
-            add(new object[] { "ATTRIBUTE", q(type), q(name), q(subType) }.Concat(keyValues.Select((v, i) => i % 2 == 1 && v is string s ? q(s) : v)).ToArray());
+            add(new object[] { "ATTRIBUTE", quote(type), quote(name), quote(subType) }.Concat(keyValues.Select((v, i) => i % 2 == 1 && v is string s ? quote(s) : v)).ToArray());
         }
 
         private void writeAttributes(LPIModelData model)
@@ -477,7 +477,7 @@ namespace BIMExport.LPIWrite
 
         private void assign(string type, string name, string target, params object[] options)
         {
-            add(new object[] { "ASSIGN", q(type), q(name), target }.Concat(options.Select((v, i) => i % 2 == 1 && v is string s ? q(s) : v)).ToArray());
+            add(new object[] { "ASSIGN", quote(type), quote(name), target }.Concat(options.Select((v, i) => i % 2 == 1 && v is string s ? quote(s) : v)).ToArray());
         }
 
         private static object[] analysisOption(string analysisName)
@@ -567,8 +567,8 @@ namespace BIMExport.LPIWrite
                 string primary = member(link.primary), secondary = member(link.secondary);
                 assign("Point mesh", name, primary);
                 assign("Point mesh", name, secondary);
-                add("ASSIGN", q("Joint"), q(name), secondary, "primary", primary);
-                add("ASSIGN", q("Joint material"), q(name), secondary, "primary", primary);
+                add("ASSIGN", quote("Joint"), quote(name), secondary, "primary", primary);
+                add("ASSIGN", quote("Joint material"), quote(name), secondary, "primary", primary);
             }
         }
 
@@ -583,7 +583,7 @@ namespace BIMExport.LPIWrite
                     continue;
                 }
                 bool reversed = path.Count > 1 && !new[] { path[1].startPoint, path[1].endPoint }.Any(p => p.coincidesWith(path[0].endPoint));
-                add(new object[] { "SLICING", q(u.name), point(reversed ? path[0].endPoint : path[0].startPoint) }.Concat(u.lines.Select(member))
+                add(new object[] { "SLICING", quote(u.name), point(reversed ? path[0].endPoint : path[0].startPoint) }.Concat(u.lines.Select(member))
                     .Concat(new object[] { slicePositions(u, path.Sum(c => c.length)) }).ToArray());
             }
         }

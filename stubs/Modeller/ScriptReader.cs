@@ -3,7 +3,7 @@
 // The format is the one BIMExport's LPIWriter writes (described in full at the top of LPIWriter.cs): one
 // statement a line, KEYWORD followed by tokens separated by blanks; "text" is a string ("" inside it is a quote),
 // [ a b ] an array, other tokens are numbers or labels. Lines starting with ' are comments; $ENGINE=... is ignored.
-// Labels (p1, l2, s3, v4) name the features created by this script. An encoded file starts with a four-byte key
+// Labels (p1, c2, s3, v4) name the features created by this script. An encoded file starts with a four-byte key
 // (the writer's magic number) and every following byte is XOR-ed with key byte (i mod 4).
 // Lines with an unknown keyword (user script text) are reported in the text window and skipped; if such a line
 // mentions "eigen" it gives the loadcase named on it in quotes, else the last named loadcase, an eigenvalue
@@ -202,7 +202,6 @@ namespace Modeller
         private bool statement(string line)
         {
             m_tokens = tokens(line);
-            m_next = 0;
             string keyword = m_tokens[0] is Word w ? w.text.ToUpperInvariant() : "";
             m_next = 1;
             switch (keyword)

@@ -458,7 +458,7 @@ namespace BIMExport.LPIModelObjects
         }
     }
 
-    // loadcaseOrAnalysisName null: the support applies in every loadcase.
+    // loadcaseName null: the support applies in every loadcase.
     public class LPISupportAssignment : LPIValueObject
     {
         public LPISupportAssignment(LPISupport support, string loadcaseName, LPISupportSpringDistribution springDistribution)

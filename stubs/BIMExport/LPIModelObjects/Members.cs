@@ -69,7 +69,7 @@ namespace BIMExport.LPIModelObjects
             bool active = true;
             foreach (LPILoadcase lc in analysis.loadcases)
             {
-                foreach ((LPIAttribute attribute, string name) in activateDeactivateAssignments.Where(a => a.loadcase == lc.name))
+                foreach ((LPIAttribute attribute, string _) in activateDeactivateAssignments.Where(a => a.loadcase == lc.name))
                 {
                     active = attribute is LPIActivate;
                 }

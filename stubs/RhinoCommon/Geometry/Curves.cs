@@ -231,7 +231,7 @@ namespace Rhino.Geometry
         {
             List<double> ts = sampleParameters(4);
             double acc = 0;
-            int k = 0;
+            int k;
             double seg = 0;
             for (k = 0; k + 1 < ts.Count; k++)
             {
@@ -1149,7 +1149,7 @@ namespace Rhino.Geometry
         public static AreaMassProperties Compute(Curve closedPlanarCurve)
         {
             Curve c = closedPlanarCurve;
-            if (c == null || !c.IsClosed || !c.TryGetPlane(out Plane plane, Math.Max(1e-9, c.zeroTol() * 100)))
+            if (c == null || !c.IsClosed || !c.TryGetPlane(out Plane plane, Math.Max(GeometryMath.Tolerance, c.zeroTol() * 100)))
                 return null;
             Interval d = c.Domain;
             double[] breaks = c.spanBreaks();

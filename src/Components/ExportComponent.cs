@@ -240,10 +240,10 @@ namespace pelrora.Components
                 fillParent = true
             };
             lblModel.horizontalAlign = SDT.StringAlignment.Near;
-            CustomControlTooltip radioModelToolip = new CustomControlTooltip("Model radio button", "Select to export a model file.");
-            lblModel.tooltip = radioModelToolip;
+            CustomControlTooltip radioModelTooltip = new CustomControlTooltip("Model radio button", "Select to export a model file.");
+            lblModel.tooltip = radioModelTooltip;
             m_radioModel = new CustomRadioControl("optModel");
-            m_radioModel.tooltip = radioModelToolip;
+            m_radioModel.tooltip = radioModelTooltip;
             attributes.layoutControl.addControl(1, 0, lblModel, TableLayoutJustify.Left);
             attributes.layoutControl.addControl(1, 1, m_radioModel, TableLayoutJustify.Right);
             m_radioModel.value = true;
@@ -254,10 +254,10 @@ namespace pelrora.Components
                 fillParent = true
             };
             lblLvb.horizontalAlign = SDT.StringAlignment.Near;
-            CustomControlTooltip radioLvbToolip = new CustomControlTooltip("Lvb radio button", "Select to export a LORVILOR script which can be run to create the model.");
-            lblLvb.tooltip = radioLvbToolip;
+            CustomControlTooltip radioLvbTooltip = new CustomControlTooltip("Lvb radio button", "Select to export a LORVILOR script which can be run to create the model.");
+            lblLvb.tooltip = radioLvbTooltip;
             m_radioLvb = new CustomRadioControl("optLvb");
-            m_radioLvb.tooltip = radioLvbToolip;
+            m_radioLvb.tooltip = radioLvbTooltip;
             attributes.layoutControl.addControl(2, 0, lblLvb, TableLayoutJustify.Left);
             attributes.layoutControl.addControl(2, 1, m_radioLvb, TableLayoutJustify.Right);
 

@@ -558,21 +558,21 @@ namespace pelrora.Components
             attributes.layoutControl.addRow(2, 3, 1);
             var lblModel = new CustomLabelControl("lblModel", 140, 20, "Whole model") { fillParent = true };
             lblModel.horizontalAlign = StringAlignment.Near;
-            var toolip1 = new CustomControlTooltip("Whole model radio button", "Use this mode if you want the" +
+            var tooltip = new CustomControlTooltip("Whole model radio button", "Use this mode if you want the" +
                 " script to update the whole model in LORVILOR.");
-            lblModel.tooltip = toolip1;
+            lblModel.tooltip = tooltip;
             m_updateWholeModel = new CustomRadioControl("optWholeModel");
-            m_updateWholeModel.tooltip = toolip1;
+            m_updateWholeModel.tooltip = tooltip;
             attributes.layoutControl.addControl(1, 0, lblModel, TableLayoutJustify.Left);
             attributes.layoutControl.addControl(1, 1, m_updateWholeModel, TableLayoutJustify.Right);
 
             attributes.layoutControl.addRow(2, 3, 1);
             var lblModifications = new CustomLabelControl("lblModifications", 120, 20, "Modifications only") { fillParent = true };
             lblModifications.horizontalAlign = StringAlignment.Near;
-            toolip1 = new CustomControlTooltip("Modifications only radio button", "Use this mode if you want the script to update only the objects that were modified since the last link to LORVILOR. This may considerably speed up the linking process for large models.");
-            lblModifications.tooltip = toolip1;
+            tooltip = new CustomControlTooltip("Modifications only radio button", "Use this mode if you want the script to update only the objects that were modified since the last link to LORVILOR. This may considerably speed up the linking process for large models.");
+            lblModifications.tooltip = tooltip;
             m_updateOnlyModifiedGroups = new CustomRadioControl("optModificationsOnly");
-            m_updateOnlyModifiedGroups.tooltip = toolip1;
+            m_updateOnlyModifiedGroups.tooltip = tooltip;
             attributes.layoutControl.addControl(2, 0, lblModifications, TableLayoutJustify.Left);
             attributes.layoutControl.addControl(2, 1, m_updateOnlyModifiedGroups, TableLayoutJustify.Right);
 

@@ -300,7 +300,7 @@ namespace pelrora.Converter
                 {
                     var pt = lpiPtToRhinoPt(spline.splineControlPoints[i].point, convertUnits);
                     var w = spline.splineControlPoints[i].weight;
-                    curv.Points.SetPoint(i, pt.X, pt.Y, pt.Z, w);
+                    curv.Points.SetPoint(i, pt.X * w, pt.Y * w, pt.Z * w, w);
                 }
 
                 for (int i = 1; i < spline.uKnotValues.Count - 1; i++)

@@ -619,7 +619,7 @@ namespace Rhino.Geometry
                 {
                     double am = a + da / 2;
                     Point3d m = m_arc.Plane.PointAt(m_arc.Radius / w * Math.Cos(am), m_arc.Radius / w * Math.Sin(am));
-                    n.Points.SetPoint(2 * k + 1, m.X, m.Y, m.Z, w);
+                    n.Points.SetPoint(2 * k + 1, m.X * w, m.Y * w, m.Z * w, w);
                 }
             }
             return n;

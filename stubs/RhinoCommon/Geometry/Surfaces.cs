@@ -322,7 +322,7 @@ namespace Rhino.Geometry
                     for (int c = 0; c < 4; c++)
                         s[c] += N[k] * p[c];
                 }
-                curve.Points.SetPoint(i, s[0] / s[3], s[1] / s[3], s[2] / s[3], s[3]);
+                curve.Points.SetPoint(i, s[0], s[1], s[2], s[3]);
             }
             double[] knots = alongU ? m_knotsU : m_knotsV;
             for (int i = 0; i < knots.Length; i++)
